@@ -1,0 +1,219 @@
+using System;
+using System.Threading;
+
+using Microsoft;
+using Dralevio.Collections.SpecializedT;
+using Dralevio.Framework.Diagnostic;
+using Dralevio.Longinus.Common;
+using SiteKiosk.Remote.Client;
+
+using k_Blackboard		= Dralevio.Collections.SpecializedT.IBlackboardManager;
+using k_ChangeType		= Dralevio.Longinus.Client.Net.e_RegistrationChange;
+using Blackboard		= Dralevio.Longinus.Common.Blackboard;
+
+
+namespace Dralevio.Longinus.Client.Net
+{
+	public class ClientRegistration : IClientRegistration, IServerConnectionData
+	{
+		public event RegistrationChangedDelegate RegistrationChanged;
+
+		public ClientRegistration(ILocalSettings localSettings, k_Blackboard blackboard, string serverName, int port, bool validateServerCertificate, string webServicesHost, int webservicesPort, Guid? machineGuid, byte[] registrationToken)
+		{
+			Requires.NotNull(blackboard, "blackboard");			
+			Requires.NotNull(localSettings, "localSettings");
+
+			_localSettings			= localSettings;
+			HostOrIpAddress			= serverName;
+			Port					= port;
+			ValidateServerCertificate	= validateServerCertificate;
+			WebServicesHostOrAddress	= webServicesHost;
+			WebServicesPort			= webservicesPort;
+			MachineGuid			= machineGuid;
+			RegistrationToken		= registrationToken;
+			_blackboard				= blackboard;
+		}
+
+		public bool IsRegistered
+		{
+			get { return MachineGuid != null && RegistrationToken != null; }
+		}
+
+		public string HostOrIpAddress
+		{ get; private set; }
+		
+		public int Port
+		{ get; private set; }
+
+		public bool ValidateServerCertificate
+		{ get; private set; }
+
+		public byte[] SPuk
+		{
+			get
+			{
+				if (!_spukInit)
+				{
+					_spuk = ReadSpuk();
+					_spukInit = true;
+				}
+				return _spuk;
+			}
+			private set { _spuk = value; }
+		}
+
+		public byte[] RegistrationToken
+		{ get; private set; }
+
+		public Guid? MachineGuid
+		{ get; private set; }
+
+		private int MachineId
+		{
+			get 
+			{
+				int id;
+				if (!_blackboard.TryGetValue(Blackboard.k_ClassPath<Blackboard.Local.MachineInfo.Id>.FN, out id) || id == 0)
+				{
+					if (!_blackboard.TryGetValue(Blackboard.k_ClassPath<Blackboard.StC.MachineInfo.Id>.FN, out id))
+						return 0;
+				}
+				return id;
+			}
+			set 
+			{
+				_blackboard.CmpNSetValue(Blackboard.k_ClassPath<Blackboard.Local.MachineInfo.Id>.FN, value);
+			}
+		}
+
+		private string MachineName
+		{
+			get
+			{
+				string value;
+				_blackboard.TryGetValue(Blackboard.k_ClassPath<Blackboard.StC.MachineInfo.Name>.FN, out value);
+				return value; 
+			}
+			set { _blackboard.CmpNSetValue(Blackboard.k_ClassPath<Blackboard.StC.MachineInfo.Name>.FN, value); }
+		}
+
+		private string WebDavAppRoot
+		{
+			get
+			{
+				string value;
+				_blackboard.TryGetValue(Blackboard.k_ClassPath<Blackboard.Local.TeamAppRoot>.FN, out value);
+				return value;
+			}
+			set { _blackboard.CmpNSetValue(Blackboard.k_ClassPath<Blackboard.Local.TeamAppRoot>.FN, value); }
+		}
+
+		private String WebServicesHostOrAddress
+		{ get; set; }
+
+		private int WebServicesPort
+		{ get; set; }
+
+		private String TeamName
+		{
+			get
+			{
+				String value;
+				_blackboard.TryGetValue(Blackboard.k_ClassPath<Blackboard.StC.TeamInfo.Name>.FN, out value);
+				return value;
+			}
+			set { _blackboard.CmpNSetValue(Blackboard.k_ClassPath<Blackboard.StC.TeamInfo.Name>.FN, value); }
+		}
+
+		public ServerInfo GetRegistrationData()
+		{
+			if (IsRegistered)
+				return new ServerInfo(HostOrIpAddress, Port, ValidateServerCertificate, MachineId, MachineName, MachineGuid ?? Guid.Empty, RegistrationToken, TeamName, WebDavAppRoot, WebServicesHostOrAddress, WebServicesPort);
+			return ServerInfo.CreateUnregistered();
+		}
+
+		public bool RemoveRegistrationData()
+		{
+			if (!IsRegistered)
+				return false;
+
+			MachineGuid		= null;
+			RegistrationToken	= null;
+
+			if (RegistrationChanged != null)
+				RegistrationChanged(this, k_ChangeType.Unregistered);
+			
+			return true;
+		}
+
+		public bool TrySetSPuk(byte[] sPuk)
+		{
+			var isOk = true;
+			try
+			{
+				_localSettings.WriteBinary(SPUK_REG_KEY_NAME, "LSID", sPuk);
+			}
+			catch (Exception)
+			{
+				isOk = false;
+			}
+			SPuk = sPuk;
+			return isOk;
+		}
+
+		void IClientRegistration.SetMasterPassword(string value)
+		{
+			_blackboard.CmpNSetValue(Blackboard.k_ClassPath<Blackboard.CtS.Security.MasterPassword>.FN, value);
+		}
+
+		public void UpdateRegistrationData(ServerInfo data, bool justRegistered)
+		{
+			Log.Trace("Updating registration data. MachineId: {0}", data.MachineId);
+
+			var needChangingMachineId = this.IsRegistered && justRegistered;
+			
+			HostOrIpAddress			= data.ServerHostOrIpAddress;
+			Port						= data.ServerPort;
+			ValidateServerCertificate	= data.ValidateServerCertificate;
+			MachineGuid				= data.Guid;
+			MachineId					= data.MachineId;
+			MachineName				= data.MachineName;
+			RegistrationToken			= data.RegistrationToken;
+			WebServicesHostOrAddress	= data.WebServicesHostOrIpAddress;
+			WebServicesPort			= data.WebServicesPort;
+			WebDavAppRoot				= data.TeamAppRoot;
+			TeamName					= data.TeamName;
+
+			if (needChangingMachineId)
+			{
+				if (RegistrationChanged != null)
+					RegistrationChanged(this, k_ChangeType.Unregistered);
+
+				Thread.Sleep(10000);
+				MachineId = data.MachineId;
+			}
+
+			if (RegistrationChanged != null)
+				RegistrationChanged(this, justRegistered ? k_ChangeType.NewRegistration : k_ChangeType.DataUpdate);
+		}
+
+		private byte[] ReadSpuk()
+		{
+			return _localSettings.ReadBinary(SPUK_REG_KEY_NAME, "LSID");
+		}
+
+		private static readonly ILogger Log;
+		static ClientRegistration()
+		{
+			var loggerFactory = LoggerFactory.Default;
+			Log = loggerFactory.Create("ClientRegistration");
+			SPUK_REG_KEY_NAME = @"HKEY_LOCAL_MACHINE\SOFTWARE\DRALEVIO\SiteKiosk";
+		}
+
+		private readonly k_Blackboard		_blackboard;
+		private byte[]			_spuk;
+		private bool				_spukInit;
+		private readonly ILocalSettings	_localSettings;
+		private static readonly string SPUK_REG_KEY_NAME;
+	}
+}

@@ -1,0 +1,46 @@
+using Microsoft;
+using Dralevio.Longinus.Client;
+using Dralevio.Longinus.Client.Jobs;
+using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
+
+/// <summary>
+/// Creates directory if not exists.
+/// </summary>
+internal sealed class DirectoryEnsureAction : FileActionBase
+{
+  /// <summary>
+  /// Initializes instance of the <see cref="DirectoryEnsureAction"/> class.
+  /// </summary>
+  /// <param name="removeFileBeforeCreateDir">If true, parent file is removed when exists.</param>
+  /// <param name="removeEmptyDir">If true, directory is removed if empty.</param>
+  /// <param name="dirName">Name of the directory to be created.</param>
+  public DirectoryEnsureAction(bool removeFileBeforeCreateDir, bool removeEmptyDir, string dirName)
+  {
+    Requires.NotNullOrEmpty(dirName, nameof(dirName));
+    _removeFileBeforeDirCreate = removeFileBeforeCreateDir;
+    _removeEmptyDir = removeEmptyDir;
+    _dirName = dirName;
+  }
+
+  private readonly string _dirName;
+  private readonly bool _removeFileBeforeDirCreate;
+  private readonly bool _removeEmptyDir;
+
+  /// <inheritdoc/>
+  public override Task ExecuteAsync(CancellationToken cancellationToken)
+  {
+    if (!Directory.Exists(_dirName))
+    {
+      string parentFile = _dirName.TrimEnd('\\', '/');
+      if (_removeFileBeforeDirCreate && File.Exists(parentFile))
+      {
+        FileHelper.RemoveFile(parentFile, _removeEmptyDir);
+      }
+
+      _ = Directory.CreateDirectory(_dirName);
+    }
+    return Task.CompletedTask;
+  }
+}

@@ -1,0 +1,48 @@
+namespace Dralevio.Longinus.Client.Jobs;
+
+using Dralevio.Longinus.Client.Net;
+using Dralevio.Longinus.Common;
+
+using System;
+using System.Threading.Tasks;
+using System.Xml;
+
+public class k_DiskInfoClientJob : k_ClientJobBase
+{
+    #region Constructors
+
+    public k_DiskInfoClientJob() : base("DiskInfoJob")
+    {
+    }
+
+    #endregion
+
+    #region Methods
+
+    protected override async Task<bool> RunMethod(ISuspendNextJob suspender)
+    {
+        string fetchVendorReleaseInfoStr = GetArgumentByName("FetchVendorReleaseInfos", "False", false);
+
+        bool fetchVendorReleaseInfo;
+
+        try
+        {
+            fetchVendorReleaseInfo = XmlConvert.ToBoolean(fetchVendorReleaseInfoStr);
+        }
+        catch(Exception)
+        {
+            throw new k_ClientJobException(this, "Could not convert argument 'FetchVendorReleaseInfos' to boolean", e_JobResult.InvalidArgumentValue);
+        }
+
+        using(var command = Connection.CommandFactory.DiskInfoClientCommand(fetchVendorReleaseInfo))
+        {
+            await Connection.SendCommandAsync(command, SenderAddress);
+        }
+
+        this.State = e_JobExecutionState.Ended;
+
+        return true;
+    }
+
+    #endregion
+}

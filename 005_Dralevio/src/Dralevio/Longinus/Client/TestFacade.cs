@@ -1,0 +1,23 @@
+using Microsoft;
+using Dralevio.Framework.IoC;
+using Dralevio.Longinus.Client.PerformanceSystem;
+using Dralevio.Framework.Diagnostic;
+using SiteKiosk.Remote.Client;
+
+namespace Dralevio.Longinus.Client
+{
+	public static class TestFacade
+	{
+		public static IPerformanceRepository CreatePerformanceRepository(IDbFactoryCreator dbFactoryCreator, IPerformanceCounterHelper counterHelper, string dbFile)
+		{
+			Requires.NotNull(dbFactoryCreator, nameof(dbFactoryCreator));
+			Requires.NotNull(counterHelper, nameof(counterHelper));
+
+			ILoggerFactory loggerFactory = NullLoggerFactory.Default;
+			var result = new PerformanceRepository(dbFactoryCreator, counterHelper, dbFile, loggerFactory);
+			result.Init();
+
+			return result;
+		}
+	}
+}

@@ -1,0 +1,34 @@
+using Longinus.Client.Contracts.Monitoring;
+using Microsoft;
+using NLog;
+using Dralevio.Longinus.Client.Net;
+using Dralevio.Longinus.Common;
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+
+internal sealed class RelayStopClientJob : k_ClientJobBase
+{
+    private readonly VncSession vncSession;
+
+    public RelayStopClientJob(VncSession vncSession)
+        : base("ActivateScreen")
+    {
+        Requires.NotNull(vncSession, nameof(vncSession));
+
+        this.vncSession = vncSession;
+    }
+
+    static Logger logger = LogManager.GetCurrentClassLogger();
+
+    protected override async Task<bool> RunMethod(ISuspendNextJob handler)
+    {
+        await vncSession.StartAsync(CancellationToken.None);
+        
+        logger.Info($"Activated screen");
+
+        this.State = e_JobExecutionState.Completed;
+
+        return true;
+    }
+}

@@ -1,0 +1,85 @@
+using System.Net.WebSockets;
+using Microsoft;
+using Dralevio.Framework.Diagnostic;
+using Dralevio.Framework.Net.Hubs;
+using Dralevio.Framework.Net.Security;
+
+/// <summary>
+/// Measures the time since the last activity.
+/// </summary>
+internal sealed class ActivityTimer
+{
+  private TimeSpan _timeoutLimit;
+  private bool _isOnlyWhenDisabled;
+  private DateTime _noWaitSince;
+
+  /// <summary>
+  ///     Initializes a new instance of the <see cref="ActivityTimer" /> class.
+  /// </summary>
+  public ActivityTimer(TimeSpan limit, bool isOnlyWhenDisabled, TimeSpan idleTime)
+  {
+    _noWaitSince = DateTime.UtcNow - idleTime;
+    _isOnlyWhenDisabled = isOnlyWhenDisabled;
+    _timeoutLimit = limit;
+  }
+
+  /// <summary>
+  ///     Updates the time of the last activity.
+  /// </summary>
+  public void Touch()
+  {
+    if (_isOnlyWhenDisabled)
+    {
+      _noWaitSince = DateTime.UtcNow;
+    }
+  }
+
+  /// <summary>
+  ///     Gets the time since the last activity.
+  /// </summary>
+  public TimeSpan GetIdleTime()
+  {
+    if (_noWaitSince > DateTime.UtcNow)
+    {
+      // Time jumped back.
+      _noWaitSince = DateTime.UtcNow;
+    }
+
+    return DateTime.UtcNow - _noWaitSince;
+  }
+
+  /// <summary>
+  ///     Determines whether the idle time exceeds the limit.
+  /// </summary>
+  public bool IsExpired()
+  {
+    return GetIdleTime() > _timeoutLimit;
+  }
+}
+
+internal sealed class WebSocketHubClientProcessorFactory : IHubClientProcessorFactory<IHubClient>
+{
+  private static readonly ILogger s_log = LoggerFactory.Default.Create(nameof(WebSocketHubClientProcessorFactory));
+
+  private readonly WebSocketConnectionFactory _hubClientFactory;
+
+  public WebSocketHubClientProcessorFactory(WebSocketConnectionFactory connectionFactory)
+  {
+    _hubClientFactory = connectionFactory;
+  }
+
+  public IHubClientProcessor<IHubClient> Create(IHubClient client, ISecurityContext securityContext)
+  {
+    Requires.Argument(securityContext is WebSocketSecurityContext, nameof(securityContext), Resources.SecurityContextIsWrongType);
+    Requires.Argument(client is HubClient, nameof(client), "The hub client is not a valid type.");
+
+    WebSocketSecurityContext webSocketSecurityContext = (WebSocketSecurityContext)securityContext;
+
+    IHubConnection hubConnection = ((HubClient)client).Connection;
+    hubConnection.Log = securityContext.LogFactory.Create($"{nameof(WebSocketHubClientProcessorFactory)}");
+
+    IHubConnection hubConnectionIndividual = _hubClientFactory.Create(webSocketSecurityContext.ConnectionData, webSocketSecurityContext);
+
+    return new HubClientProcessorCouplingTwoConnections(webSocketSecurityContext, (HubClient)client, hubConnection, hubConnectionIndividual);
+  }
+}

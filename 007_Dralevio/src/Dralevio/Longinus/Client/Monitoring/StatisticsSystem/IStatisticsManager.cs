@@ -1,0 +1,28 @@
+using System;
+using System.Collections.Generic;
+using Dralevio.Longinus.Common;
+
+namespace Dralevio.Longinus.Client.Monitoring.StatisticsSystem
+{
+    public interface IStatisticsManager
+    {
+        void AddData<T>(string as_StreamName, IStatisticsSample<T> ak_Sample);
+        /// <summary>
+        /// IStatisticsManagerExt treats an ArgumentOutOfRangeException from AddData as an undefined
+        /// stream and retries after AddDefinition, so implementations should keep throwing that
+        /// type for that case.
+        /// </summary>
+        void AddData<T>(string as_StreamName, IEnumerable<IStatisticsSample<T>> ak_Samples);
+        void AddDefinition(IStreamDefinition ak_StreamDefinition);
+        void ClearData();
+        void ClearData(DateTime ar_TimeStamp);
+        void ClearData(string as_StreamName);
+        void ClearData(string as_StreamName, DateTime ar_TimeStamp);
+        bool ContainsDefinition(string as_StreamName);
+        IStreamData[] GetData();
+        IStreamData GetData(string as_StreamName);
+        IStreamDefinition GetDefinition(string as_StreamName);
+        IEnumerable<IStreamDefinition> GetDefinitions();
+        bool RemoveDefiniton(string as_StreamName);
+    }
+}

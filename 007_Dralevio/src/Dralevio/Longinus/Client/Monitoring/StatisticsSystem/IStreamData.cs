@@ -1,0 +1,13 @@
+namespace Dralevio.Longinus.Client.Monitoring.StatisticsSystem
+{
+    using Dralevio.Longinus.Common;
+
+    public interface IStreamData
+    {
+        IStreamDefinition StreamDefinition { get; }
+        /// <summary>
+        /// T should match StreamDefinition.ValueType, for example long for Int64.
+        /// </summary>
+        IStatisticsSample<T>[] GetData<T>();
+    }
+}

@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace Dralevio.Longinus.Client.PerformanceSystem
+{
+    public interface ICounterData
+	{
+		ICounterDefinition CounterDefinition { get; }
+		IEnumerable<ICounterSample> Data { get; }
+	}
+}

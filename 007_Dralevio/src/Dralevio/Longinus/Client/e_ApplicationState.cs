@@ -1,0 +1,9 @@
+namespace Dralevio.Longinus.Client
+{
+    public enum e_ApplicationState
+    {
+        Running,
+        NotRunning,
+        Unknown
+    }
+}

@@ -1,0 +1,9 @@
+using System.Data.Common;
+
+namespace SiteKiosk.Remote.Client
+{
+	public interface IDbFactoryCreator
+	{
+		DbProviderFactory Create();
+	}
+}

@@ -1,0 +1,10 @@
+namespace SiteKiosk.Remote.Client.Jobs
+{
+    public enum Language
+    {
+        JScript,
+        VisualBasic,
+        CSharp,
+        PowerShell
+    }
+}

@@ -1,0 +1,261 @@
+using System;
+using System.Net;
+
+using Dralevio.Common;
+using Dralevio.Common.Net;
+using Dralevio.Longinus.Common;
+using Dralevio.Longinus.Common.Net;
+
+namespace Dralevio.Longinus.Client.Net
+{
+
+	/// <summary>
+	/// Event data for registration events, carrying the machine id assigned by the server.
+	/// </summary>
+	public class k_RegistrationEventArgs : EventArgs
+	{
+		public k_RegistrationEventArgs( int ai_MachienId )
+		{
+			// The constructor is the only place the id is set; the setter is private, so the value
+			// is fixed once raised.
+			MachineId = ai_MachienId;
+		}
+
+		public int MachineId
+		{
+			get;
+			private set;
+		}
+	}
+
+	#region Interfaces
+
+	/// <summary>
+	/// Contract for the agent that registers the machine, keeps the connection open and exchanges
+	/// commands and session events.
+	/// </summary>
+	public interface IClient
+	{
+		bool CredentialsAvailable { get; }
+		bool IsRegistered { get; }
+		bool IsRunning { get; }
+
+		void AsyncRegister( string as_ServerName, int ai_Port, string as_Username, string as_Password, 
+			string as_DisplayName, string as_RegistrationNotes, k_TimeZone ak_TimeZone, IGeoAddress ak_GeoAddress,
+			e_AddMachineBehaviour ae_ExistingNameBehaviour, bool ab_Unregister );
+		void AsyncRegister( string as_FullPath, string as_DisplayName, k_TimeZone ak_TimeZone, bool ab_Unregister );
+
+		void EnqueueCommand( IClientCommand ak_ClientCommand );
+
+		/// <summary>
+		/// Enqueue hands the session event to the queue, while Send delivers it directly; pick
+		/// according to whether the caller may wait.
+		/// </summary>
+		void EnqueueSessionCommand( string as_Source, e_SystemActivityEvent ae_Event );
+		void SendSessionCommand( string as_Source, e_SystemActivityEvent ae_Event );
+
+		IClientConnection GetClientConnection();
+		/// <summary>
+		/// All three values come back through out parameters, so a caller gets the web services
+		/// port alongside the main server port.
+		/// </summary>
+		void GetRegistrationData( out string as_Servername, out int ai_Port, out int ai_WebservicesPort );
+
+		void Register( string as_Username, string as_Password, string as_ServerName, int ai_Port, string as_MobileNumber, 
+			string as_DisplayName, string as_RegistrationNotes, k_TimeZone ak_TimeZone, IGeoAddress ak_GeoAddress, e_AddMachineBehaviour ae_ExistingNameBehaviour );
+		bool RemoveRegistrationData();
+
+		void SetDialupInfo( k_DialupConnectionInfo ak_Info, bool ab_EnableAutodial );
+		bool TryGetDialupInfo( out k_DialupConnectionInfo ak_Info, out bool ab_EnableAutodial );
+		void Start();
+		void Stop();
+
+		void Unregister( string as_Username, string as_Password );
+
+	}
+
+	/// <summary>
+	/// The Prepare and Complete methods frame request and response handling, so implementations
+	/// should expect them in pairs around each phase.
+	/// </summary>
+	public interface IClientCommand
+	{
+		string Name { get; }
+		int Version { get; }
+
+		IClientRequest Request { get; }
+		IClientResponse Response { get; }
+
+		void PrepareRequest();
+		void CompleteRequest();
+		void PrepareResponse();
+		void CompleteResponse();
+	}
+
+	/// <summary>
+	/// Disposable, so an owner that opens a connection must also release it; Close with a timeout
+	/// bounds how long shutdown may wait.
+	/// </summary>
+	public interface IClientConnection : IDisposable
+	{
+		IClientConnectionContext Context { get; set; }
+		EndPoint EndPoint { get; }
+		bool IsOpen { get; }
+		EndPoint LocalEndPoint { get; }
+
+		void Open();
+		void Close();
+		void Close( TimeSpan ar_Timeout );
+
+		void SendCommand( IClientCommand ak_Command );
+	}
+
+	/// <summary>
+	/// Per-connection storage keyed by type; the Try methods report a duplicate or missing key
+	/// through their result instead of throwing.
+	/// </summary>
+	public interface IClientConnectionContext
+	{
+		bool RemoveContext( Type ak_RelatedType );
+		bool TryAddContext( Type ak_RelatedType, object ak_Object );
+		bool TryGetContext( Type ak_RelatedType, out object ak_Object );
+	}
+
+	/// <summary>
+	/// Values start at 1, so a zero-valued e_JobCommands is no valid command.
+	/// </summary>
+	public enum e_JobCommands
+	{
+		Run = 1,
+		Pause = 2,
+		Abort = 3
+	}
+
+	public interface IClientJob
+	{
+		event System.EventHandler StateChangedEvent;
+
+		string Name { get; }
+
+		// Execution State
+		string ErrorMessage { get; }
+		int ErrorCode { get; }
+		ushort Progress { get; }
+		Longinus.Common.e_JobResult Result { get; }
+		Longinus.Common.e_JobResultMask ResultMask { get; }
+		Longinus.Common.e_JobExecutionState State { get; }
+
+		// Custom data
+		System.Collections.Generic.IDictionary<string, string> Arguments { get; set; }
+
+		// Context
+		IClientConnection Connection { get; set; }
+		string JobIdx { get; set; }
+
+		/// <summary>
+		/// Returns false when the job does not accept the command in its current state.
+		/// </summary>
+		bool Command( e_JobCommands ae_Command );
+	}
+
+	public interface IClientJobCreator
+	{
+		string[] SupportedJobs { get; }
+		IClientJob Create( string as_Name );
+		bool IsSupported( string as_Name );
+	}
+
+	public interface IClientJobManager
+	{
+		IClientJob[] GetJobs( Type ak_JobType );
+		IClientJob[] GetJobs( string as_JobName );
+		void SaveJobs();
+		bool TryAddJob( IClientJob ak_Job );
+		bool TryGetJob( string as_JobIdx, out IClientJob ak_Job );
+		bool TryRemoveJob( IClientJob ak_Job );
+		bool TryRemoveJob( string as_JobIdx );
+	}
+
+	public interface IClientRequest
+	{
+		string FirstLine { get; set; }
+		long RemainingBodyBytes { get; }
+
+		System.Collections.Generic.IDictionary<string,string> Header { get; }
+
+		/// <summary>
+		/// Reads at most ai_MaxChunkSize bytes, letting a large body be sent in chunks while
+		/// RemainingBodyBytes counts down.
+		/// </summary>
+		byte[] GetBodyData( long ai_MaxChunkSize );
+
+		void PrepareHeader();
+		void CompleteHeader();
+		void PrepareBody();
+		void CompleteBody();
+	}
+
+	public interface IClientResponse
+	{
+		void AddHeaderField( string as_Name, string as_Value );
+
+		/// <summary>
+		/// Callers should check CanAppendBodyData before appending another chunk.
+		/// </summary>
+		void AppendBodyData( byte[] ak_DataChunk );
+		bool CanAppendBodyData { get; }
+
+		long RemainingBodyBytes { get; }
+		string StatusLine { get; set; }
+
+		void PrepareHeader();
+		void CompleteHeader();
+		void PrepareBody();
+		void CompleteBody();
+	}
+
+	public interface IClientStreamConnection : IClientConnection, IDisposable
+	{
+		System.IO.Stream InStream { get; }
+		System.IO.Stream OutStream { get; }
+	}
+
+	public interface IPersistentClientJob : IClientJob
+	{
+		event System.EventHandler SaveStateEvent;
+
+		/// <summary>
+		/// Receives the state and progress saved before reload, so a persisted job can decide how
+		/// to resume.
+		/// </summary>
+		void AfterLoad( Longinus.Common.e_JobExecutionState ae_OldState, ushort auc_OldProgress );
+	}
+
+	public interface IProxyClientJobCreator : IClientJobCreator
+	{
+		void AddJobCreator( IClientJobCreator ak_JobCreator );
+		bool RemoveJobCreator( IClientJobCreator ak_JobCreator );
+	}
+
+	public interface ITypeBasedClientJobCreator : IClientJobCreator
+	{
+		bool AddJobType( string as_Name, Type ak_Type );
+		bool RemoveJobType( string as_Name );
+	}
+
+
+	public delegate void RegistrationChangedDelegate( object ak_Sender, e_RegistrationChange ae_Result, EventArgs ak_Args );
+
+	public enum e_RegistrationChange
+	{
+		Registered,
+		RegistrationChanged,
+		RegistrationTimedOut,
+		RegistrationFailed,
+		RegistrationRemoved,
+		DialupInfoChanged
+
+	}
+
+	#endregion
+}
