@@ -230,5 +230,9 @@ namespace SCLorsatroClientComLib
             [MethodImplAttribute(MethodImplOptions.InternalCall)]
             get;
         }
+        
+        public virtual extern event _ISCLorsatroClientComEvents_OnNewsReceivedEventHandler OnNewsReceived;
+        
+        public virtual extern event _ISCLorsatroClientComEvents_OnSessionEndEventHandler OnSessionEnd;
     }
 }

@@ -47,10 +47,10 @@ namespace Dralevio.WebExpress.Core
                 as_PhysicalDir = Path.GetFullPath( Path.Combine(
                     Path.GetDirectoryName(typeof(k_WebApplication).Assembly.Location), as_PhysicalDir) );
             }
-            // The trailing backslash matters because request paths are appended directly to this
+            // The trailing separator matters because request paths are appended directly to this
             // folder when translated.
-            if (as_PhysicalDir[as_PhysicalDir.Length - 1] != '\\')
-                as_PhysicalDir += '\\';
+            if (as_PhysicalDir[as_PhysicalDir.Length - 1] != Path.DirectorySeparatorChar)
+                as_PhysicalDir += Path.DirectorySeparatorChar;
             PhysicalDir = as_PhysicalDir;
         }
 

@@ -313,9 +313,19 @@ namespace Dralevio.WebExpress.Core
         public override string GetFilePathTranslated()
         {
             // Assumes the path begins with the virtual directory; for example, "/app/a/b.aspx"
-            // under "/app/" maps to PhysicalDir + "a\\b.aspx".
+            // under "/app/" maps to PhysicalDir + "a/b.aspx" (with this system's separator).
             string k_LocalPath = GetFilePath().Substring(ms_RelVirtualDir.Length);
-            return ms_PhysicalDir + k_LocalPath.Replace('/', '\\');
+            return ms_PhysicalDir + k_LocalPath.Replace('/', Path.DirectorySeparatorChar);
+        }
+
+        public override string MapPath(string as_VirtualPath)
+        {
+            // A virtual path inside the application maps below the physical folder; any other path
+            // has no physical location.
+            if (as_VirtualPath == null || !(as_VirtualPath + "/").StartsWith(ms_RelVirtualDir, StringComparison.OrdinalIgnoreCase))
+                return null;
+            string k_LocalPath = as_VirtualPath.Length > ms_RelVirtualDir.Length ? as_VirtualPath.Substring(ms_RelVirtualDir.Length) : String.Empty;
+            return ms_PhysicalDir + k_LocalPath.Replace('/', Path.DirectorySeparatorChar);
         }
 
         public override string GetPathInfo()

@@ -1,0 +1,2 @@
+<%@ Page Language="C#" %>
+<html><body>start page <%= 6 * 7 %></body></html>
