@@ -436,7 +436,7 @@ namespace cct900
             }
             if (this.mk_LogFile != null)
             {
-                Marshal.ReleaseComObject(this.mk_LogFile);
+                if (Marshal.IsComObject(this.mk_LogFile)) Marshal.ReleaseComObject(this.mk_LogFile);
                 this.mk_LogFile = null;
             }
         }
