@@ -142,7 +142,6 @@ namespace Dralevio.Longinus.Client.Net
 		int ErrorCode { get; }
 		ushort Progress { get; }
 		Longinus.Common.e_JobResult Result { get; }
-		Longinus.Common.e_JobResultMask ResultMask { get; }
 		Longinus.Common.e_JobExecutionState State { get; }
 
 		// Custom data
@@ -244,7 +243,7 @@ namespace Dralevio.Longinus.Client.Net
 	}
 
 
-	public delegate void RegistrationChangedDelegate( object ak_Sender, e_RegistrationChange ae_Result, EventArgs ak_Args );
+	public delegate void RegistrationChangedDelegate( IClientRegistration ak_Sender, e_RegistrationChange ae_Result );
 
 	public enum e_RegistrationChange
 	{
@@ -253,7 +252,18 @@ namespace Dralevio.Longinus.Client.Net
 		RegistrationTimedOut,
 		RegistrationFailed,
 		RegistrationRemoved,
-		DialupInfoChanged
+		DialupInfoChanged,
+		MasterPasswordChanged,
+		RegistrationSucceeded,
+		LostConnectionWithServer,
+		RegisteredWithOtherServer,
+		// Names of the same change share one value.
+		NewRegistration = Registered,
+		RegisterCompleted = Registered,
+		DataUpdate = RegistrationChanged,
+		UpdateCompleted = RegistrationChanged,
+		Unregistered = RegistrationRemoved,
+		RegistrationExpired = RegistrationTimedOut
 
 	}
 

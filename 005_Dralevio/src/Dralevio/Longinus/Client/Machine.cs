@@ -272,7 +272,7 @@ namespace Dralevio.Longinus.Client
 
 				LogMessage(e_LogMessageType.OperationSystemCS, e_LogLevel.Info, "SKLauncher is stopped.", null);
 
-				if(!WindowsIsShuttingDown)
+				if(!WindowsIsShuttingDown && m_ClientRegistration != null)
 				{
 					m_ClientRegistration.RegistrationChanged -= OnClientRegistrationChanged;
 				}

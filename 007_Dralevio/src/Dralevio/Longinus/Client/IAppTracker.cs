@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Dralevio.Common;
+using Dralevio.Longinus.Client.Monitoring;
 using Dralevio.Longinus.Common;
 using SiteKiosk.Remote.Client;
 

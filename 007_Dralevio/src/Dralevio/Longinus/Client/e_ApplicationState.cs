@@ -4,6 +4,9 @@ namespace Dralevio.Longinus.Client
     {
         Running,
         NotRunning,
-        Unknown
+        Unknown,
+        NotMonitored,
+        Working = Running,
+        NotWorking = NotRunning
     }
 }

@@ -1,0 +1,20 @@
+using System.Collections.Generic;
+
+namespace Dralevio.Common.LogMessages
+{
+	/// <summary>
+	/// The client's message log: messages with a type number, level, facility, text and named
+	/// parameters.
+	/// </summary>
+	public interface IMessageLog
+	{
+		void Write(short aw_Type, e_LogLevel ae_Level, string as_Facility, string as_Text, IDictionary<string, string> ak_Parameters);
+
+		void Error(string as_Text);
+		void Error(short aw_Type, string as_Facility, string as_Text, IDictionary<string, string> ak_Parameters);
+		void Notification(string as_Text);
+		void Notification(short aw_Type, string as_Facility, string as_Text, IDictionary<string, string> ak_Parameters);
+		void Warning(string as_Text);
+		void Warning(short aw_Type, string as_Facility, string as_Text, IDictionary<string, string> ak_Parameters);
+	}
+}
