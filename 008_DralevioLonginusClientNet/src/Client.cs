@@ -128,7 +128,8 @@ namespace Dralevio.Longinus.Client.Net
 	{
 		Run = 1,
 		Pause = 2,
-		Abort = 3
+		Abort = 3,
+		Delete = 4
 	}
 
 	public interface IClientJob
