@@ -207,7 +207,7 @@ public partial class _Login : System.Web.UI.Page
 
     public void German_Click(object sender, EventArgs e)
     {
-        Global.SiteCafe.CurrentLanguage = 1031;
+        Global.SiteCafe.CurrentLanguage = 7;
         Response.Redirect("Login.aspx");
     }
 
@@ -219,7 +219,7 @@ public partial class _Login : System.Web.UI.Page
 
     public void English_Click(object sender, EventArgs e)
     {
-        Global.SiteCafe.CurrentLanguage = 1033;
+        Global.SiteCafe.CurrentLanguage = 9;
         Response.Redirect("Login.aspx");
     }
 

@@ -1,0 +1,3 @@
+public class MasterPages_LorsatroMasterPage : System.Web.UI.MasterPage
+{
+}
