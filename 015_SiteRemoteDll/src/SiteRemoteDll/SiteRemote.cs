@@ -277,8 +277,7 @@ namespace SiteRemoteDll
                 Thread.Sleep(200);
             }
 
-            // Unregistered machines get no service clients and no event hooks. Run and Stop then
-            // use mk_AppTracker while it is still null.
+            // Unregistered machines get no service clients and no event hooks.
             if (!IsRegistered)
                 return;
 
@@ -311,7 +310,7 @@ namespace SiteRemoteDll
             if (k_SiteKiosk3 != null)
                 k_Config = k_SiteKiosk3.Config as IConfiguration2;
 
-            if (k_Config != null && mk_AppTracker.EnsureValid())
+            if (k_Config != null && mk_AppTracker != null && mk_AppTracker.EnsureValid())
             {
 				try
 				{
@@ -371,7 +370,7 @@ namespace SiteRemoteDll
         /// </summary>
         private void TrySendSessionInfo(string as_Source, e_SystemActivityEvent ae_Event)
         {
-            if (!mk_AppTracker.EnsureValid())
+            if (mk_AppTracker == null || !mk_AppTracker.EnsureValid())
             {
                 return;
             }
@@ -412,12 +411,14 @@ namespace SiteRemoteDll
         {
             if (mk_SiteKiosk == null) return;
 
-            // ReleaseComObject throws on null, which happens when the Logfile property is not
-            // ILogfile2.
-            System.Runtime.InteropServices.Marshal.ReleaseComObject(mk_LogFile);
+            // Only COM objects are released: the Logfile property may not be an ILogfile2, and a
+            // host without COM hands in managed objects.
+            if (mk_LogFile != null && System.Runtime.InteropServices.Marshal.IsComObject(mk_LogFile))
+                System.Runtime.InteropServices.Marshal.ReleaseComObject(mk_LogFile);
             mk_LogFile = null;
 
-            System.Runtime.InteropServices.Marshal.ReleaseComObject(mk_SiteKiosk);
+            if (System.Runtime.InteropServices.Marshal.IsComObject(mk_SiteKiosk))
+                System.Runtime.InteropServices.Marshal.ReleaseComObject(mk_SiteKiosk);
             mk_SiteKiosk = null;
 
             _ILogfile2Events_Event k_LogEvent = mk_LogFileEventProvider;
@@ -552,7 +553,7 @@ namespace SiteRemoteDll
                         Int32 i_Port;
                         Int32 i_WebServicePort;
                         Guid i_MachineGuid = Guid.Empty;
-                        k_RegServiceAccess.Face.GetRegistrationData(out b_Registered, out s_Host, out i_Port, out i_WebServicePort, out i_MachineGuid);
+                        k_RegServiceAccess.Face.GetRegistrationData(out b_Registered, out s_Host, out i_Port, out i_WebServicePort, out i_MachineGuid, out byte[] x_RegistrationToken);
 
                         mk_RegistrationData = new k_RegistrationData();
                         mk_RegistrationData.mb_Registered = b_Registered;
