@@ -5,6 +5,7 @@ using System.IO;
 using System.ServiceModel;
 using Dralevio.Longinus.Client.Service;
 using Dralevio.Longinus.Common;
+using Dralevio.Longinus.Common.JobSystem;
 using KioskHost;
 using PluginBaseLib;
 using SiteRemoteDll;
@@ -64,10 +65,10 @@ namespace Tests.Plugin
                 {
                     Assert.True(k_Client.EnsureValid());
                     k_Client.Face.NotifyEvent("App", e_SystemActivityEvent.AppStarted);
-                    Assert.Equal("NotifyEvent App " + e_SystemActivityEvent.AppStarted, k_Services.Next());
+                    Assert.Equal("NotifyEvent App " + e_SystemActivityEvent.AppStarted, k_Services.Next("NotifyEvent"));
                     k_Client.Dispose();
                     k_Client.Face.NotifyEvent("App", e_SystemActivityEvent.AppClosed);
-                    Assert.Equal("NotifyEvent App " + e_SystemActivityEvent.AppClosed, k_Services.Next());
+                    Assert.Equal("NotifyEvent App " + e_SystemActivityEvent.AppClosed, k_Services.Next("NotifyEvent"));
                 }
             }
         }
@@ -85,10 +86,31 @@ namespace Tests.Plugin
                 object k_Parameters = new k_ScriptObject(new Dictionary<string, string> { { "Drive", "C:" }, { "Free", "0" } });
                 mk_Runtime.Log.Write(7, 30, "Disk", "low", ref k_Parameters);
                 mk_Runtime.Log.Write(7, 40, "Disk", "full", ref k_Parameters);
-                Assert.Equal("Write 7 Error Disk full Drive=C: Free=0", k_Services.Next());
+                Assert.Equal("Write 7 Error Disk full Drive=C: Free=0", k_Services.Next("Write"));
                 mk_Plugin.Uninitialize();
                 mk_Runtime.Log.Write(7, 40, "Disk", "full", ref k_Parameters);
-                Assert.True(k_Services.Quiet());
+                Assert.True(k_Services.Quiet("Write", 1000));
+            }
+        }
+
+        [Fact]
+        public void RegisteredPluginAnswersTheKiosksJobsFromRunUntilStop()
+        {
+            using (var k_Services = new FakeClientServices())
+            {
+                k_Services.Jobs.Add(new k_Job { Id = "1", Method = "test" });
+                k_Services.Jobs.Add(new k_Job { Id = "2", Method = "start" });
+                mk_Plugin.Initialize(ms_Dir, mk_Runtime, 1033);
+                mk_Plugin.Run();
+                Assert.Equal("MarkAsReceived 1 2", k_Services.Next("MarkAsReceived"));
+                Assert.Equal("SetResponse 1", k_Services.Next("SetResponse"));
+                Assert.Equal("SetResponse 2 -2147024809 Unknown method: start", k_Services.Next("SetResponse"));
+
+                mk_Plugin.Stop();
+                lock (k_Services.Jobs)
+                    k_Services.Jobs.Add(new k_Job { Id = "3", Method = "test" });
+                Assert.True(k_Services.Quiet("MarkAsReceived", 3000));
+                mk_Plugin.Uninitialize();
             }
         }
     }
