@@ -9,11 +9,11 @@ using SiteKiosk.Remote.Client;
 
 using k_Blackboard		= Dralevio.Collections.SpecializedT.IBlackboardManager;
 using k_ChangeType		= Dralevio.Longinus.Client.Net.e_RegistrationChange;
-using Blackboard		= Dralevio.Longinus.Common.Blackboard;
 
 
 namespace Dralevio.Longinus.Client.Net
 {
+	using Blackboard		= Dralevio.Longinus.Common.Blackboard;
 	public class ClientRegistration : IClientRegistration, IServerConnectionData
 	{
 		public event RegistrationChangedDelegate RegistrationChanged;

@@ -43,6 +43,8 @@ namespace Dralevio.Longinus.Launcher
 			var lk_HostServices = new k_GlobalServiceTable();
 			lk_HostServices.Register<IScheduler>(lk_Scheduler);
 			lk_HostServices.Register<ILocalSettings>(new k_LocalSettings());
+			lk_HostServices.Register<IDbFactoryCreator>(new DbFactoryCreator());
+			lk_HostServices.Register<IPerformanceCounterHelper>(new ClientHost.PerformanceCounterHelper());
 			lk_Scheduler.Start();
 			try
 			{

@@ -78,7 +78,7 @@ namespace Dralevio.Longinus.Client.Net
 	/// The Prepare and Complete methods frame request and response handling, so implementations
 	/// should expect them in pairs around each phase.
 	/// </summary>
-	public interface IClientCommand
+	public interface IClientCommand : IDisposable
 	{
 		string Name { get; }
 		int Version { get; }
@@ -149,13 +149,13 @@ namespace Dralevio.Longinus.Client.Net
 		System.Collections.Generic.IDictionary<string, string> Arguments { get; set; }
 
 		// Context
-		IClientConnection Connection { get; set; }
+		IClientCommandSender Connection { get; set; }
 		string JobIdx { get; set; }
 
 		/// <summary>
 		/// Returns false when the job does not accept the command in its current state.
 		/// </summary>
-		bool Command( e_JobCommands ae_Command );
+		System.Threading.Tasks.Task<bool> Command( ISuspendNextJob ak_Suspender, e_JobCommands ae_Command );
 	}
 
 	public interface IClientJobCreator

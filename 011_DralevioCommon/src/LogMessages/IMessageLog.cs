@@ -8,6 +8,9 @@ namespace Dralevio.Common.LogMessages
 	/// </summary>
 	public interface IMessageLog
 	{
+		/// <summary>Raised after each message that was written (not filtered out).</summary>
+		event LogMessageHandler MessageWritten;
+
 		void Write(short aw_Type, e_LogLevel ae_Level, string as_Facility, string as_Text, IDictionary<string, string> ak_Parameters);
 
 		void Error(string as_Text);

@@ -376,7 +376,7 @@ namespace Dralevio.Longinus.Client
 		{
 			lock(m_RegistrationSyncRoot)
 			{
-				m_Logger.Debug("Activating component {0}...", k_ClassPath<Blackboard.Local.MachineInfo.Id>.FN);
+				m_Logger.Debug("Activating component {0}...", k_ClassPath<Local.MachineInfo.Id>.FN);
 				try
 				{
 					m_ComponentLoader.ActivateSet("first");
@@ -483,7 +483,7 @@ namespace Dralevio.Longinus.Client
 
 				int storedVncPort;
 				TimeSpan timeSinceLastChange;
-				bool wasChanged = blackboard.TryGetItem(k_ClassPath<Blackboard.CtS.VNC.Server.Port>.FN, out storedVncPort, out DateTime updated);
+				bool wasChanged = blackboard.TryGetItem(k_ClassPath<CtS.VNC.Server.Port>.FN, out storedVncPort, out DateTime updated);
 
 				int nextUnusedPort = PortHelper.GetNextUnusedTcpPort(wasChanged ? storedVncPort : 5900, 100);
 
@@ -491,26 +491,26 @@ namespace Dralevio.Longinus.Client
 				if(!wasChanged || storedVncPort != nextUnusedPort || timeSinceLastChange.TotalDays < 120)
 				{
 					storedVncPort = nextUnusedPort;
-					m_Logger.Debug("Setting " + k_ClassPath<Blackboard.CtS.VNC.Server.Port>.FN + " to " + nextUnusedPort + ".");
-					blackboard.SetValue(k_ClassPath<Blackboard.CtS.VNC.Server.Port>.FN, storedVncPort);
+					m_Logger.Debug("Setting " + k_ClassPath<CtS.VNC.Server.Port>.FN + " to " + nextUnusedPort + ".");
+					blackboard.SetValue(k_ClassPath<CtS.VNC.Server.Port>.FN, storedVncPort);
 				}
 
 				bool isVncAvailable = m_VncAvailableResolver();
 				bool wasAvailable;
 				if
 				(
-					!blackboard.TryGetItem(k_ClassPath<Blackboard.CtS.VNC.Server.Available>.FN, out wasAvailable, out updated)
+					!blackboard.TryGetItem(k_ClassPath<CtS.VNC.Server.Available>.FN, out wasAvailable, out updated)
 					||
 					((timeSinceLastChange = (updated - DateTime.UtcNow)).TotalDays <= 120) 
 					||
 					wasAvailable != isVncAvailable
 				)
 				{
-					m_Logger.Debug("Setting " + k_ClassPath<Blackboard.CtS.VNC.Server.Available>.FN + " to " + isVncAvailable + ".");
-					blackboard.SetValue(k_ClassPath<Blackboard.CtS.VNC.Server.Available>.FN, isVncAvailable);
+					m_Logger.Debug("Setting " + k_ClassPath<CtS.VNC.Server.Available>.FN + " to " + isVncAvailable + ".");
+					blackboard.SetValue(k_ClassPath<CtS.VNC.Server.Available>.FN, isVncAvailable);
 				}
 
-				if(blackboard.TryGetValue(k_ClassPath<Blackboard.StC.Server.Version>.FN, out Version serverVersion))
+				if(blackboard.TryGetValue(k_ClassPath<StC.Server.Version>.FN, out Version serverVersion))
 				{
 					m_Logger.Info("Launcher has connected to server " + serverVersion?.ToString());
 				}
@@ -529,12 +529,12 @@ namespace Dralevio.Longinus.Client
 			string vncPassword;
 			DateTime updated;
 
-			if(!blackboard.TryGetItem(k_ClassPath<Blackboard.CtS.VNC.Server.Password>.FN, out vncPassword, out updated) || (updated - DateTime.UtcNow).TotalDays <= 120)
+			if(!blackboard.TryGetItem(k_ClassPath<CtS.VNC.Server.Password>.FN, out vncPassword, out updated) || (updated - DateTime.UtcNow).TotalDays <= 120)
 			{
 				vncPassword = VncTools.GeneratePassword(8);
 
-				m_Logger.Debug("Setting " + k_ClassPath<Blackboard.CtS.VNC.Server.Password>.FN + ".");
-				blackboard.SetItem(k_ClassPath<Blackboard.CtS.VNC.Server.Password>.FN, vncPassword, TimeSpan.FromDays(180)); //half a year
+				m_Logger.Debug("Setting " + k_ClassPath<CtS.VNC.Server.Password>.FN + ".");
+				blackboard.SetItem(k_ClassPath<CtS.VNC.Server.Password>.FN, vncPassword, TimeSpan.FromDays(180)); //half a year
 			}
 			return vncPassword;
 		}

@@ -14,6 +14,7 @@ using Dralevio.Common.LogMessages;
 using Dralevio.Data;
 using Dralevio.Longinus.Common;
 using Microsoft;
+using DbCommandFactoryExt = Dralevio.Data.k_DataExt;
 
 namespace Dralevio.Longinus.Client
 {

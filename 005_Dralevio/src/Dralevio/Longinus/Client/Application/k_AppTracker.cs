@@ -11,7 +11,7 @@ using Dralevio.Common;
 using Dralevio.Collections.SpecializedT;
 using Dralevio.Longinus.Common;
 using Dralevio.Longinus.Common.Blackboard;
-using Dralevio.Longinus.Common.Blackboard.Local.Application;
+using static Dralevio.Longinus.Common.Blackboard.Local.Application;
 using Dralevio.Common.FileSystem;
 using Dralevio.Diagnostic.NLog;
 using Dralevio.Longinus.Client.Watchdog;

@@ -14,7 +14,7 @@ using SiteKiosk.Remote.Client;
 namespace Dralevio.Longinus.Client.Blackboard
 {
   [ComponentConfigurationType(typeof(k_Arguments))]
-  public class k_BlackboardManagerComponent : IComponent, IClientJobCreator
+  public class k_BlackboardManagerComponent : IComponent, IClientJobCreator, IActivatable
   {
     private static readonly Logger mk_Logger = LogManager.GetLogger ("Dralevio::Longinus::Monitoring"); 
 

@@ -11,7 +11,7 @@ namespace Dralevio.Longinus.Client.SiteKioskJobSystem
     using Dralevio.Common.Components;
     using Dralevio.Framework.Diagnostic;
     using Dralevio.Longinus.Common.Blackboard;
-    using Dralevio.Longinus.Common.Blackboard.Local.RemoteClient;
+    using static Dralevio.Longinus.Common.Blackboard.Local.RemoteClient;
     using Dralevio.Longinus.Common.JobSystem;
     using Dralevio.Longinus.Common.SiteKiosk;
 

@@ -21,8 +21,8 @@ namespace Dralevio.Longinus.Client.StatisticsSystem
     using Dralevio.Common.Components;
     using Dralevio.Common.FileSystem;
     using Dralevio.Configuration.ConfigFile;
-    using Dralevio.Configuration.Convert;
     using Dralevio.Data;
+    using Dralevio.Longinus.Client.Net;
     using Dralevio.Longinus.Common;
 
 
@@ -400,7 +400,7 @@ namespace Dralevio.Longinus.Client.StatisticsSystem
     }
 
     [ComponentConfigurationType(typeof(StatisticManagerComponentArguments))]
-    public class k_StatisticsManagerComponent : Dralevio.Common.Components.IComponent
+    public class k_StatisticsManagerComponent : Dralevio.Common.Components.IComponent, IClientJobCreator
     {
         /// <summary>
         /// Config files internal statistics db to file location
@@ -420,6 +420,7 @@ namespace Dralevio.Longinus.Client.StatisticsSystem
 
         private IStatisticsManager statisticsManager;
         private Dralevio.Common.Components.IServiceLocator serviceLocator;
+        private IProxyClientJobCreator proxyClientJobCreator;
 
         public void Initialize( Dralevio.Common.Components.IServiceLocator serviceLocator, object argObject )
         {
@@ -446,6 +447,23 @@ namespace Dralevio.Longinus.Client.StatisticsSystem
             }
 
             serviceLocator.TryRegister( statisticsManager );
+
+            if ( serviceLocator.TryFind( out proxyClientJobCreator ) )
+            {
+                proxyClientJobCreator.AddJobCreator( this );
+            }
+        }
+
+        public string[] SupportedJobs => new[] { k_StatsDefinitionsClientJob.c_CmdIdStatsDefinition };
+
+        public IClientJob Create( string as_Name )
+        {
+            return IsSupported( as_Name ) ? new k_StatsDefinitionsClientJob( statisticsManager ) : null;
+        }
+
+        public bool IsSupported( string as_Name )
+        {
+            return Array.IndexOf( SupportedJobs, as_Name ) != -1;
         }
 
         public object FindService( Type ak_Type )
@@ -465,6 +483,8 @@ namespace Dralevio.Longinus.Client.StatisticsSystem
                 serviceLocator.TryUnregister( statisticsManager );
             }
 
+            proxyClientJobCreator?.RemoveJobCreator( this );
+            proxyClientJobCreator = null;
             serviceLocator = null;
             statisticsManager = null;
         }

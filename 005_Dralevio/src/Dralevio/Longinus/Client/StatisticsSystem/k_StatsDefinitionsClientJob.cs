@@ -14,6 +14,9 @@ namespace Dralevio.Longinus.Client.StatisticsSystem
 	/// </summary>
 	public class k_StatsDefinitionsClientJob : k_ClientJobBase
 	{
+		public const string c_CmdIdStatsDefinition = "StatsDefinitions";
+		public const string c_ArgStatsDefinition = "Streams";
+
 		public class k_StreamArgument
 		{
 			[XmlAttribute("Name")]
@@ -90,7 +93,7 @@ namespace Dralevio.Longinus.Client.StatisticsSystem
 				}
 			}
 
-			State = e_JobExecutionState.Canceled;
+			State = e_JobExecutionState.Finished;
 
 			return Task.FromResult(true);
 		}

@@ -61,7 +61,7 @@ namespace Dralevio.Longinus.Client.Vnc
       lct_PasswordChars = new char[ai_Length];
       for (lci_Index = 0; lci_Index < ai_Length; lci_Index++)
       {
-        int lci_TempInt = lct_TempBytes[lci_Index] % 87;
+        int lci_TempInt = lct_TempBytes[lci_Index] % 70;
         if (lci_TempInt < 10)
           lct_PasswordChars[lci_Index] = (char)('0' + lci_TempInt);
         else

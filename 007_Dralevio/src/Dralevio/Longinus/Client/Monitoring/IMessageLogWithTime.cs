@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Dralevio.Common.LogMessages;
 
-namespace Dralevio.Longinus.Client.Monitoring
+namespace Dralevio.Longinus.Client
 {
     public interface IMessageLogWithTime : IMessageLog
     {

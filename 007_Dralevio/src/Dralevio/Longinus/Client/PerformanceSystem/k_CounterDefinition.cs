@@ -11,6 +11,9 @@ namespace Dralevio.Longinus.Client.PerformanceSystem
 		private const string AppInstancePre = "$(MonitoredApp";
 		private const string AppInstanceTemplate = "$(MonitoredApp{0})";
 
+		/// <summary>The instance name that stands for all instances of the counter.</summary>
+		public const string Any = "*";
+
         /// <summary>
         /// Creates an instance name for a monitored App, it can be added to the instanceName value of a <see cref="ICounterDefinition"/>.
         /// </summary>

@@ -2,10 +2,11 @@ using System;
 using System.Collections.Generic;
 using Dralevio.Longinus.Common;
 
-namespace Dralevio.Longinus.Client.Monitoring.StatisticsSystem
+namespace Dralevio.Longinus.Client.StatisticsSystem
 {
     public interface IStatisticsManager
     {
+        event Action<IStatisticsManager> SampleAdded;
         void AddData<T>(string as_StreamName, IStatisticsSample<T> ak_Sample);
         /// <summary>
         /// IStatisticsManagerExt treats an ArgumentOutOfRangeException from AddData as an undefined
@@ -19,9 +20,8 @@ namespace Dralevio.Longinus.Client.Monitoring.StatisticsSystem
         void ClearData(string as_StreamName);
         void ClearData(string as_StreamName, DateTime ar_TimeStamp);
         bool ContainsDefinition(string as_StreamName);
-        IStreamData[] GetData();
+        IEnumerable<IStreamData> GetData();
         IStreamData GetData(string as_StreamName);
-        IStreamDefinition GetDefinition(string as_StreamName);
         IEnumerable<IStreamDefinition> GetDefinitions();
         bool RemoveDefiniton(string as_StreamName);
     }

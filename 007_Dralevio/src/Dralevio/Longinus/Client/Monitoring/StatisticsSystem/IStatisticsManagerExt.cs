@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Dralevio.Longinus.Common;
 
-namespace Dralevio.Longinus.Client.Monitoring.StatisticsSystem
+namespace Dralevio.Longinus.Client.StatisticsSystem
 {
     public static class IStatisticsManagerExt
     {

@@ -1,4 +1,4 @@
-namespace Dralevio.Longinus.Client.Monitoring.StatisticsSystem
+namespace Dralevio.Longinus.Client.StatisticsSystem
 {
     using Dralevio.Longinus.Common;
 

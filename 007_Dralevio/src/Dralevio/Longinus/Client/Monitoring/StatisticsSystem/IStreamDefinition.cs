@@ -1,7 +1,7 @@
 using Dralevio.Longinus.Common;
 using System;
 
-namespace Dralevio.Longinus.Client.Monitoring.StatisticsSystem
+namespace Dralevio.Longinus.Client.StatisticsSystem
 {
     public interface IStreamDefinition
     {

@@ -1,6 +1,6 @@
 using Dralevio.Longinus.Common;
 
-namespace Dralevio.Longinus.Client.Monitoring.StatisticsSystem
+namespace Dralevio.Longinus.Client.StatisticsSystem
 {
     public class k_StreamDefinition : IStreamDefinition
     {
