@@ -39,7 +39,7 @@ namespace Dralevio.Collections.SpecializedT
 	/// <summary>
 	/// The part of the blackboard below one prefix (e.g. k_ClassPath&lt;StC&gt;.FP, or a full name
 	/// for one item). Keys are relative to the prefix; a null key is the prefix's own item. Patterns
-	/// are regular expressions matched at the start of the relative key. Enumerates its items.
+	/// are regular expressions that a key below the prefix matches. Enumerates its items.
 	/// </summary>
 	public interface IBlackboard : IEnumerable<KeyValuePair<string, r_Expirable>>, IDisposable
 	{
@@ -92,7 +92,7 @@ namespace Dralevio.Collections.SpecializedT
 
 		bool RemoveItem(string as_Path);
 
-		/// <summary>Removes the items whose path matches the pattern (a regular expression matched at the start of the path).</summary>
+		/// <summary>Removes the items whose path matches the pattern (a regular expression); returns how many.</summary>
 		int RemoveAllItems(string as_Pattern);
 
 		/// <summary>Calls the handler after each change of the item at the path, or below it when the path ends with '.'.</summary>

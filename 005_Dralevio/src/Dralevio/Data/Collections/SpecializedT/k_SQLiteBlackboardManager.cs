@@ -116,14 +116,13 @@ namespace Dralevio.Data.Collections.SpecializedT
 
 		public int RemoveAllItems(string as_Pattern)
 		{
-			var lk_Pattern = new Regex("^(?:" + as_Pattern + ")");
-			int li_Removed = 0;
-			foreach (string ls_Path in ReadItems(string.Empty).Select(i => i.Key).Where(p => lk_Pattern.IsMatch(p)))
-			{
-				if (RemoveItem(ls_Path))
-					li_Removed++;
-			}
-			return li_Removed;
+			return RemoveAll(string.Empty, as_Pattern);
+		}
+
+		/// <summary>Removes the items below the prefix whose key below it matches the pattern.</summary>
+		internal int RemoveAll(string as_Prefix, string as_Pattern)
+		{
+			return ReadItems(as_Prefix).Count(i => Regex.IsMatch(i.Key, as_Pattern) && RemoveItem(as_Prefix + i.Key));
 		}
 
 		public void AddChangeHandler(string as_Path, e_BlackboardChangeType ae_Changes, BlackboardChangeHandler ak_Handler)
@@ -332,13 +331,9 @@ namespace Dralevio.Data.Collections.SpecializedT
 
 		public bool Remove(string as_Key) => mk_Manager.RemoveItem(ms_Prefix + as_Key);
 
-		public IEnumerable<KeyValuePair<string, r_Expirable>> FindAll(string as_Pattern)
-		{
-			var lk_Pattern = new Regex("^(?:" + as_Pattern + ")");
-			return mk_Manager.ReadItems(ms_Prefix).Where(i => lk_Pattern.IsMatch(i.Key)).ToList();
-		}
+		public IEnumerable<KeyValuePair<string, r_Expirable>> FindAll(string as_Pattern) => mk_Manager.ReadItems(ms_Prefix).Where(i => Regex.IsMatch(i.Key, as_Pattern)).ToList();
 
-		public int RemoveAll(string as_Pattern) => mk_Manager.RemoveAllItems(Regex.Escape(ms_Prefix) + "(?:" + as_Pattern + ")");
+		public int RemoveAll(string as_Pattern) => mk_Manager.RemoveAll(ms_Prefix, as_Pattern);
 
 		public IEnumerator<KeyValuePair<string, r_Expirable>> GetEnumerator() => mk_Manager.ReadItems(ms_Prefix).GetEnumerator();
 

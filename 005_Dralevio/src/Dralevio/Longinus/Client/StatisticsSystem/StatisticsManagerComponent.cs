@@ -389,6 +389,7 @@ namespace Dralevio.Longinus.Client.StatisticsSystem
                         cmd.AddParameter( streamDef.Name );
                         if ( cmd.ExecuteNonQuery() > 0 )
                         {
+                            definitions.Remove( streamDef.Name );
                             return true;
                         }
                     }
