@@ -32,10 +32,11 @@ namespace Tests.Stores
 		public void WhatTheLauncherStoresIsInItsDatabasesAndThereAfterARestart()
 		{
 			var k_Counter = new k_CounterDefinition("Memory", "Available MBytes", string.Empty, TimeSpan.FromMilliseconds(100));
-			string s_Data;
+			string s_Data, s_VncPassword;
 			using (var k_Client = new RunningClient())
 			{
 				s_Data = k_Client.Data;
+				Assert.True(k_Client.Find<IBlackboardManager>().TryGetValue(k_ClassPath<CtS.VNC.Server.Password>.FN, out s_VncPassword));
 				k_Client.Find<IMessageLog>().Notification(7, "Test", "kept message", new Dictionary<string, string> { { "a", "b" } });
 				k_Client.Find<IBlackboardManager>().SetValue("Local.Test.Value", "kept");
 				k_Client.Find<IStatisticsManager>().AddDataNDefinition("Test.Stream", DateTime.UtcNow, 3);
@@ -53,6 +54,8 @@ namespace Tests.Stores
 				Assert.Equal("b", k_Message.Parameters["a"]);
 				Assert.True(k_Client.Find<IBlackboardManager>().TryGetValue("Local.Test.Value", out string s_Value));
 				Assert.Equal("kept", s_Value);
+				Assert.True(k_Client.Find<IBlackboardManager>().TryGetValue(k_ClassPath<CtS.VNC.Server.Password>.FN, out s_Value));
+				Assert.Equal(s_VncPassword, s_Value);
 				Assert.Equal(new[] { k_Counter }, k_Client.Find<IPerformanceMonitor>().Counters);
 				Thread.Sleep(300);
 			}

@@ -487,8 +487,8 @@ namespace Dralevio.Longinus.Client
 
 				int nextUnusedPort = PortHelper.GetNextUnusedTcpPort(wasChanged ? storedVncPort : 5900, 100);
 
-				timeSinceLastChange = updated - DateTime.UtcNow;
-				if(!wasChanged || storedVncPort != nextUnusedPort || timeSinceLastChange.TotalDays < 120)
+				timeSinceLastChange = DateTime.UtcNow - updated;
+				if(!wasChanged || storedVncPort != nextUnusedPort || timeSinceLastChange.TotalDays > 120)
 				{
 					storedVncPort = nextUnusedPort;
 					m_Logger.Debug("Setting " + k_ClassPath<CtS.VNC.Server.Port>.FN + " to " + nextUnusedPort + ".");
@@ -501,7 +501,7 @@ namespace Dralevio.Longinus.Client
 				(
 					!blackboard.TryGetItem(k_ClassPath<CtS.VNC.Server.Available>.FN, out wasAvailable, out updated)
 					||
-					((timeSinceLastChange = (updated - DateTime.UtcNow)).TotalDays <= 120) 
+					((timeSinceLastChange = (DateTime.UtcNow - updated)).TotalDays > 120) 
 					||
 					wasAvailable != isVncAvailable
 				)
@@ -529,7 +529,7 @@ namespace Dralevio.Longinus.Client
 			string vncPassword;
 			DateTime updated;
 
-			if(!blackboard.TryGetItem(k_ClassPath<CtS.VNC.Server.Password>.FN, out vncPassword, out updated) || (updated - DateTime.UtcNow).TotalDays <= 120)
+			if(!blackboard.TryGetItem(k_ClassPath<CtS.VNC.Server.Password>.FN, out vncPassword, out updated) || (DateTime.UtcNow - updated).TotalDays > 120)
 			{
 				vncPassword = VncTools.GeneratePassword(8);
 

@@ -420,11 +420,11 @@ namespace Dralevio.Longinus.Client.Application
             if (as_FileContent == null) {
                 as_FileContent = File.ReadAllText (as_FilePath);
             }
-            a_BlackboardManager.CmpNSetValue (Blackboard.CtS.SiteRemote.Config.Files.GetFileInfoKey(as_AppName), itemInfo);
+            a_BlackboardManager.CmpNSetValue (CtS.SiteRemote.Config.Files.GetFileInfoKey(as_AppName), itemInfo);
             if (!string.IsNullOrEmpty (as_SetMethod)) {
-                a_BlackboardManager.CmpNSetValue (Blackboard.CtS.SiteRemote.Config.Files.GetSetMethodKey(as_AppName), as_SetMethod);
+                a_BlackboardManager.CmpNSetValue (CtS.SiteRemote.Config.Files.GetSetMethodKey(as_AppName), as_SetMethod);
             }
-            if (a_BlackboardManager.CmpNSetValue (Blackboard.CtS.SiteRemote.Config.Files.GetContentKey(as_AppName), as_FileContent)) {
+            if (a_BlackboardManager.CmpNSetValue (CtS.SiteRemote.Config.Files.GetContentKey(as_AppName), as_FileContent)) {
                 Task.Run (() =>
                     a_ApplicationConfigurationChanged?.Invoke(this, new EventArgs<string, string, string>(as_AppName, as_FilePath, as_FileContent))
                     );
@@ -434,8 +434,8 @@ namespace Dralevio.Longinus.Client.Application
         public void NotifyConfigurationRemoved (string as_AppName)
         {
             // update state and fire event
-            a_BlackboardManager.RemoveAllItems (Blackboard.CtS.SiteRemote.Config.Files.GetFileInfoKey(as_AppName + "*"));
-            if (a_BlackboardManager.RemoveAllItems (Blackboard.CtS.SiteRemote.Config.Files.GetContentKey(as_AppName + "*")) > 0) {
+            a_BlackboardManager.RemoveAllItems (CtS.SiteRemote.Config.Files.GetFileInfoKey(as_AppName + "*"));
+            if (a_BlackboardManager.RemoveAllItems (CtS.SiteRemote.Config.Files.GetContentKey(as_AppName + "*")) > 0) {
                 Task.Run (() =>
                     a_ApplicationConfigurationChanged?.Invoke(this, new EventArgs<string, string, string>(as_AppName, null, null))
                 );
@@ -493,7 +493,7 @@ namespace Dralevio.Longinus.Client.Application
 		
 		bool LoadConfiguredFeaturesOfApplication (k_ApplicationConfiguration as_)
 		{
-		    if (!a_BlackboardManager.TryGetValue (Blackboard.CtS.SiteRemote.Config.Files.GetFeaturesKey(as_.UniqueName), out ClientProductFeatures featuresCached)) {
+		    if (!a_BlackboardManager.TryGetValue (CtS.SiteRemote.Config.Files.GetFeaturesKey(as_.UniqueName), out ClientProductFeatures featuresCached)) {
                 return false;
 			}
 			
@@ -503,7 +503,7 @@ namespace Dralevio.Longinus.Client.Application
 
 		bool StoreConfiguredFeaturesOfApplication (k_ApplicationConfiguration as_)
 		{
-			if (!a_BlackboardManager.CmpNSetValue(Blackboard.CtS.SiteRemote.Config.Files.GetFeaturesKey(as_.UniqueName), as_.ConfiguredFeatures)) {
+			if (!a_BlackboardManager.CmpNSetValue(CtS.SiteRemote.Config.Files.GetFeaturesKey(as_.UniqueName), as_.ConfiguredFeatures)) {
 				return false;
 			}
 
@@ -517,7 +517,7 @@ namespace Dralevio.Longinus.Client.Application
 		bool ClearConfiguredFeaturesOfApplication(k_ApplicationConfiguration as_)
 		{
 		    var messageToEvent = new EventArgs<string, ClientProductFeatures>(as_.UniqueName, ClientProductFeatures.None);
-            if (!a_BlackboardManager.RemoveItem(Blackboard.CtS.SiteRemote.Config.Files.GetFeaturesKey(as_.UniqueName))) {
+            if (!a_BlackboardManager.RemoveItem(CtS.SiteRemote.Config.Files.GetFeaturesKey(as_.UniqueName))) {
 				return false;
 			}
             Task.Run (() =>

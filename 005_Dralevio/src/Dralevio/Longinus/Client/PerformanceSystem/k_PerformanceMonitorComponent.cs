@@ -5,7 +5,7 @@ namespace Dralevio.Longinus.Client.PerformanceSystem
 	using Dralevio.Common.Components;
 	using Dralevio.Framework;
 	using Dralevio.Framework.Diagnostic;
-	using SiteKiosk.Remote.Client;
+	using global::SiteKiosk.Remote.Client;
 
 	/// <summary>
 	/// Component that provides the IPerformanceMonitor
