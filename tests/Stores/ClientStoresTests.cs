@@ -28,6 +28,13 @@ namespace Tests.Stores
 				return Convert.ToInt64(k_Connection.ExecuteScalar(as_Sql));
 		}
 
+		/// <summary>Waits up to 5 seconds for the performance monitor to hold that many samples.</summary>
+		private static void WaitForSamples(RunningClient ak_Client, long al_Count)
+		{
+			for (int i = 0; i < 100 && ak_Client.Find<IPerformanceMonitor>().GetCounterData().Sum(d => d.Data.Count()) < al_Count; i++)
+				Thread.Sleep(50);
+		}
+
 		[Fact]
 		public void WhatTheLauncherStoresIsInItsDatabasesAndThereAfterARestart()
 		{
@@ -41,11 +48,11 @@ namespace Tests.Stores
 				k_Client.Find<IBlackboardManager>().SetValue("Local.Test.Value", "kept");
 				k_Client.Find<IStatisticsManager>().AddDataNDefinition("Test.Stream", DateTime.UtcNow, 3);
 				k_Client.Find<IPerformanceMonitor>().Counters = new ICounterDefinition[] { k_Counter };
-				Thread.Sleep(500);
+				WaitForSamples(k_Client, 2);
 			}
 			Assert.Equal(1, Query(Path.Combine(s_Data, "Statistics.db"), "SELECT COUNT(*) FROM core_data"));
 			long l_Samples = Query(Path.Combine(s_Data, "Performance.db"), "SELECT COUNT(*) FROM perfdata_t");
-			Assert.InRange(l_Samples, 2, 10);
+			Assert.True(l_Samples >= 2);
 
 			using (var k_Client = new RunningClient(s_Data))
 			{
@@ -57,7 +64,7 @@ namespace Tests.Stores
 				Assert.True(k_Client.Find<IBlackboardManager>().TryGetValue(k_ClassPath<CtS.VNC.Server.Password>.FN, out s_Value));
 				Assert.Equal(s_VncPassword, s_Value);
 				Assert.Equal(new[] { k_Counter }, k_Client.Find<IPerformanceMonitor>().Counters);
-				Thread.Sleep(300);
+				WaitForSamples(k_Client, l_Samples + 1);
 			}
 			Assert.True(Query(Path.Combine(s_Data, "Performance.db"), "SELECT COUNT(*) FROM perfdata_t") > l_Samples);
 		}

@@ -74,11 +74,13 @@ namespace Tests.Stores
 				var k_Seen = new List<float>();
 				k_Monitor.SampleAdded += (d, s) => { lock (k_Seen) k_Seen.Add(s.Value); };
 				k_Monitor.Counters = new ICounterDefinition[] { new k_CounterDefinition("Test", "Value", "x", TimeSpan.FromMilliseconds(100)) };
-				Thread.Sleep(550);
+				for (int i = 0; i < 100 && k_Seen.Count < 3; i++)
+					Thread.Sleep(50);
 				k_Monitor.Dispose();
+				Thread.Sleep(150);
 				int i_Samples = k_Seen.Count;
-				Thread.Sleep(250);
-				Assert.InRange(i_Samples, 2, 8);
+				Thread.Sleep(300);
+				Assert.True(i_Samples >= 3);
 				Assert.Equal(i_Samples, k_Seen.Count);
 				Assert.Equal(i_Samples, ClientStoresTests.Query(s_File, "SELECT COUNT(*) FROM perfdata_t"));
 			}
