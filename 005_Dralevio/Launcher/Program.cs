@@ -8,6 +8,7 @@ using Dralevio.Common;
 using Dralevio.Common.Components;
 using Dralevio.Framework.Diagnostic;
 using Dralevio.Longinus.Client;
+using Dralevio.Longinus.Client.Screenshot;
 using Mono.Unix;
 using Mono.Unix.Native;
 using SiteKiosk.Remote.Client;
@@ -45,6 +46,7 @@ namespace Dralevio.Longinus.Launcher
 			lk_HostServices.Register<ILocalSettings>(new k_LocalSettings());
 			lk_HostServices.Register<IDbFactoryCreator>(new DbFactoryCreator());
 			lk_HostServices.Register<IPerformanceCounterHelper>(new ClientHost.PerformanceCounterHelper());
+			lk_HostServices.Register<IScreenshotManager>(new ClientHost.ScreenshotManager());
 			lk_Scheduler.Start();
 			try
 			{

@@ -34,44 +34,10 @@ namespace Dralevio.Longinus.Client.Net
 	/// Contract for the agent that registers the machine, keeps the connection open and exchanges
 	/// commands and session events.
 	/// </summary>
-	public interface IClient
+	public interface IClient : IClientDefaultConnectionManager
 	{
-		bool CredentialsAvailable { get; }
-		bool IsRegistered { get; }
-		bool IsRunning { get; }
-
-		void AsyncRegister( string as_ServerName, int ai_Port, string as_Username, string as_Password, 
-			string as_DisplayName, string as_RegistrationNotes, k_TimeZone ak_TimeZone, IGeoAddress ak_GeoAddress,
-			e_AddMachineBehaviour ae_ExistingNameBehaviour, bool ab_Unregister );
-		void AsyncRegister( string as_FullPath, string as_DisplayName, k_TimeZone ak_TimeZone, bool ab_Unregister );
-
-		void EnqueueCommand( IClientCommand ak_ClientCommand );
-
-		/// <summary>
-		/// Enqueue hands the session event to the queue, while Send delivers it directly; pick
-		/// according to whether the caller may wait.
-		/// </summary>
-		void EnqueueSessionCommand( string as_Source, e_SystemActivityEvent ae_Event );
-		void SendSessionCommand( string as_Source, e_SystemActivityEvent ae_Event );
-
-		IClientConnection GetClientConnection();
-		/// <summary>
-		/// All three values come back through out parameters, so a caller gets the web services
-		/// port alongside the main server port.
-		/// </summary>
-		void GetRegistrationData( out string as_Servername, out int ai_Port, out int ai_WebservicesPort );
-
-		void Register( string as_Username, string as_Password, string as_ServerName, int ai_Port, string as_MobileNumber, 
-			string as_DisplayName, string as_RegistrationNotes, k_TimeZone ak_TimeZone, IGeoAddress ak_GeoAddress, e_AddMachineBehaviour ae_ExistingNameBehaviour );
-		bool RemoveRegistrationData();
-
-		void SetDialupInfo( k_DialupConnectionInfo ak_Info, bool ab_EnableAutodial );
-		bool TryGetDialupInfo( out k_DialupConnectionInfo ak_Info, out bool ab_EnableAutodial );
-		void Start();
-		void Stop();
-
-		void Unregister( string as_Username, string as_Password );
-
+		event Action<IClient, IClientRegistration> Connected;
+		event EventHandler<NewJobArgs> NewJobReceived;
 	}
 
 	/// <summary>
@@ -82,14 +48,6 @@ namespace Dralevio.Longinus.Client.Net
 	{
 		string Name { get; }
 		int Version { get; }
-
-		IClientRequest Request { get; }
-		IClientResponse Response { get; }
-
-		void PrepareRequest();
-		void CompleteRequest();
-		void PrepareResponse();
-		void CompleteResponse();
 	}
 
 	/// <summary>
@@ -151,6 +109,7 @@ namespace Dralevio.Longinus.Client.Net
 		// Context
 		IClientCommandSender Connection { get; set; }
 		string JobIdx { get; set; }
+		string SenderAddress { get; set; }
 
 		/// <summary>
 		/// Returns false when the job does not accept the command in its current state.
@@ -167,8 +126,9 @@ namespace Dralevio.Longinus.Client.Net
 
 	public interface IClientJobManager
 	{
-		IClientJob[] GetJobs( Type ak_JobType );
+		System.Collections.Generic.IEnumerable<IClientJob> GetJobs();
 		IClientJob[] GetJobs( string as_JobName );
+		void LoadJobs();
 		void SaveJobs();
 		bool TryAddJob( IClientJob ak_Job );
 		bool TryGetJob( string as_JobIdx, out IClientJob ak_Job );
@@ -255,12 +215,12 @@ namespace Dralevio.Longinus.Client.Net
 		RegistrationRemoved,
 		DialupInfoChanged,
 		MasterPasswordChanged,
-		RegistrationSucceeded,
 		LostConnectionWithServer,
 		RegisteredWithOtherServer,
 		// Names of the same change share one value.
 		NewRegistration = Registered,
 		RegisterCompleted = Registered,
+		RegistrationSucceeded = Registered,
 		DataUpdate = RegistrationChanged,
 		UpdateCompleted = RegistrationChanged,
 		Unregistered = RegistrationRemoved,

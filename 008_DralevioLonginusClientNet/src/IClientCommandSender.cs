@@ -10,6 +10,18 @@ namespace Dralevio.Longinus.Client.Net
 		bool IsNextJobSuspended { get; }
 	}
 
+	/// <summary>A suspender for commands outside the job runner: it holds nothing back.</summary>
+	public sealed class NonFunctionalSuspender : ISuspendNextJob
+	{
+		public static readonly NonFunctionalSuspender Default = new NonFunctionalSuspender();
+
+		public void Suspend(TimeSpan ar_SuspendInterval)
+		{
+		}
+
+		public bool IsNextJobSuspended => false;
+	}
+
 	/// <summary>The connection a job sends its commands to the server through.</summary>
 	public interface IClientCommandSender
 	{

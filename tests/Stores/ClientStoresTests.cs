@@ -87,7 +87,7 @@ namespace Tests.Stores
 		public void OnceRegisteredTheBlackboardDropsItsDeletemeItemsAndAppliedVersionWhenTheRegistrationIsRemoved()
 		{
 			var k_Registration = new Registration();
-			using (var k_Client = new RunningClient(null, l => l.TryRegister<IClientRegistration>(k_Registration)))
+			using (var k_Client = new RunningClient(null, l => { l.TryUnregister(l.Find<IClientRegistration>()); l.TryRegister<IClientRegistration>(k_Registration); }))
 			{
 				var k_Board = k_Client.Find<IBlackboardManager>();
 				k_Board.SetValue("CtS.Jobs.deleteme", 1);

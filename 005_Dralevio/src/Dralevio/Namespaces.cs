@@ -7,3 +7,4 @@ namespace Dralevio.Longinus.Common.Components { }
 namespace Dralevio.Longinus.Common.SiteKiosk { }
 namespace SiteKiosk.Remote.Client.Local { }
 namespace SiteKiosk.Remote.Client.SiteKiosk { }
+namespace Dralevio.Longinus.Common.Contracts { }

@@ -19,7 +19,7 @@ using MachineRegistrationData = SiteKiosk.Remote.Primitives.AutoRegistration.Mac
 namespace Dralevio.Longinus.Client
 {
   [ComponentConfigurationType(typeof(AutoRegistrationComponentArguments))]
-  public class AutoRegistrationComponent : IComponent
+  public class AutoRegistrationComponent : IComponent, IActivatable
   {
     private ILogger mk_Log;
     private static readonly TimeSpan ms_InitialRetryDelay = new TimeSpan(0, 2, 0);
@@ -157,7 +157,8 @@ namespace Dralevio.Longinus.Client
       Thread.Sleep (200);
       RemoveRetryRegistrationEvent();
 
-      ReadAndProcessLoginFile(by.FullPath);
+      lock (mo_Status) // events may come on several threads at once (Mono): one reading at a time
+        ReadAndProcessLoginFile(by.FullPath);
     }
 
     private void ReadAndProcessLoginFile(string as_LoginFile)

@@ -43,6 +43,7 @@ namespace Dralevio.Longinus.Client
 		/// Starts from the loader configuration: the product environment from its Arguments
 		/// (ProductSettings), the main and local configuration files, then its components; the
 		/// start set is activated and the services Machine uses are taken from the components.
+		/// A client registered already connects to its server.
 		/// </summary>
 		public void Start(string as_LoaderConfigFile)
 		{
@@ -85,6 +86,12 @@ namespace Dralevio.Longinus.Client
 			{
 				FixInstallPath(lk_Environment, blackboard);
 				SetVncPort(blackboard, out m_VncPassword);
+			}
+
+			// A registration kept from an earlier start counts as succeeded: the connection and the sets follow.
+			if(m_ClientRegistration != null && m_ClientRegistration.IsRegistered)
+			{
+				OnClientRegistrationChanged(m_ClientRegistration, e_RegistrationChange.RegistrationSucceeded);
 			}
 
 			LogMessage(e_LogMessageType.OperationSystemCS, e_LogLevel.Info, "Launcher is started.", null);
