@@ -142,7 +142,7 @@ namespace Tests.Net
 				string s_Results = mk_Server.SendJob("JobResult", new Dictionary<string, string> { { "job-idx", s_Idx } });
 				Result(s_Results, "\"state\":\"Finished\"");
 				// Sent when it first ran, when it ran again after the load, and by the JobResult job.
-				Assert.Equal(3, Count("JobResult (to console): {\"jobIdx\":\"" + s_Idx + "\""));
+				WaitFor(() => Count("JobResult (to console): {\"jobIdx\":\"" + s_Idx + "\"") == 3, "three results of job " + s_Idx);
 			}
 		}
 

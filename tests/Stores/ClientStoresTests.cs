@@ -86,7 +86,7 @@ namespace Tests.Stores
 		[Fact]
 		public void OnceRegisteredTheBlackboardDropsItsDeletemeItemsAndAppliedVersionWhenTheRegistrationIsRemoved()
 		{
-			var k_Registration = new Registration();
+			var k_Registration = new Registration(); // takes the place of the client's own
 			using (var k_Client = new RunningClient(null, l => { l.TryUnregister(l.Find<IClientRegistration>()); l.TryRegister<IClientRegistration>(k_Registration); }))
 			{
 				var k_Board = k_Client.Find<IBlackboardManager>();
