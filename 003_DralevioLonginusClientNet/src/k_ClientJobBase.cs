@@ -201,7 +201,7 @@ namespace Dralevio.Longinus.Client.Net
 				StateChangedEvent(this, null);
 		}
 
-        protected string GetArgumentByName(string name, string defValue, bool trim = false)
+        protected string GetArgumentByName(string name, string defValue = null, bool trim = false)
         {
             if (null == Arguments || !Arguments.ContainsKey(name))
 				return defValue;
@@ -209,7 +209,7 @@ namespace Dralevio.Longinus.Client.Net
 			return trim ? Arguments[name].Trim() : Arguments[name];
         }
 
-		protected string GetArgumentAsPathByName(string name, string defValue)
+		protected string GetArgumentAsPathByName(string name, string defValue = null)
 		{
 			if (null == Arguments || !Arguments.ContainsKey(name))
 				return defValue;

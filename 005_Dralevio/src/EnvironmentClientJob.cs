@@ -16,6 +16,7 @@ using System.Security.Principal;
 /// </summary>
 sealed class EnvironmentClientJob : k_ClientJobBase
 {
+    public const string JobName = "FileDownloadFromServer";
     private IEnvironmentDescription environmentDescription;
 
     public EnvironmentClientJob(IEnvironmentDescription environmentDescription) 
@@ -36,7 +37,7 @@ sealed class EnvironmentClientJob : k_ClientJobBase
         var parentDirectory = Path.GetDirectoryName(targetFileName);
         if (!Directory.Exists(parentDirectory))
         {
-            if (OperatingSystem.IsWindows())
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
             {
                 FileHelper.CreateDirectoryWithFullControlForCurrentUserAndAdministrators(parentDirectory, WindowsIdentity.GetCurrent().User);
             }

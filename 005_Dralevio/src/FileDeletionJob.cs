@@ -1,4 +1,3 @@
-using System.Text.Json;
 using Microsoft;
 using Dralevio.Framework.Diagnostic;
 using Dralevio.Framework.Serialization;

@@ -28,7 +28,7 @@ internal static class PathHelper
 
   public static bool IsRelativePath(string path)
   {
-    return !Path.IsPathRooted(path) || !IsVolumeRooted(path);
+    return !Path.IsPathRooted(path) || (Path.DirectorySeparatorChar == '\\' && !IsVolumeRooted(path));
   }
 
   public static bool IsVolumeRooted(string path)

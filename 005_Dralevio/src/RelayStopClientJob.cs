@@ -9,6 +9,7 @@ using System.Threading.Tasks;
 
 internal sealed class RelayStopClientJob : k_ClientJobBase
 {
+    public const string JobName = "ActivateScreen";
     private readonly VncSession vncSession;
 
     public RelayStopClientJob(VncSession vncSession)

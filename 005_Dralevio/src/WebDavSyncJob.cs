@@ -27,7 +27,7 @@ internal sealed class WebDavSyncJob :
     // Static Fields
     private static ILogger Log;
 
-    public static readonly string JobTypeName = "DIRECTORY_COPY";
+    public const string JobTypeName = "DIRECTORY_COPY";
 
     // Fields
     private IEnvironmentDescription environmentDescription;

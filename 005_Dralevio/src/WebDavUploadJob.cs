@@ -27,7 +27,7 @@ internal sealed class WebDavUploadJob : k_PersistentClientJobBase, IDisposable
 
     private static readonly ILogger g_s_log;
     // ReSharper disable once UnassignedField.Global
-    public static readonly string JobName;
+    public const string JobName = "be-distribute";
 
     private static readonly TimeSpan c_s_tm_TransferTimeOut = TimeSpan.FromMinutes(5);
 
@@ -82,7 +82,6 @@ internal sealed class WebDavUploadJob : k_PersistentClientJobBase, IDisposable
 
         g_s_log = ls_LoggerFactory.Create(nameof(WebDavUploadJob));
 
-        JobName = "be-distribute";
     }
 
     public void Dispose()

@@ -99,7 +99,7 @@ namespace Dralevio.Longinus.Client.Jobs
             k_ModifyConfigClientJob.JobName,
             k_UrlDownloadClientJob.JobName,
             MaintenanceScreenClientJob.JobName,
-            WebDavSyncJob.JobName,
+            WebDavSyncJob.JobTypeName,
             WebDavUploadJob.JobName,
             SleepClientJob.JobName,
             RelayStopClientJob.JobName,
@@ -136,7 +136,7 @@ namespace Dralevio.Longinus.Client.Jobs
                     return new k_UrlDownloadClientJob(m_Environment);
                 case MaintenanceScreenClientJob.JobName:
                     return new MaintenanceScreenClientJob(m_ScreenController);
-                case WebDavSyncJob.JobName:
+                case WebDavSyncJob.JobTypeName:
                     return new WebDavSyncJob(m_Environment, m_WebDavConfig);
                 case WebDavUploadJob.JobName:
                     return new WebDavUploadJob(m_Environment, m_WebDavConfig);

@@ -15,6 +15,7 @@ namespace Dralevio.Longinus.Client.Jobs
 {
     public class FileActionClientJob : k_ClientJobBase
     {
+        public const string JobName = ClientJobName.FileAction;
         #region Private Fields
 
         private static readonly ILogger Logger = LoggerFactory.Default.Create("LonginusClientFileActionJobLogger");

@@ -8,6 +8,7 @@ namespace Dralevio.Longinus.Client.Jobs
 {
     public class MaintenanceScreenClientJob : k_ClientJobBase
     {
+        public const string JobName = ClientJobName.MaintenanceScreen;
         private static Logger Logger = LogManager.GetCurrentClassLogger();
 
         private readonly IMaintenanceScreenJobController _maintenanceScreenJobController;

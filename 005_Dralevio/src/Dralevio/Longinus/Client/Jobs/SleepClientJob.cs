@@ -11,6 +11,7 @@ using Dralevio.Longinus.Client.Net;
 
 public class SleepClientJob() : k_ClientJobBase("SleepClientJob")
 {
+    public const string JobName = "SleepClientJob";
     #region Fields
 
     private static Logger s_Logger = LogManager.GetCurrentClassLogger();

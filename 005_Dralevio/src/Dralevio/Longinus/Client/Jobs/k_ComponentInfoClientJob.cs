@@ -9,6 +9,7 @@ using Dralevio.Longinus.Common;
 
 public class k_ComponentInfoClientJob : k_ClientJobBase
 {
+    public const string JobName = "ComponentInfoJob";
     #region Fields
 
     private IEnvironmentDescription m_EnvironmentDescription;

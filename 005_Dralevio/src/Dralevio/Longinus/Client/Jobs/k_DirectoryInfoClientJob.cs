@@ -16,6 +16,7 @@ namespace Dralevio.Longinus.Client.Jobs;
 [SuppressMessage("Usage", "CA2249:Consider using \'string.Contains\' instead of \'string.IndexOf\'", Justification = "<Pending>")]
 public class k_DirectoryInfoClientJob : k_ClientJobBase
 {
+    public const string JobName = "DirectoryInfoJob";
     #region Fields
 
     private readonly CancellationTokenSource m_CancellationTokenSource = new CancellationTokenSource();

@@ -9,6 +9,7 @@ using System.Xml;
 
 public class k_DiskInfoClientJob : k_ClientJobBase
 {
+    public const string JobName = "DiskInfoJob";
     #region Constructors
 
     public k_DiskInfoClientJob() : base("DiskInfoJob")

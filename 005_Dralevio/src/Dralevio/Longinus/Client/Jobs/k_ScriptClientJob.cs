@@ -16,6 +16,7 @@ namespace Dralevio.Longinus.Client.Jobs
 {
 	public class k_ScriptClientJob : k_ClientJobBase, IDisposable
 	{
+		public const string JobName = k_JobNames.Script;
 		private static readonly ILogger s_Logger;
 		private readonly IJobPool _JobPool;
 		private Language _Language;

@@ -11,6 +11,7 @@ namespace Dralevio.Longinus.Client.Jobs
 {
 	public class k_UrlDownloadClientJob : k_ClientJobBase, IDisposable
 	{
+		public const string JobName = k_JobNames.UrlDownload;
 		private IEnvironmentDescription ak_EnvironmentDescription;
 
 		private string UrlBase;

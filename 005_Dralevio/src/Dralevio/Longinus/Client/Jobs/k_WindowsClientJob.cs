@@ -12,6 +12,7 @@ namespace Dralevio.Longinus.Client.Jobs
 {
     public class k_WindowsClientJob : k_ClientJobBase
     {
+        public const string JobName = ClientJobNames.k_WindowsCmd;
         static readonly ILogger s_Logger;        
         readonly IOsHelper m_OsHelper;
         readonly ITerminalSessionHelper m_TerminalSessionHelper;

@@ -36,7 +36,7 @@ namespace Dralevio.Longinus.Client.Vnc
       var webSocket = new ClientWebSocket();
       if (!mt_ValidateServerCertificate)
       {
-        webSocket.Options.RemoteCertificateValidationCallback = AcceptAnyCertificate;
+        ServicePointManager.ServerCertificateValidationCallback = AcceptAnyCertificate;
       }
       using (var connectionCancellationToken = CancellationTokenSource.CreateLinkedTokenSource(token))
       {

@@ -5,6 +5,8 @@ namespace SiteKiosk.Remote.Client.Jobs
         JScript,
         VisualBasic,
         CSharp,
-        PowerShell
+        PowerShell,
+        JavaScript = JScript,
+        Powershell = PowerShell
     }
 }
