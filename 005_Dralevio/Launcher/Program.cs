@@ -8,9 +8,11 @@ using Dralevio.Common;
 using Dralevio.Common.Components;
 using Dralevio.Framework.Diagnostic;
 using Dralevio.Longinus.Client;
+using Dralevio.Longinus.Client.Watchdog;
 using Mono.Unix;
 using Mono.Unix.Native;
 using SiteKiosk.Remote.Client;
+using SiteKiosk.Remote.Client.SiteKiosk;
 
 namespace Dralevio.Longinus.Launcher
 {
@@ -45,6 +47,11 @@ namespace Dralevio.Longinus.Launcher
 			lk_HostServices.Register<ILocalSettings>(new k_LocalSettings());
 			lk_HostServices.Register<IDbFactoryCreator>(new DbFactoryCreator());
 			lk_HostServices.Register<IPerformanceCounterHelper>(new ClientHost.PerformanceCounterHelper());
+			lk_HostServices.Register<IWatchdog>(new k_Watchdog(lk_Scheduler));
+			lk_HostServices.Register<IProcessHelper>(new ClientHost.ProcessHelper());
+			lk_HostServices.Register<IOsHelper>(new ClientHost.OsHelper());
+			lk_HostServices.Register<ITerminalSessionHelper>(new ClientHost.TerminalSessionHelper());
+			lk_HostServices.Register<IGeoCoordinateWatcher>(new ClientHost.GeoCoordinateWatcher(ConfigurationManager.AppSettings["GeoPosition"]));
 			lk_Scheduler.Start();
 			try
 			{

@@ -18,6 +18,12 @@ internal sealed class LogFileWatchdog : Dralevio.Framework.Processing.ProcessorW
   private bool _sendRecoveryAlert;
   private Task _checkTask;
 
+  public LogFileWatchdog(Dralevio.Common.LogMessages.IMessageLog messageLog, string checkFile)
+  {
+    _messageLog = messageLog;
+    _checkFile = Path.GetFullPath(checkFile.Replace('\\', Path.DirectorySeparatorChar));
+  }
+
   /// <inheritdoc/>
   protected override Task OnStartAsync()
   {

@@ -10,6 +10,6 @@ namespace Dralevio.Longinus.Client.Service
 		/// Each entry of the Applications list is read from an element named Application.
 		/// </summary>
 		[ConfigurationProperty("Applications"), ConfigurationList("Application")]
-		public List<k_ApplicationConfiguration> Applications { get; set; }
+		public List<Monitoring.k_ApplicationConfiguration> Applications { get; set; }
 	}
 }

@@ -7,3 +7,10 @@ namespace Dralevio.Longinus.Common.Components { }
 namespace Dralevio.Longinus.Common.SiteKiosk { }
 namespace SiteKiosk.Remote.Client.Local { }
 namespace SiteKiosk.Remote.Client.SiteKiosk { }
+namespace Dralevio.Diagnostic.NLog { }
+namespace Dralevio.Common.Diagnostics { }
+namespace Dralevio.Longinus.Common.Logging { }
+namespace Dralevio.Longinus.Client.JobSystem { }
+namespace Dralevio.Prism.Common { }
+namespace Retry { }
+namespace SiteKiosk.Remote.Primitives.Session { }

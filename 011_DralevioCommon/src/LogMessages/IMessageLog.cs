@@ -14,7 +14,7 @@ namespace Dralevio.Common.LogMessages
 		void Write(short aw_Type, e_LogLevel ae_Level, string as_Facility, string as_Text, IDictionary<string, string> ak_Parameters);
 
 		void Error(string as_Text);
-		void Error(short aw_Type, string as_Facility, string as_Text, IDictionary<string, string> ak_Parameters);
+		void Error(short aw_Type, string as_Facility, string as_Text, IDictionary<string, string> ak_Parameters = null);
 		void Notification(string as_Text);
 		void Notification(short aw_Type, string as_Facility, string as_Text, IDictionary<string, string> ak_Parameters);
 		void Warning(string as_Text);

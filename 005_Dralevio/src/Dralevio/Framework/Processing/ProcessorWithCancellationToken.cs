@@ -1,3 +1,4 @@
+using System;
 using System.Threading;
 using System.Threading.Tasks;
 using Dralevio.Framework.Diagnostic;
@@ -8,7 +9,7 @@ namespace Dralevio.Framework.Processing
 	/// Base of a service that runs until it is stopped: StartAsync calls OnStartAsync, StopAsync
 	/// cancels StopCancellationToken and then calls OnStopAsync.
 	/// </summary>
-	public abstract class ProcessorWithCancellationToken
+	public abstract class ProcessorWithCancellationToken : IDisposable
 	{
 		private CancellationTokenSource mk_Stop = new CancellationTokenSource();
 
@@ -33,6 +34,9 @@ namespace Dralevio.Framework.Processing
 			mk_Stop.Cancel();
 			return OnStopAsync();
 		}
+
+		/// <summary>Stops the service.</summary>
+		public void Dispose() => StopAsync().GetAwaiter().GetResult();
 
 		protected abstract Task OnStartAsync();
 

@@ -34,6 +34,9 @@ namespace Dralevio.Longinus.Client
 		/// <summary>The configuration kept in the product's local configuration file.</summary>
 		public const string LocalConfigurationName = "Local";
 
+		/// <summary>The configuration the configuration info component reports to the server (file IfSConfig.config beside the others).</summary>
+		public const string IfSConfigurationName = "IfSConfig";
+
 		/// <summary>The environment variable that names the folder the components keep their data in.</summary>
 		public const string ComponentDataPathVariable = "ComponentDataPath";
 
@@ -55,6 +58,7 @@ namespace Dralevio.Longinus.Client
 			var lk_Configurations = new k_ConfigurationManager(m_EventBroker);
 			AddConfiguration(lk_Configurations, MainConfigurationName, lk_Environment.ProductMainConfigFilePath);
 			AddConfiguration(lk_Configurations, LocalConfigurationName, lk_Environment.ProductLocalConfigFilePath);
+			AddConfiguration(lk_Configurations, IfSConfigurationName, lk_Environment.ExpandPath("$(ProductConfigDir)/" + IfSConfigurationName + ".config"));
 			m_DoItYourselfServiceTable.Register<IConfigurationManager>(lk_Configurations);
 			m_DoItYourselfServiceTable.Register<IConfigFileManager>(lk_Configurations);
 

@@ -45,7 +45,7 @@ namespace Dralevio.Longinus.Client.Application
         ak_SvLocator.FindThrow<IProcessHelper>(),
         ak_SvLocator.FindThrow<IOsHelper>(),
         ak_SvLocator.FindThrow<ITerminalSessionHelper>(),
-        null);
+        ak_SvLocator.GetConfigurationElement<Monitoring.k_MonitoredAppsConfiguration>(Machine.MainConfigurationName, "MonitoredApps")?.Applications);
       _sessionInformationManager.UserEvent += OnUserEvent;
       _serviceLocator.FindThrow<IMaintenanceScreenManager>().ActiveStateChanged += OnMaintenanceScreenActiveStateChanged;
       _appTracker.StartAbnormalTerminationTracking();

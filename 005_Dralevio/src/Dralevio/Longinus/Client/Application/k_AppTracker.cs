@@ -16,6 +16,7 @@ using Dralevio.Common.FileSystem;
 using Dralevio.Diagnostic.NLog;
 using Dralevio.Longinus.Client.Watchdog;
 using Dralevio.Longinus.Client.Watchdog.Actions;
+using Dralevio.Longinus.Client.Monitoring;
 using Dralevio.Framework.Diagnostic;
 using SiteKiosk.Remote.Client;
 

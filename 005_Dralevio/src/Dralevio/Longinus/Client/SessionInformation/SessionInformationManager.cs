@@ -45,7 +45,8 @@ namespace Dralevio.Longinus.Client.SessionInformation
 			{
 				Log.Info("[{0}]:Event:{1} from source {2}", Facility, evnt, sourceName);
 				if ((evnt >= e_SystemActivityEvent.SYSTEM_Boot && evnt <= e_SystemActivityEvent.SYSTEM_Watchdog)
-					  || (evnt >= e_SystemActivityEvent.Recovery_TorrentMissing && evnt <= e_SystemActivityEvent.Recovery_Removed))
+					  || (evnt >= e_SystemActivityEvent.Recovery_TorrentMissing && evnt <= e_SystemActivityEvent.Recovery_Removed)
+					  || evnt >= e_SystemActivityEvent.MaintenanceScreenActivated)
 				{
 					SendSystemEvent(sourceName, evnt);
 					return;
@@ -127,6 +128,14 @@ namespace Dralevio.Longinus.Client.SessionInformation
 					logLevel = e_LogLevel.Warning;
 				}
 				break;
+
+				case e_SystemActivityEvent.MaintenanceScreenActivated:
+					lc_Msg = "SessionManagment: The maintenance screen was activated.";
+					break;
+
+				case e_SystemActivityEvent.MaintenanceScreenDeactivated:
+					lc_Msg = "SessionManagment: The maintenance screen was deactivated.";
+					break;
 
 				case e_SystemActivityEvent.Debug_ModeActivated:
 					return;
@@ -265,6 +274,13 @@ namespace Dralevio.Longinus.Client.SessionInformation
 					}
 
 					lv_MessageType = e_LogMessageType.TissueUsageIdle;
+					break;
+
+				case e_SystemActivityEvent.AppUserLogon:
+				case e_SystemActivityEvent.AppUserLogoff:
+					lc_Msg = "SessionManagment: Application {0}: " + ae_Event + ".";
+					lv_MessageType = e_LogMessageType.LogStateChange;
+					lv_Level = e_LogLevel.Information;
 					break;
 
 				case e_SystemActivityEvent.AppUsed:

@@ -16,6 +16,7 @@ namespace Dralevio.Longinus.Client.SiteKiosk
     using JobSystem;
     using Dralevio.Collections.SpecializedT;
     using Dralevio.Common;
+    using Dralevio.Common.Components;
     using Dralevio.Common.FileSystem;
     using Dralevio.Configuration;
     using Dralevio.Configuration.ConfigFile;

@@ -1,0 +1,141 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Xml.Linq;
+using Dralevio.Collections.SpecializedT;
+using Dralevio.Common.Components;
+using Dralevio.Common.LogMessages;
+using Dralevio.Longinus.Client;
+using Dralevio.Longinus.Client.Net;
+using Dralevio.Longinus.Common;
+using Dralevio.Longinus.Launcher;
+using SiteKiosk.Remote.Client;
+using Xunit;
+
+namespace Tests.Apps
+{
+	/// <summary>
+	/// Loaded just before the application tracker: sees the client's locator and runs the test's
+	/// hook there. Until the server connection is in the build it also registers what its
+	/// component will: the session event storage, the maintenance screen and the job manager.
+	/// </summary>
+	public sealed class AppsProbe : IComponent
+	{
+		public static IServiceLocator Locator;
+		public static Action<IServiceLocator> OnInitialize;
+
+		public void Initialize(IServiceLocator ak_SvLocator, object ak_Arguments)
+		{
+			Locator = ak_SvLocator;
+			ak_SvLocator.TryRegister(new SessionEventStorage(ak_SvLocator.FindThrow<IBlackboardManager>().Get(AppsClient.SessionEventsPrefix), 1000));
+			ak_SvLocator.TryRegister<IMaintenanceScreenManager>(new MaintenanceScreenDouble());
+			ak_SvLocator.TryRegister<IClientJobManager>(new JobManagerDouble());
+			OnInitialize?.Invoke(ak_SvLocator);
+		}
+
+		public object FindService(Type ak_Type) => null;
+		public void Dispose() { }
+	}
+
+	public sealed class MaintenanceScreenDouble : IMaintenanceScreenManager
+	{
+		public event Action<bool> ActiveStateChanged;
+		public bool IsOn { get; private set; }
+		public void Activate() => ActiveStateChanged?.Invoke(IsOn = true);
+		public void Deactivate() => ActiveStateChanged?.Invoke(IsOn = false);
+	}
+
+	public sealed class JobManagerDouble : IClientJobManager
+	{
+		public IClientJob[] GetJobs(Type ak_JobType) => new IClientJob[0];
+		public IClientJob[] GetJobs(string as_JobName) => new IClientJob[0];
+		public void SaveJobs() { }
+		public bool TryAddJob(IClientJob ak_Job) => false;
+		public bool TryGetJob(string as_JobIdx, out IClientJob ak_Job) { ak_Job = null; return false; }
+		public bool TryRemoveJob(IClientJob ak_Job) => false;
+		public bool TryRemoveJob(string as_JobIdx) => false;
+	}
+
+	/// <summary>
+	/// The launcher's client (Program.RunAsync) with the shipped loader configuration on a data
+	/// folder of its own, its main configuration given; Dispose stops it and ends the programs it
+	/// watched. Its tests run one at a time (collection "Apps"), as the probe is shared.
+	/// </summary>
+	public sealed class AppsClient : IDisposable
+	{
+		public const string SessionEventsPrefix = "Local.Test.SessionEvents";
+		private readonly TaskCompletionSource<bool> mk_Stop = new TaskCompletionSource<bool>();
+		private readonly Task<int> mk_Run;
+		private readonly List<string> mk_Programs = new List<string>();
+
+		public AppsClient(Func<AppsClient, XElement> ak_MainConfig = null, Action<IServiceLocator> ak_OnInitialize = null)
+		{
+			Data = Path.Combine(Path.GetTempPath(), "apps-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(Path.Combine(Data, "Config"));
+			new XDocument(new XElement("Configuration", ak_MainConfig?.Invoke(this))).Save(Path.Combine(Data, "Config", "Client.config"));
+			var k_Config = XDocument.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "LoaderConfig.xml"));
+			XNamespace k_Ns = k_Config.Root.Name.Namespace;
+			k_Config.Root.Element(k_Ns + "Components").Elements().First(e => ((string)e.Attribute("Type")).Contains("ApplicationTrackerComponent"))
+				.AddBeforeSelf(new XElement(k_Ns + "Component", new XAttribute("Type", typeof(AppsProbe).AssemblyQualifiedName)));
+			k_Config.Save(Data + ".xml");
+			AppsProbe.OnInitialize = ak_OnInitialize;
+			mk_Run = Dralevio.Longinus.Launcher.Program.RunAsync(Data + ".xml", Data, () => false, mk_Stop.Task);
+			Locator = AppsProbe.Locator;
+		}
+
+		public string Data { get; }
+
+		public IServiceLocator Locator { get; }
+
+		public T Find<T>() where T : class => Locator.FindThrow<T>();
+
+		/// <summary>A program of this machine (sleep) copied under a name of its own into the data folder.</summary>
+		public string Program(string as_Name)
+		{
+			string s_Path = Path.Combine(Data, as_Name, as_Name);
+			Directory.CreateDirectory(Path.GetDirectoryName(s_Path));
+			File.Copy("/bin/sleep", s_Path);
+			Process.Start("chmod", "+x " + s_Path).WaitForExit();
+			mk_Programs.Add(s_Path);
+			return s_Path;
+		}
+
+		/// <summary>A monitored application of the main configuration (element MonitoredApps).</summary>
+		public static XElement MonitoredApps(params XElement[] ak_Applications) =>
+			new XElement("MonitoredApps", new XElement("Applications", ak_Applications));
+
+		public static XElement Application(string as_Executable, params object[] ak_Settings) =>
+			new XElement("Application", new XElement("Executable", as_Executable), new XElement("Arguments", "600"), ak_Settings);
+
+		public Process[] Processes(string as_Program) => Find<IProcessHelper>().GetProcessesByExecutable(as_Program);
+
+		public k_SessionEventInfo[] SessionEvents()
+		{
+			Find<IBlackboardManager>().Get(SessionEventsPrefix).TryGetValue(null, out k_SessionEventInfo[] k_Events);
+			return k_Events ?? new k_SessionEventInfo[0];
+		}
+
+		public ILogMessage[] Messages() => Find<ILogManager>().GetMessages(null, m => true, false, out _, out _).ToArray();
+
+		/// <summary>Waits up to the seconds given for the condition.</summary>
+		public static void WaitFor(Func<bool> ak_Condition, string as_What, int ai_Seconds = 20)
+		{
+			for (int i = 0; i < ai_Seconds * 10 && !ak_Condition(); i++)
+				Thread.Sleep(100);
+			Assert.True(ak_Condition(), "Waited in vain for: " + as_What);
+		}
+
+		public void Dispose()
+		{
+			mk_Stop.TrySetResult(true);
+			Assert.Equal(0, mk_Run.GetAwaiter().GetResult());
+			foreach (string s_Program in mk_Programs)
+				foreach (Process k_Process in new ClientHost.ProcessHelper().GetProcessesByExecutable(s_Program))
+					k_Process.Kill();
+		}
+	}
+}
