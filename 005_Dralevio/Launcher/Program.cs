@@ -29,14 +29,15 @@ namespace Dralevio.Longinus.Launcher
 			string ls_LoaderConfig = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, lk_Settings["LoaderConfig"]);
 			string ls_DataDirectory = Environment.ExpandEnvironmentVariables(lk_Settings["DataDirectory"]);
 			bool.TryParse(lk_Settings["VncAvailable"], out bool lb_VncAvailable);
-			return RunAsync(ls_LoaderConfig, ls_DataDirectory, () => lb_VncAvailable, StopRequested()).GetAwaiter().GetResult();
+			return RunAsync(ls_LoaderConfig, ls_DataDirectory, () => lb_VncAvailable, StopRequested(), lk_Settings["GeoPosition"]).GetAwaiter().GetResult();
 		}
 
 		/// <summary>
 		/// Starts the client with the loader configuration and the data folder, runs until
-		/// ak_StopRequested completes and stops it; returns the exit code.
+		/// ak_StopRequested completes and stops it; returns the exit code. as_GeoPosition is the
+		/// position the location stand-in reports ("LATITUDE;LONGITUDE"), if any.
 		/// </summary>
-		public static async Task<int> RunAsync(string as_LoaderConfig, string as_DataDirectory, Func<bool> ak_VncAvailable, Task ak_StopRequested)
+		public static async Task<int> RunAsync(string as_LoaderConfig, string as_DataDirectory, Func<bool> ak_VncAvailable, Task ak_StopRequested, string as_GeoPosition = null)
 		{
 			ILogger lk_Logger = LoggerFactory.Default.Create(typeof(Program));
 			Directory.CreateDirectory(as_DataDirectory);
@@ -51,7 +52,7 @@ namespace Dralevio.Longinus.Launcher
 			lk_HostServices.Register<IProcessHelper>(new ClientHost.ProcessHelper());
 			lk_HostServices.Register<IOsHelper>(new ClientHost.OsHelper());
 			lk_HostServices.Register<ITerminalSessionHelper>(new ClientHost.TerminalSessionHelper());
-			lk_HostServices.Register<IGeoCoordinateWatcher>(new ClientHost.GeoCoordinateWatcher(ConfigurationManager.AppSettings["GeoPosition"]));
+			lk_HostServices.Register<IGeoCoordinateWatcher>(new ClientHost.GeoCoordinateWatcher(as_GeoPosition));
 			lk_Scheduler.Start();
 			try
 			{

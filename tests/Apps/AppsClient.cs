@@ -20,13 +20,14 @@ namespace Tests.Apps
 {
 	/// <summary>
 	/// Loaded just before the application tracker: sees the client's locator and runs the test's
-	/// hook there. Until the server connection is in the build it also registers what its
+	/// hook there (on the thread that starts the client, so clients of several tests may start at
+	/// once). Until the server connection is in the build it also registers what its
 	/// component will: the session event storage, the maintenance screen and the job manager.
 	/// </summary>
 	public sealed class AppsProbe : IComponent
 	{
-		public static IServiceLocator Locator;
-		public static Action<IServiceLocator> OnInitialize;
+		[ThreadStatic] public static IServiceLocator Locator;
+		[ThreadStatic] public static Action<IServiceLocator> OnInitialize;
 
 		public void Initialize(IServiceLocator ak_SvLocator, object ak_Arguments)
 		{
@@ -63,7 +64,7 @@ namespace Tests.Apps
 	/// <summary>
 	/// The launcher's client (Program.RunAsync) with the shipped loader configuration on a data
 	/// folder of its own, its main configuration given; Dispose stops it and ends the programs it
-	/// watched. Its tests run one at a time (collection "Apps"), as the probe is shared.
+	/// watched.
 	/// </summary>
 	public sealed class AppsClient : IDisposable
 	{
@@ -72,7 +73,7 @@ namespace Tests.Apps
 		private readonly Task<int> mk_Run;
 		private readonly List<string> mk_Programs = new List<string>();
 
-		public AppsClient(Func<AppsClient, XElement> ak_MainConfig = null, Action<IServiceLocator> ak_OnInitialize = null)
+		public AppsClient(Func<AppsClient, XElement> ak_MainConfig = null, Action<IServiceLocator> ak_OnInitialize = null, string as_GeoPosition = null)
 		{
 			Data = Path.Combine(Path.GetTempPath(), "apps-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(Path.Combine(Data, "Config"));
@@ -83,7 +84,7 @@ namespace Tests.Apps
 				.AddBeforeSelf(new XElement(k_Ns + "Component", new XAttribute("Type", typeof(AppsProbe).AssemblyQualifiedName)));
 			k_Config.Save(Data + ".xml");
 			AppsProbe.OnInitialize = ak_OnInitialize;
-			mk_Run = Dralevio.Longinus.Launcher.Program.RunAsync(Data + ".xml", Data, () => false, mk_Stop.Task);
+			mk_Run = Dralevio.Longinus.Launcher.Program.RunAsync(Data + ".xml", Data, () => false, mk_Stop.Task, as_GeoPosition);
 			Locator = AppsProbe.Locator;
 		}
 
