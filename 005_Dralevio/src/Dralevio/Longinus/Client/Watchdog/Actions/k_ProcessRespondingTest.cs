@@ -18,12 +18,11 @@ namespace Dralevio.Longinus.Client.Watchdog.Actions
 
 		private static bool Responds(Process ak_Process)
 		{
-			string ls_Stat = "/proc/" + ak_Process.Id + "/stat";
 			if (!Directory.Exists("/proc"))
 				return ak_Process.Responding;
 			try
 			{
-				string ls_Line = File.ReadAllText(ls_Stat);
+				string ls_Line = File.ReadAllText("/proc/" + ak_Process.Id + "/stat");
 				return "TtZXx".IndexOf(ls_Line[ls_Line.LastIndexOf(')') + 2]) < 0;
 			}
 			catch (Exception x) when (x is IOException || x is UnauthorizedAccessException)
