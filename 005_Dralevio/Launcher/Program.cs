@@ -9,6 +9,7 @@ using Dralevio.Common.Components;
 using Dralevio.Framework.Diagnostic;
 using Dralevio.Longinus.Client;
 using Dralevio.Longinus.Client.Watchdog;
+using Dralevio.Longinus.Client.Screenshot;
 using Mono.Unix;
 using Mono.Unix.Native;
 using SiteKiosk.Remote.Client;
@@ -53,6 +54,7 @@ namespace Dralevio.Longinus.Launcher
 			lk_HostServices.Register<IOsHelper>(new ClientHost.OsHelper());
 			lk_HostServices.Register<ITerminalSessionHelper>(new ClientHost.TerminalSessionHelper());
 			lk_HostServices.Register<IGeoCoordinateWatcher>(new ClientHost.GeoCoordinateWatcher(as_GeoPosition));
+			lk_HostServices.Register<IScreenshotManager>(new ClientHost.ScreenshotManager());
 			lk_Scheduler.Start();
 			try
 			{

@@ -12,6 +12,7 @@ using Dralevio.Common.LogMessages;
 using Dralevio.Longinus.Client;
 using Dralevio.Longinus.Client.Net;
 using Dralevio.Longinus.Common;
+using Dralevio.Longinus.Common.Blackboard;
 using Dralevio.Longinus.Launcher;
 using SiteKiosk.Remote.Client;
 using Xunit;
@@ -21,8 +22,7 @@ namespace Tests.Apps
 	/// <summary>
 	/// Loaded just before the application tracker: sees the client's locator and runs the test's
 	/// hook there (on the thread that starts the client, so clients of several tests may start at
-	/// once). Until the server connection is in the build it also registers what its
-	/// component will: the session event storage, the maintenance screen and the job manager.
+	/// once).
 	/// </summary>
 	public sealed class AppsProbe : IComponent
 	{
@@ -32,33 +32,11 @@ namespace Tests.Apps
 		public void Initialize(IServiceLocator ak_SvLocator, object ak_Arguments)
 		{
 			Locator = ak_SvLocator;
-			ak_SvLocator.TryRegister(new SessionEventStorage(ak_SvLocator.FindThrow<IBlackboardManager>().Get(AppsClient.SessionEventsPrefix), 1000));
-			ak_SvLocator.TryRegister<IMaintenanceScreenManager>(new MaintenanceScreenDouble());
-			ak_SvLocator.TryRegister<IClientJobManager>(new JobManagerDouble());
 			OnInitialize?.Invoke(ak_SvLocator);
 		}
 
 		public object FindService(Type ak_Type) => null;
 		public void Dispose() { }
-	}
-
-	public sealed class MaintenanceScreenDouble : IMaintenanceScreenManager
-	{
-		public event Action<bool> ActiveStateChanged;
-		public bool IsOn { get; private set; }
-		public void Activate() => ActiveStateChanged?.Invoke(IsOn = true);
-		public void Deactivate() => ActiveStateChanged?.Invoke(IsOn = false);
-	}
-
-	public sealed class JobManagerDouble : IClientJobManager
-	{
-		public IClientJob[] GetJobs(Type ak_JobType) => new IClientJob[0];
-		public IClientJob[] GetJobs(string as_JobName) => new IClientJob[0];
-		public void SaveJobs() { }
-		public bool TryAddJob(IClientJob ak_Job) => false;
-		public bool TryGetJob(string as_JobIdx, out IClientJob ak_Job) { ak_Job = null; return false; }
-		public bool TryRemoveJob(IClientJob ak_Job) => false;
-		public bool TryRemoveJob(string as_JobIdx) => false;
 	}
 
 	/// <summary>
@@ -68,7 +46,6 @@ namespace Tests.Apps
 	/// </summary>
 	public sealed class AppsClient : IDisposable
 	{
-		public const string SessionEventsPrefix = "Local.Test.SessionEvents";
 		private readonly TaskCompletionSource<bool> mk_Stop = new TaskCompletionSource<bool>();
 		private readonly Task<int> mk_Run;
 		private readonly List<string> mk_Programs = new List<string>();
@@ -114,9 +91,10 @@ namespace Tests.Apps
 
 		public Process[] Processes(string as_Program) => Find<IProcessHelper>().GetProcessesByExecutable(as_Program);
 
+		/// <summary>The session events waiting to be sent to the server.</summary>
 		public k_SessionEventInfo[] SessionEvents()
 		{
-			Find<IBlackboardManager>().Get(SessionEventsPrefix).TryGetValue(null, out k_SessionEventInfo[] k_Events);
+			Find<IBlackboardManager>().Get(k_ClassPath<Local.Client.SessionEvents>.FN).TryGetValue(null, out k_SessionEventInfo[] k_Events);
 			return k_Events ?? new k_SessionEventInfo[0];
 		}
 

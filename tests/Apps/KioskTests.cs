@@ -19,7 +19,7 @@ namespace Tests.Apps
 		private const string KioskConfig = "{ \"Screenshots\": { \"Settings\": { \"Remote\": { \"Enabled\": true } } }, \"DesktopCleanup\": { \"Enabled\": false } }";
 
 		/// <summary>A kiosk installed in a folder of its own, with its configuration.</summary>
-		private static string InstallKiosk(IServiceLocator ak_Locator)
+		internal static string InstallKiosk(IServiceLocator ak_Locator)
 		{
 			string s_Kiosk = Path.Combine(Path.GetTempPath(), "kiosk-" + Guid.NewGuid().ToString("N"), "kiosk");
 			Directory.CreateDirectory(s_Kiosk);

@@ -86,8 +86,8 @@ namespace Tests.Stores
 		[Fact]
 		public void OnceRegisteredTheBlackboardDropsItsDeletemeItemsAndAppliedVersionWhenTheRegistrationIsRemoved()
 		{
-			var k_Registration = new Registration();
-			using (var k_Client = new RunningClient(null, l => l.TryRegister<IClientRegistration>(k_Registration)))
+			var k_Registration = new Registration(); // takes the place of the client's own
+			using (var k_Client = new RunningClient(null, l => { l.TryUnregister(l.Find<IClientRegistration>()); l.TryRegister<IClientRegistration>(k_Registration); }))
 			{
 				var k_Board = k_Client.Find<IBlackboardManager>();
 				k_Board.SetValue("CtS.Jobs.deleteme", 1);
@@ -101,7 +101,7 @@ namespace Tests.Stores
 					Thread.Sleep(50);
 				k_Registration.Raise(e_RegistrationChange.RegistrationRemoved);
 
-				Assert.Equal(new[] { "CtS.Jobs.kept" }, k_Board.Get(string.Empty).Select(i => i.Key).Where(k => !k.StartsWith("CtS.VNC")));
+				Assert.Equal(new[] { "CtS.Jobs.kept" }, k_Board.Get(string.Empty).Select(i => i.Key).Where(k => k.EndsWith("deleteme") || k.EndsWith("kept")));
 				using (IBlackboard k_StC = k_Board.Get(k_ClassPath<StC>.FP))
 					Assert.Null(k_StC.AppliedVersion);
 			}

@@ -14,3 +14,4 @@ namespace Dralevio.Longinus.Client.JobSystem { }
 namespace Dralevio.Prism.Common { }
 namespace Retry { }
 namespace SiteKiosk.Remote.Primitives.Session { }
+namespace Dralevio.Longinus.Common.Contracts { }
