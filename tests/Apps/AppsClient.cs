@@ -10,10 +10,8 @@ using Dralevio.Collections.SpecializedT;
 using Dralevio.Common.Components;
 using Dralevio.Common.LogMessages;
 using Dralevio.Longinus.Client;
-using Dralevio.Longinus.Client.Net;
 using Dralevio.Longinus.Common;
 using Dralevio.Longinus.Common.Blackboard;
-using Dralevio.Longinus.Launcher;
 using SiteKiosk.Remote.Client;
 using Xunit;
 
