@@ -8,10 +8,12 @@ using Dralevio.Common;
 using Dralevio.Common.Components;
 using Dralevio.Framework.Diagnostic;
 using Dralevio.Longinus.Client;
+using Dralevio.Longinus.Client.Watchdog;
 using Dralevio.Longinus.Client.Screenshot;
 using Mono.Unix;
 using Mono.Unix.Native;
 using SiteKiosk.Remote.Client;
+using SiteKiosk.Remote.Client.SiteKiosk;
 
 namespace Dralevio.Longinus.Launcher
 {
@@ -28,14 +30,15 @@ namespace Dralevio.Longinus.Launcher
 			string ls_LoaderConfig = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, lk_Settings["LoaderConfig"]);
 			string ls_DataDirectory = Environment.ExpandEnvironmentVariables(lk_Settings["DataDirectory"]);
 			bool.TryParse(lk_Settings["VncAvailable"], out bool lb_VncAvailable);
-			return RunAsync(ls_LoaderConfig, ls_DataDirectory, () => lb_VncAvailable, StopRequested()).GetAwaiter().GetResult();
+			return RunAsync(ls_LoaderConfig, ls_DataDirectory, () => lb_VncAvailable, StopRequested(), lk_Settings["GeoPosition"]).GetAwaiter().GetResult();
 		}
 
 		/// <summary>
 		/// Starts the client with the loader configuration and the data folder, runs until
-		/// ak_StopRequested completes and stops it; returns the exit code.
+		/// ak_StopRequested completes and stops it; returns the exit code. as_GeoPosition is the
+		/// position the location stand-in reports ("LATITUDE;LONGITUDE"), if any.
 		/// </summary>
-		public static async Task<int> RunAsync(string as_LoaderConfig, string as_DataDirectory, Func<bool> ak_VncAvailable, Task ak_StopRequested)
+		public static async Task<int> RunAsync(string as_LoaderConfig, string as_DataDirectory, Func<bool> ak_VncAvailable, Task ak_StopRequested, string as_GeoPosition = null)
 		{
 			ILogger lk_Logger = LoggerFactory.Default.Create(typeof(Program));
 			Directory.CreateDirectory(as_DataDirectory);
@@ -46,6 +49,11 @@ namespace Dralevio.Longinus.Launcher
 			lk_HostServices.Register<ILocalSettings>(new k_LocalSettings());
 			lk_HostServices.Register<IDbFactoryCreator>(new DbFactoryCreator());
 			lk_HostServices.Register<IPerformanceCounterHelper>(new ClientHost.PerformanceCounterHelper());
+			lk_HostServices.Register<IWatchdog>(new k_Watchdog(lk_Scheduler));
+			lk_HostServices.Register<IProcessHelper>(new ClientHost.ProcessHelper());
+			lk_HostServices.Register<IOsHelper>(new ClientHost.OsHelper());
+			lk_HostServices.Register<ITerminalSessionHelper>(new ClientHost.TerminalSessionHelper());
+			lk_HostServices.Register<IGeoCoordinateWatcher>(new ClientHost.GeoCoordinateWatcher(as_GeoPosition));
 			lk_HostServices.Register<IScreenshotManager>(new ClientHost.ScreenshotManager());
 			lk_Scheduler.Start();
 			try

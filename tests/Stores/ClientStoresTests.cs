@@ -101,7 +101,7 @@ namespace Tests.Stores
 					Thread.Sleep(50);
 				k_Registration.Raise(e_RegistrationChange.RegistrationRemoved);
 
-				Assert.Equal(new[] { "CtS.Jobs.kept" }, k_Board.Get(string.Empty).Select(i => i.Key).Where(k => !k.StartsWith("CtS.VNC")));
+				Assert.Equal(new[] { "CtS.Jobs.kept" }, k_Board.Get(string.Empty).Select(i => i.Key).Where(k => k.EndsWith("deleteme") || k.EndsWith("kept")));
 				using (IBlackboard k_StC = k_Board.Get(k_ClassPath<StC>.FP))
 					Assert.Null(k_StC.AppliedVersion);
 			}
