@@ -69,7 +69,8 @@ sealed class EnvironmentClientJob : k_ClientJobBase
                 
                 fileAccessControl.SetAccessRuleProtection(false, true);
 
-                new FileInfo(targetFileName).SetAccessControl(fileAccessControl);
+                if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                    new FileInfo(targetFileName).SetAccessControl(fileAccessControl);
             }
             catch (Exception ex)
             {
@@ -201,7 +202,7 @@ sealed class EnvironmentClientJob : k_ClientJobBase
             throw new k_ClientJobException(this, $"No valid target path", e_JobResult.InvalidValue);
         }
 
-        targetFileName = environmentDescription.ExpandPath(Path.Combine(relativeReferenceBasis, targetPath));
+        targetFileName = environmentDescription.ExpandPath(Path.Combine(relativeReferenceBasis ?? string.Empty, targetPath));
 
         if (PathHelper.IsRelativePath(targetFileName))
         {

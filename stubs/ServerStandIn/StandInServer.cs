@@ -214,7 +214,8 @@ namespace ServerStandIn
 				SaveState();
 			}
 			Print("-> registered machine {0} '{1}' guid {2}", lk_Machine["machineId"], lk_Machine["machineName"], lk_Machine["guid"]);
-			return lk_Machine;
+			// The web services (the address the client's VNC relay connects to) are this server's.
+			return new JObject(lk_Machine.Properties()) { ["webServicesHost"] = "127.0.0.1", ["webServicesPort"] = Port };
 		}
 
 		private JToken Login(Connection ak_Connection, JToken ak_Params)

@@ -22,7 +22,7 @@ public class k_DiskInfoClientJob : k_ClientJobBase
 
     protected override async Task<bool> RunMethod(ISuspendNextJob suspender)
     {
-        string fetchVendorReleaseInfoStr = GetArgumentByName("FetchVendorReleaseInfos", "False", false);
+        string fetchVendorReleaseInfoStr = GetArgumentByName("FetchVendorReleaseInfos", "false", false);
 
         bool fetchVendorReleaseInfo;
 

@@ -102,7 +102,8 @@ namespace Dralevio.Longinus.Client.Net.WebSockets.JsonRpc
 					lk_Message.Write(lk_Buffer, 0, lk_Part.Count);
 					if (!lk_Part.EndOfMessage)
 						continue;
-					Receive(JObject.Parse(Encoding.UTF8.GetString(lk_Message.GetBuffer(), 0, (int)lk_Message.Length)));
+					// Strings stay as sent (a job's arguments are strings, also those that look like dates).
+					Receive(JsonConvert.DeserializeObject<JObject>(Encoding.UTF8.GetString(lk_Message.GetBuffer(), 0, (int)lk_Message.Length), new JsonSerializerSettings { DateParseHandling = DateParseHandling.None }));
 					lk_Message.SetLength(0);
 				}
 			}

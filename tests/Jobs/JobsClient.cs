@@ -1,0 +1,93 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using ServerStandIn;
+using Tests.Stores;
+using Xunit;
+
+namespace Tests.Jobs
+{
+	/// <summary>
+	/// The server stand-in on a free port and the launcher's client, registered with it and started
+	/// again (the job creator loads on a start that finds the client registered); shared by the job
+	/// tests, which send it jobs with the files and folders of a temporary folder.
+	/// </summary>
+	public sealed class JobsClient : IDisposable
+	{
+		private readonly StringWriter mk_Output = new StringWriter();
+
+		public JobsClient()
+		{
+			Server = new StandInServer(0, mk_Output);
+			Server.Start();
+			string s_Data;
+			using (var k_First = new RunningClient())
+			{
+				s_Data = k_First.Data;
+				string s_Login = Path.Combine(s_Data, "Registration", "login.tmp");
+				File.WriteAllText(s_Login, "{\"serverName\":\"127.0.0.1\",\"port\":" + Server.Port + ",\"displayName\":\"Kiosk 6\"}");
+				File.Move(s_Login, Path.ChangeExtension(s_Login, ".json"));
+				WaitFor(() => Output.Contains("Login: machine 1"), "the login");
+			}
+			Client = new RunningClient(s_Data);
+			WaitFor(() => Output.Split('\n').Count(l => l.Contains("Login: machine 1")) == 2, "the second login");
+			Folder = Directory.CreateDirectory(Path.Combine(s_Data, "Files")).FullName;
+		}
+
+		public StandInServer Server { get; }
+
+		public RunningClient Client { get; }
+
+		/// <summary>A folder of the client's data folder for the jobs' files.</summary>
+		public string Folder { get; }
+
+		public string Output
+		{
+			get
+			{
+				lock (mk_Output)
+					return mk_Output.ToString();
+			}
+		}
+
+		public static void WaitFor(Func<bool> ak_Condition, string as_What)
+		{
+			for (int i = 0; i < 300 && !ak_Condition(); i++)
+				Thread.Sleep(100);
+			Assert.True(ak_Condition(), "Waited in vain for " + as_What);
+		}
+
+		/// <summary>A new folder below Folder, with the files given as name and text.</summary>
+		public string NewFolder(string as_Name, params string[] ak_Files)
+		{
+			string s_Folder = Directory.CreateDirectory(Path.Combine(Folder, as_Name)).FullName;
+			foreach (string s_File in ak_Files)
+			{
+				Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(s_Folder, s_File)));
+				File.WriteAllText(Path.Combine(s_Folder, s_File), s_File);
+			}
+			return s_Folder;
+		}
+
+		/// <summary>Sends the job (arguments as name, value, …) and returns the last result it sends once it ran: the JobResult line whose state is no longer Running.</summary>
+		public string Run(string as_Name, params string[] ak_Arguments)
+		{
+			var k_Arguments = new Dictionary<string, string>();
+			for (int i = 0; i + 1 < ak_Arguments.Length; i += 2)
+				k_Arguments[ak_Arguments[i]] = ak_Arguments[i + 1];
+			string s_Idx = Server.SendJob(as_Name, k_Arguments);
+			string s_Start = "JobResult (to console): {\"jobIdx\":\"" + s_Idx + "\"";
+			string s_Line = null;
+			WaitFor(() => (s_Line = Output.Split('\n').LastOrDefault(l => l.Contains(s_Start) && !l.Contains("Running\""))) != null, "the result of " + as_Name);
+			return s_Line;
+		}
+
+		public void Dispose()
+		{
+			Client.Dispose();
+			Server.Dispose();
+		}
+	}
+}
