@@ -16,6 +16,7 @@ using System.Security.Principal;
 /// </summary>
 sealed class EnvironmentClientJob : k_ClientJobBase
 {
+    public const string JobName = "FileDownloadFromServer";
     private IEnvironmentDescription environmentDescription;
 
     public EnvironmentClientJob(IEnvironmentDescription environmentDescription) 
@@ -36,7 +37,7 @@ sealed class EnvironmentClientJob : k_ClientJobBase
         var parentDirectory = Path.GetDirectoryName(targetFileName);
         if (!Directory.Exists(parentDirectory))
         {
-            if (OperatingSystem.IsWindows())
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
             {
                 FileHelper.CreateDirectoryWithFullControlForCurrentUserAndAdministrators(parentDirectory, WindowsIdentity.GetCurrent().User);
             }
@@ -68,7 +69,8 @@ sealed class EnvironmentClientJob : k_ClientJobBase
                 
                 fileAccessControl.SetAccessRuleProtection(false, true);
 
-                new FileInfo(targetFileName).SetAccessControl(fileAccessControl);
+                if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                    new FileInfo(targetFileName).SetAccessControl(fileAccessControl);
             }
             catch (Exception ex)
             {
@@ -200,7 +202,7 @@ sealed class EnvironmentClientJob : k_ClientJobBase
             throw new k_ClientJobException(this, $"No valid target path", e_JobResult.InvalidValue);
         }
 
-        targetFileName = environmentDescription.ExpandPath(Path.Combine(relativeReferenceBasis, targetPath));
+        targetFileName = environmentDescription.ExpandPath(Path.Combine(relativeReferenceBasis ?? string.Empty, targetPath));
 
         if (PathHelper.IsRelativePath(targetFileName))
         {

@@ -9,6 +9,7 @@ using System.Xml;
 
 public class k_DiskInfoClientJob : k_ClientJobBase
 {
+    public const string JobName = "DiskInfoJob";
     #region Constructors
 
     public k_DiskInfoClientJob() : base("DiskInfoJob")
@@ -21,7 +22,7 @@ public class k_DiskInfoClientJob : k_ClientJobBase
 
     protected override async Task<bool> RunMethod(ISuspendNextJob suspender)
     {
-        string fetchVendorReleaseInfoStr = GetArgumentByName("FetchVendorReleaseInfos", "False", false);
+        string fetchVendorReleaseInfoStr = GetArgumentByName("FetchVendorReleaseInfos", "false", false);
 
         bool fetchVendorReleaseInfo;
 
