@@ -14,7 +14,7 @@ using k_ChangeType		= Dralevio.Longinus.Client.Net.e_RegistrationChange;
 namespace Dralevio.Longinus.Client.Net
 {
 	using Blackboard		= Dralevio.Longinus.Common.Blackboard;
-	public class ClientRegistration : IClientRegistration, IServerConnectionData
+	public class ClientRegistration : IClientRegistration, IServerConnectionData, Service.IClientRegistration
 	{
 		public event RegistrationChangedDelegate RegistrationChanged;
 
@@ -131,6 +131,25 @@ namespace Dralevio.Longinus.Client.Net
 				return new ServerInfo(HostOrIpAddress, Port, ValidateServerCertificate, MachineId, MachineName, MachineGuid ?? Guid.Empty, RegistrationToken, TeamName, WebDavAppRoot, WebServicesHostOrAddress, WebServicesPort);
 			return ServerInfo.CreateUnregistered();
 		}
+
+		/// <summary>The registration as the programs of this machine ask for it (the kiosk plug-in).</summary>
+		public void GetRegistrationData(out bool ab_IsRegistered, out string as_Servername, out int ai_Port, out int ai_WebservicesPort, out Guid machineGuid, out byte[] registrationToken)
+		{
+			ab_IsRegistered = IsRegistered;
+			as_Servername = HostOrIpAddress;
+			ai_Port = Port;
+			ai_WebservicesPort = WebServicesPort;
+			machineGuid = MachineGuid ?? Guid.Empty;
+			registrationToken = RegistrationToken;
+		}
+
+		// The machine registers from its login file (AutoRegistrationComponent); nothing calls these.
+		void Service.IClientRegistration.Register(string as_Username, string as_Password, string as_Servername, int ai_Port, string as_DisplayName, string as_StreetAddress, string as_City, string as_Postalcode, string as_State, string as_Country, string as_Mobile, ClientProductFeatures ae_LicensedFeatures, string as_RegistrationNotes, bool ab_ReplaceIfNameExists) => throw new NotSupportedException();
+		void Service.IClientRegistration.Unregister(string as_Username, string as_Password) => throw new NotSupportedException();
+		void Service.IClientRegistration.SetDialupInfo(Dralevio.Common.Net.k_DialupConnectionInfo ak_Info) => throw new NotSupportedException();
+		void Service.IClientRegistration.SetDialupInfoAndAutoDial(Dralevio.Common.Net.k_DialupConnectionInfo ak_Info, bool ab_EnableAutodial) => throw new NotSupportedException();
+		bool Service.IClientRegistration.TryGetDialupInfo(out Dralevio.Common.Net.k_DialupConnectionInfo ak_Info) => throw new NotSupportedException();
+		bool Service.IClientRegistration.TryGetDialupInfoAndAutoDial(out Dralevio.Common.Net.k_DialupConnectionInfo ak_Info, out bool ab_EnableAutodial) => throw new NotSupportedException();
 
 		public bool RemoveRegistrationData()
 		{

@@ -10,6 +10,7 @@ using Dralevio.Framework.Diagnostic;
 using Dralevio.Longinus.Client;
 using Dralevio.Longinus.Client.Watchdog;
 using Dralevio.Longinus.Client.Screenshot;
+using Dralevio.Longinus.Common.WcfHost;
 using Mono.Unix;
 using Mono.Unix.Native;
 using SiteKiosk.Remote.Client;
@@ -30,15 +31,16 @@ namespace Dralevio.Longinus.Launcher
 			string ls_LoaderConfig = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, lk_Settings["LoaderConfig"]);
 			string ls_DataDirectory = Environment.ExpandEnvironmentVariables(lk_Settings["DataDirectory"]);
 			bool.TryParse(lk_Settings["VncAvailable"], out bool lb_VncAvailable);
-			return RunAsync(ls_LoaderConfig, ls_DataDirectory, () => lb_VncAvailable, StopRequested(), lk_Settings["GeoPosition"]).GetAwaiter().GetResult();
+			return RunAsync(ls_LoaderConfig, ls_DataDirectory, () => lb_VncAvailable, StopRequested(), lk_Settings["GeoPosition"], lk_Settings["ServiceBaseAddress"]).GetAwaiter().GetResult();
 		}
 
 		/// <summary>
 		/// Starts the client with the loader configuration and the data folder, runs until
 		/// ak_StopRequested completes and stops it; returns the exit code. as_GeoPosition is the
-		/// position the location stand-in reports ("LATITUDE;LONGITUDE"), if any.
+		/// position the location stand-in reports ("LATITUDE;LONGITUDE"), if any; as_ServiceBaseAddress
+		/// is where the client serves its services to the programs of this machine (none if null).
 		/// </summary>
-		public static async Task<int> RunAsync(string as_LoaderConfig, string as_DataDirectory, Func<bool> ak_VncAvailable, Task ak_StopRequested, string as_GeoPosition = null)
+		public static async Task<int> RunAsync(string as_LoaderConfig, string as_DataDirectory, Func<bool> ak_VncAvailable, Task ak_StopRequested, string as_GeoPosition = null, string as_ServiceBaseAddress = null)
 		{
 			ILogger lk_Logger = LoggerFactory.Default.Create(typeof(Program));
 			Directory.CreateDirectory(as_DataDirectory);
@@ -55,6 +57,8 @@ namespace Dralevio.Longinus.Launcher
 			lk_HostServices.Register<ITerminalSessionHelper>(new ClientHost.TerminalSessionHelper());
 			lk_HostServices.Register<IGeoCoordinateWatcher>(new ClientHost.GeoCoordinateWatcher(as_GeoPosition));
 			lk_HostServices.Register<IScreenshotManager>(new ClientHost.ScreenshotManager());
+			if (!string.IsNullOrEmpty(as_ServiceBaseAddress))
+				lk_HostServices.Register<IWcfHost>(new k_WcfHost(new Uri(as_ServiceBaseAddress)));
 			lk_Scheduler.Start();
 			try
 			{

@@ -3,13 +3,16 @@
 // OnMessage for each message written to it, its screensaver raises begin and end, its
 // configuration is the file kiosk.json beside the host, and script objects carry a log message's
 // parameters. The log and the screensaver are connection point containers, so the plug-in's event
-// providers advise their sinks at them as at the host's COM objects.
+// providers advise their sinks at them as at the host's COM objects. Its script engine hands the
+// code to node with the page functions of kiosk.js beside the host.
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Runtime.InteropServices.ComTypes;
 using System.Threading;
+using ActiveScriptLib;
 using ScreenSaverEvents;
 using SiteKioskRuntimeLib;
 using SiteRemoteDll;
@@ -19,7 +22,7 @@ using INVOKEKIND = System.Runtime.InteropServices.ComTypes.INVOKEKIND;
 
 namespace KioskHost
 {
-    public class k_Runtime : ISiteKiosk, ISiteKiosk3, ISiteKiosk5, IConfiguration2
+    public class k_Runtime : ISiteKiosk, ISiteKiosk3, ISiteKiosk5, IConfiguration2, IActiveScriptParse
     {
         readonly string ms_InstallPath;
 
@@ -43,6 +46,47 @@ namespace KioskHost
         public string GetUIResource(string as_Name, int al_FallbackLanguage)
         {
             return System.IO.Path.Combine(ms_InstallPath, as_Name, al_FallbackLanguage + ".chm");
+        }
+
+        /// <summary>
+        /// Runs the code with node and kiosk.js (see there) in the install folder; the value node
+        /// printed is the result when an expression was asked for. An error the code raised is a
+        /// COMException (DISP_E_EXCEPTION) with its message.
+        /// </summary>
+        public void ParseScriptText(string as_Code, string as_ItemName, object ak_Context, string as_Delimiter, int ai_SourceContextCookie, uint aui_StartingLineNumber, ScriptText ae_Flags, out object ak_Result, out EXCEPINFO ak_Info)
+        {
+            string s_Script = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "kiosk.js");
+            var k_Start = new ProcessStartInfo("node", "\"" + s_Script + "\" \"" + ms_InstallPath + "\"")
+            {
+                UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true
+            };
+            using (Process k_Node = Process.Start(k_Start))
+            {
+                k_Node.StandardInput.Write(as_Code);
+                k_Node.StandardInput.Close();
+                string s_Error = k_Node.StandardError.ReadToEndAsync().Result;
+                string s_Value = k_Node.StandardOutput.ReadToEnd();
+                k_Node.WaitForExit();
+                Console.WriteLine("script {0} -> {1}", as_Code, k_Node.ExitCode == 0 ? s_Value : "error: " + s_Error);
+                if (k_Node.ExitCode != 0)
+                {
+                    throw new COMException(s_Error, DISP_E_EXCEPTION);
+                }
+                ak_Result = (ae_Flags & ScriptText.IsExpression) != 0 ? s_Value : null;
+                ak_Info = new EXCEPINFO();
+            }
+        }
+
+        const int DISP_E_EXCEPTION = unchecked((int)0x80020009);
+
+        public void InitNew()
+        {
+            throw new NotSupportedException();
+        }
+
+        public void AddScriptlet(string as_DefaultName, string as_Code, string as_ItemName, string as_SubItemName, string as_EventName, string as_Delimiter, uint aui_SourceContextCookie, uint aui_StartingLineNumber, uint aui_Flags, IntPtr ak_Result, out EXCEPINFO ak_Info)
+        {
+            throw new NotSupportedException();
         }
     }
 

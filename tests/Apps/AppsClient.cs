@@ -48,7 +48,7 @@ namespace Tests.Apps
 		private readonly Task<int> mk_Run;
 		private readonly List<string> mk_Programs = new List<string>();
 
-		public AppsClient(Func<AppsClient, XElement> ak_MainConfig = null, Action<IServiceLocator> ak_OnInitialize = null, string as_GeoPosition = null)
+		public AppsClient(Func<AppsClient, XElement> ak_MainConfig = null, Action<IServiceLocator> ak_OnInitialize = null, string as_GeoPosition = null, string as_ServiceBaseAddress = null)
 		{
 			Data = Path.Combine(Path.GetTempPath(), "apps-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(Path.Combine(Data, "Config"));
@@ -59,7 +59,7 @@ namespace Tests.Apps
 				.AddBeforeSelf(new XElement(k_Ns + "Component", new XAttribute("Type", typeof(AppsProbe).AssemblyQualifiedName)));
 			k_Config.Save(Data + ".xml");
 			AppsProbe.OnInitialize = ak_OnInitialize;
-			mk_Run = Dralevio.Longinus.Launcher.Program.RunAsync(Data + ".xml", Data, () => false, mk_Stop.Task, as_GeoPosition);
+			mk_Run = Dralevio.Longinus.Launcher.Program.RunAsync(Data + ".xml", Data, () => false, mk_Stop.Task, as_GeoPosition, as_ServiceBaseAddress);
 			Locator = AppsProbe.Locator;
 		}
 

@@ -18,7 +18,7 @@ using DbCommandFactoryExt = Dralevio.Data.k_DataExt;
 
 namespace Dralevio.Longinus.Client
 {
-   public sealed class k_LogManager : ILogManager
+   public sealed class k_LogManager : ILogManager, Service.IMessageLogService
    {
       #region Static Fields
 
@@ -754,6 +754,11 @@ namespace Dralevio.Longinus.Client
       public void Write(short aw_Type, e_LogLevel ae_Level, string as_Facility, string as_Text, IDictionary<string, string> ak_Parameters)
       {
          Write(DateTime.UtcNow, aw_Type, ae_Level, as_Facility, as_Text, ak_Parameters);
+      }
+
+      public void WriteWithDateTime(short aw_Type, DateTime ar_CreatedUtc, e_LogLevel ae_Level, string as_Facility, string as_Text, IDictionary<string, string> ak_Parameters)
+      {
+         Write(ar_CreatedUtc, aw_Type, ae_Level, as_Facility, as_Text, ak_Parameters);
       }
 
       public string DefaultFacility => fs_DefaultFacility;

@@ -12,6 +12,8 @@ namespace Dralevio.Longinus.Client
 		/// <summary>Raised after each application event: the application, the event and when it happened.</summary>
 		event Action<(string, e_SystemActivityEvent, DateTimeOffset)> AppEvent;
 
+		/// <summary>Sends a system, user or application event by the range it falls in.</summary>
+		void SendSessionInformation(string as_SourceName, e_SystemActivityEvent ae_Event);
 		void SendSystemEvent(string as_SourceName, e_SystemActivityEvent ae_Event);
 		void SendUserEvent(string as_FullUserName, e_SystemActivityEvent ae_Event);
 		void SendAppEvent(string as_AppName, e_SystemActivityEvent ae_Event);

@@ -22,7 +22,7 @@ using SiteKiosk.Remote.Client;
 
 namespace Dralevio.Longinus.Client.Application
 {
-    public class k_AppTracker : IAppTracker, IDisposable
+    public class k_AppTracker : IAppTracker, IDisposable, Service.IAppTrackerService
     {
         readonly ILogger a_Log;
         IEventBroker a_EventBroker;
@@ -442,6 +442,18 @@ namespace Dralevio.Longinus.Client.Application
                 );
             }
         }
+
+		#endregion
+		#region IAppTrackerService: what the programs of this machine report (the kiosk plug-in)
+
+		public bool IsRegistered (string appName) => TryFindConfiguration (appName, out _);
+		public void NotifyStarted (string as_AppName) => NotifyEvent (as_AppName, e_SystemActivityEvent.AppStarted);
+		public void NotifyClosed (string as_AppName) => NotifyEvent (as_AppName, e_SystemActivityEvent.AppClosed);
+		public void NotifyCrashed (string as_AppName) => NotifyEvent (as_AppName, e_SystemActivityEvent.AppCrashed);
+		public void NotifyIdle (string as_AppName) => NotifyEvent (as_AppName, e_SystemActivityEvent.AppIdle);
+		public void NotiryIdleResumed (string as_AppName) => NotifyEvent (as_AppName, e_SystemActivityEvent.AppUsed);
+		public void NotifyEvent (string as_AppName, e_SystemActivityEvent ae_Event) => a_SessionInformation.SendSessionInformation (as_AppName, ae_Event);
+		public void NotifyConfigurationChanged (string as_AppName, string as_FilePath, string as_SetMethod) => NotifyConfigurationChanged (as_AppName, as_FilePath, null, as_SetMethod);
 
 		#endregion
 		#region Running state tracking

@@ -54,7 +54,7 @@ namespace Dralevio.Longinus.Client.Net
 
 			var lk_Info = new ServerInfo(ak_Data.HostOrIpAddress, ak_Data.Port, ak_Data.ValidateServerCertificate, (int)lk_Answer["machineId"], (string)lk_Answer["machineName"],
 				Guid.Parse((string)lk_Answer["guid"]), Convert.FromBase64String((string)lk_Answer["registrationToken"]), (string)lk_Answer["teamName"],
-				(string)lk_Answer["teamAppRoot"], (string)lk_Answer["webServicesHost"], (int?)lk_Answer["webServicesPort"] ?? -1);
+				(string)lk_Answer["teamAppRoot"], (string)lk_Answer["webServicesHost"], (int?)lk_Answer["webServicesPort"] ?? 0);
 			mk_Registration.UpdateRegistrationData(lk_Info, true);
 
 			lk_Request["server"] = ak_Data.HostOrIpAddress;

@@ -6,7 +6,7 @@ using Dralevio.Collections.SpecializedT;
 namespace Dralevio.Longinus.Common.JobSystem
 {
 	/// <summary>The job pool kept on the blackboard below a prefix: one item per job id, expiring when the job is no longer kept.</summary>
-	public sealed class k_BlackboardJobPool : IJobPool
+	public sealed class k_BlackboardJobPool : IJobPool, Dralevio.Longinus.Client.Net.JobSystem.IJobService
 	{
 		private readonly IBlackboard mk_Jobs;
 		private readonly List<(string Method, Action<k_Job, k_Response> Handler)> mk_Handlers = new List<(string, Action<k_Job, k_Response>)>();
