@@ -167,7 +167,7 @@ internal sealed class WebDavConfig
 		{
 			BaseAddress = new Uri(p_Url),
 			DefaultRequestHeaders = {
-				{ "User-Agent", s_Authorization },
+				{ "Authorization", s_Authorization },
 				{ "Depth", "1" },
 			},
 		});

@@ -25,5 +25,11 @@ namespace Dralevio.Common
 		{
 			return string.Equals(as_Text, as_Other, System.StringComparison.OrdinalIgnoreCase);
 		}
+
+		/// <summary>Whether the text starts with the other, ignoring case.</summary>
+		public static bool StartsWithCI(this string as_Text, string as_Start)
+		{
+			return as_Text.StartsWith(as_Start, System.StringComparison.OrdinalIgnoreCase);
+		}
 	}
 }

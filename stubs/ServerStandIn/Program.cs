@@ -8,14 +8,16 @@ namespace ServerStandIn
 {
 	static class Program
 	{
-		const string Usage = @"ServerStandIn.exe PORT [--state FILE] [--file ID=PATH ...] [--job NAME [NAME=VALUE ...]]
+		const string Usage = @"ServerStandIn.exe PORT [--state FILE] [--webdav URL] [--file ID=PATH ...] [--job NAME [NAME=VALUE ...]]
   PORT            the port on 127.0.0.1 to listen on (0: a free one)
   --state FILE    where the registered machines are kept (default ServerStandIn.state.json beside it)
+  --webdav URL    the team's WebDAV folder given to the machines it registers
   --file ID=PATH  serves the file for FileDownload under the id (hex)
   --job NAME ...  sends this job (the rest of the line) to each machine once, when it logs in
 Then, one command a line from standard input:
   job NAME [NAME=VALUE ...]   sends the job to the machines logged in (""NAME=A VALUE"" for spaces)
   file ID=PATH                serves a file
+  relay TEXT                  sends the text (and a line end) to the VNC relays connected at /repeater
   quit
 Without standard input it serves until killed.";
 
@@ -28,6 +30,7 @@ Without standard input it serves until killed.";
 			}
 			string ls_State = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ServerStandIn.state.json");
 			var lk_Files = new List<string>();
+			string ls_WebDav = null;
 			List<string> lk_Job = null;
 			for (int li_Arg = 1; li_Arg < args.Length; li_Arg++)
 			{
@@ -38,11 +41,13 @@ Without standard input it serves until killed.";
 				}
 				if (args[li_Arg] == "--state" && li_Arg + 1 < args.Length)
 					ls_State = args[++li_Arg];
+				else if (args[li_Arg] == "--webdav" && li_Arg + 1 < args.Length)
+					ls_WebDav = args[++li_Arg];
 				else if (args[li_Arg] == "--file" && li_Arg + 1 < args.Length)
 					lk_Files.Add(args[++li_Arg]);
 			}
 
-			using (var lk_Server = new StandInServer(li_Port, Console.Out, ls_State))
+			using (var lk_Server = new StandInServer(li_Port, Console.Out, ls_State) { TeamAppRoot = ls_WebDav })
 			{
 				lk_Server.Start();
 				lk_Files.ForEach(f => ServeFile(lk_Server, f));
@@ -63,6 +68,8 @@ Without standard input it serves until killed.";
 					List<string> lk_Words = Regex.Matches(ls_Line, @"(""[^""]*""|\S)+").Cast<Match>().Select(m => m.Value.Replace("\"", string.Empty)).ToList();
 					if (lk_Words.Count >= 2 && lk_Words[0] == "job")
 						lk_Server.SendJob(lk_Words[1], Arguments(lk_Words.Skip(2)));
+					else if (lk_Words.Count > 0 && lk_Words[0] == "relay")
+						lk_Server.SendToRelays(ls_Line.Trim().Substring(5).Trim() + "\n");
 					else if (lk_Words.Count == 2 && lk_Words[0] == "file")
 						ServeFile(lk_Server, lk_Words[1]);
 					else if (lk_Words.Count > 0)

@@ -4,7 +4,9 @@
 // a registration token, kept in its state file), lets registered machines log in ("Login"), sends
 // them jobs ("Job": idx, name, name=value arguments, senderAddress "console"), serves files for
 // "FileDownload" by id, and prints every request a client sends (commands, data, job results,
-// session events) as one line, answering it with no data.
+// session events) as one line, answering it with no data. A WebSocket to the path /repeater is a
+// client's VNC relay, as at the server's VNC repeater: what it sends is printed, and SendToRelays
+// sends it text (the viewer's side of the repeater is not here).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -32,6 +34,7 @@ namespace ServerStandIn
 		private readonly JObject mk_State;
 		private readonly Dictionary<string, string> mk_Files = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 		private readonly List<Connection> mk_Connections = new List<Connection>();
+		private readonly List<WebSocket> mk_Relays = new List<WebSocket>();
 
 		/// <summary>Port 0 takes a free port. The state (machines, next ids) is kept in the state file if one is given.</summary>
 		public StandInServer(int ai_Port, TextWriter ak_Output, string as_StateFile = null)
@@ -44,6 +47,9 @@ namespace ServerStandIn
 		}
 
 		public int Port => ((IPEndPoint)mk_Listener.LocalEndpoint).Port;
+
+		/// <summary>The team's WebDAV folder (URL) given to the machines it registers, for the WebDAV jobs; none if null.</summary>
+		public string TeamAppRoot { get; set; }
 
 		/// <summary>Called with each machine that logs in.</summary>
 		public event Action<int> LoggedIn;
@@ -145,6 +151,11 @@ namespace ServerStandIn
 				if (ls_Key == null)
 					return;
 				WebSocket lk_Socket = WebSocketProtocol.CreateFromStream(lk_Stream, true, null, TimeSpan.Zero);
+				if (lk_Request.ToString().StartsWith("GET /repeater"))
+				{
+					await RelayAsync(lk_Socket).ConfigureAwait(false);
+					return;
+				}
 				lk_Connection.Peer = new JsonRpcPeer(lk_Socket, (ls_Method, lk_Params) => Task.FromResult(Answer(lk_Connection, ls_Method, lk_Params)));
 				lock (mk_Connections)
 					mk_Connections.Add(lk_Connection);
@@ -162,6 +173,38 @@ namespace ServerStandIn
 					Print("machine {0} disconnected", lk_Connection.MachineId);
 				ak_Client.Close();
 			}
+		}
+
+		/// <summary>Prints what a client's VNC relay sends, until it closes.</summary>
+		private async Task RelayAsync(WebSocket ak_Socket)
+		{
+			lock (mk_Relays)
+				mk_Relays.Add(ak_Socket);
+			Print("<- relay connected");
+			try
+			{
+				var lk_Buffer = new byte[16384];
+				WebSocketReceiveResult lk_Result;
+				while ((lk_Result = await ak_Socket.ReceiveAsync(new ArraySegment<byte>(lk_Buffer), default).ConfigureAwait(false)).MessageType != WebSocketMessageType.Close)
+					Print("<- relay: {0}", Encoding.UTF8.GetString(lk_Buffer, 0, lk_Result.Count).TrimEnd('\n'));
+			}
+			finally
+			{
+				lock (mk_Relays)
+					mk_Relays.Remove(ak_Socket);
+				Print("relay closed");
+			}
+		}
+
+		/// <summary>Sends the text to the VNC relays connected, as the viewer's data through the repeater.</summary>
+		public void SendToRelays(string as_Text)
+		{
+			List<WebSocket> lk_Relays;
+			lock (mk_Relays)
+				lk_Relays = mk_Relays.ToList();
+			foreach (WebSocket lk_Relay in lk_Relays)
+				lk_Relay.SendAsync(new ArraySegment<byte>(Encoding.UTF8.GetBytes(as_Text)), WebSocketMessageType.Binary, true, default).Wait();
+			Print("-> relay ({0}): {1}", lk_Relays.Count, as_Text.TrimEnd('\n'));
 		}
 
 		private JToken Answer(Connection ak_Connection, string as_Method, JToken ak_Params)
@@ -215,7 +258,7 @@ namespace ServerStandIn
 			}
 			Print("-> registered machine {0} '{1}' guid {2}", lk_Machine["machineId"], lk_Machine["machineName"], lk_Machine["guid"]);
 			// The web services (the address the client's VNC relay connects to) are this server's.
-			return new JObject(lk_Machine.Properties()) { ["webServicesHost"] = "127.0.0.1", ["webServicesPort"] = Port };
+			return new JObject(lk_Machine.Properties()) { ["webServicesHost"] = "127.0.0.1", ["webServicesPort"] = Port, ["teamAppRoot"] = TeamAppRoot };
 		}
 
 		private JToken Login(Connection ak_Connection, JToken ak_Params)

@@ -93,8 +93,9 @@ namespace WebDav
 				var lk_Resources = new List<WebDavResource>();
 				if (lk_Response.IsSuccessStatusCode)
 				{
-					string ls_Body = await lk_Response.Content.ReadAsStringAsync().ConfigureAwait(false);
-					foreach (XElement lk_Entry in XDocument.Parse(ls_Body).Descendants(s_Dav + "response"))
+					// Read as bytes: the XML declares its encoding, and Mono refuses a quoted charset (Apache's).
+					using (Stream lk_Body = await lk_Response.Content.ReadAsStreamAsync().ConfigureAwait(false))
+						foreach (XElement lk_Entry in XDocument.Load(lk_Body).Descendants(s_Dav + "response"))
 						lk_Resources.Add(Resource(lk_Entry));
 				}
 				return new PropfindResponse((int)lk_Response.StatusCode, lk_Response.ReasonPhrase, lk_Resources);

@@ -14,31 +14,46 @@ namespace Tests.Jobs
 	/// again (the job creator loads on a start that finds the client registered); shared by the job
 	/// tests, which send it jobs with the files and folders of a temporary folder.
 	/// </summary>
-	public sealed class JobsClient : IDisposable
+	public class JobsClient : IDisposable
 	{
 		private readonly StringWriter mk_Output = new StringWriter();
+		private readonly string ms_Data;
 
-		public JobsClient()
+		public JobsClient() : this(null, null)
+		{
+		}
+
+		/// <summary>ak_Setup sees the server before the client registers; ak_Registered is called once it logged in registered, before it starts again.</summary>
+		protected JobsClient(Action<StandInServer> ak_Setup, Action<JobsClient> ak_Registered)
 		{
 			Server = new StandInServer(0, mk_Output);
+			ak_Setup?.Invoke(Server);
 			Server.Start();
-			string s_Data;
 			using (var k_First = new RunningClient())
 			{
-				s_Data = k_First.Data;
-				string s_Login = Path.Combine(s_Data, "Registration", "login.tmp");
+				ms_Data = k_First.Data;
+				string s_Login = Path.Combine(ms_Data, "Registration", "login.tmp");
 				File.WriteAllText(s_Login, "{\"serverName\":\"127.0.0.1\",\"port\":" + Server.Port + ",\"displayName\":\"Kiosk 6\"}");
 				File.Move(s_Login, Path.ChangeExtension(s_Login, ".json"));
 				WaitFor(() => Output.Contains("Login: machine 1"), "the login");
+				ak_Registered?.Invoke(this);
 			}
-			Client = new RunningClient(s_Data);
-			WaitFor(() => Output.Split('\n').Count(l => l.Contains("Login: machine 1")) == 2, "the second login");
-			Folder = Directory.CreateDirectory(Path.Combine(s_Data, "Files")).FullName;
+			Restart();
+			Folder = Directory.CreateDirectory(Path.Combine(ms_Data, "Files")).FullName;
 		}
 
 		public StandInServer Server { get; }
 
-		public RunningClient Client { get; }
+		public RunningClient Client { get; private set; }
+
+		/// <summary>Stops the client (if it runs) and starts it again on its data folder; returns once it logged in again.</summary>
+		public void Restart()
+		{
+			int i_Logins = Output.Split('\n').Count(l => l.Contains("Login: machine 1"));
+			Client?.Dispose();
+			Client = new RunningClient(ms_Data);
+			WaitFor(() => Output.Split('\n').Count(l => l.Contains("Login: machine 1")) == i_Logins + 1, "the login after the start");
+		}
 
 		/// <summary>A folder of the client's data folder for the jobs' files.</summary>
 		public string Folder { get; }
@@ -84,7 +99,7 @@ namespace Tests.Jobs
 			return s_Line;
 		}
 
-		public void Dispose()
+		public virtual void Dispose()
 		{
 			Client.Dispose();
 			Server.Dispose();

@@ -99,7 +99,7 @@ namespace Dralevio.Longinus.Client.Torrent
                         {
                             if (_task.IsRunning) Start(_strInfoHash, null);
                             else Stop(_strInfoHash);
-                            k_Cache.SetTaskRunning(_strInfoHash, _sourceAssignedTask.IsRunning);
+                            k_Cache.SetTaskRunning(_strInfoHash, _task.IsRunning);
                         }
                     }
                     else

@@ -161,7 +161,7 @@ namespace Dralevio.Longinus.Client.Torrent
 
     private void updatePeers(object _ = null)
     {
-      foreach (var peerPair in mt_ClientStateBlackboard.FindAll(k_ClassPath<StC.TorrentManager.Peers>.CN + "\\"))
+      foreach (var peerPair in mt_ClientStateBlackboard.FindAll(k_ClassPath<StC.TorrentManager.Peers>.CN + "\\."))
       {
         try
         {
@@ -224,7 +224,7 @@ namespace Dralevio.Longinus.Client.Torrent
     {
       mt_Logger.Debug("EVENT : onTorrentChange received.");
       var tasks = new List<k_TorrentTask>();
-      foreach (var lt_KeyValuePair in mt_ClientStateBlackboard.FindAll(k_ClassPath<StC.TorrentManager.Torrents>.CN + "\\"))
+      foreach (var lt_KeyValuePair in mt_ClientStateBlackboard.FindAll(k_ClassPath<StC.TorrentManager.Torrents>.CN + "\\."))
       {
         try
         {
