@@ -46,11 +46,12 @@ namespace Tests.Jobs
 
 		public RunningClient Client { get; private set; }
 
-		/// <summary>Stops the client (if it runs) and starts it again on its data folder; returns once it logged in again.</summary>
-		public void Restart()
+		/// <summary>Stops the client (if it runs), calls ak_Stopped, and starts it again on its data folder; returns once it logged in again.</summary>
+		public void Restart(Action ak_Stopped = null)
 		{
 			int i_Logins = Output.Split('\n').Count(l => l.Contains("Login: machine 1"));
 			Client?.Dispose();
+			ak_Stopped?.Invoke();
 			Client = new RunningClient(ms_Data);
 			WaitFor(() => Output.Split('\n').Count(l => l.Contains("Login: machine 1")) == i_Logins + 1, "the login after the start");
 		}
