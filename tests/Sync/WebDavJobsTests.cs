@@ -100,7 +100,7 @@ namespace Tests.Sync
 		public void AnInterruptedDirectoryCopyResumesAfterARestartAtTheFileItWasWriting()
 		{
 			string s_Source = mk_Sync.WebDav.NewFolder("resume", "a.txt", "c.txt");
-			var k_Slow = new byte[32768];
+			var k_Slow = new byte[65536];
 			new System.Random(9).NextBytes(k_Slow);
 			File.WriteAllBytes(Path.Combine(s_Source, "b.slow"), k_Slow);
 			string s_Target = Path.Combine(mk_Sync.Folder, "resumed"), s_Partial = Path.Combine(s_Target, "b.slow");

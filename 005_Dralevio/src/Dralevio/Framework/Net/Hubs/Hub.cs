@@ -133,8 +133,8 @@ namespace Dralevio.Framework.Net.Hubs
 
 		public void Dispose()
 		{
-			First.Dispose();
-			Second.Dispose();
+			First.SafeDispose(First.Log);
+			Second.SafeDispose(Second.Log);
 		}
 	}
 
