@@ -14,6 +14,7 @@ using Dralevio.Longinus.Common.WcfHost;
 using Mono.Unix;
 using Mono.Unix.Native;
 using SiteKiosk.Remote.Client;
+using SiteKiosk.Remote.Client.Instrumentation;
 using SiteKiosk.Remote.Client.SiteKiosk;
 
 namespace Dralevio.Longinus.Launcher
@@ -57,6 +58,9 @@ namespace Dralevio.Longinus.Launcher
 			lk_HostServices.Register<ITerminalSessionHelper>(new ClientHost.TerminalSessionHelper());
 			lk_HostServices.Register<IGeoCoordinateWatcher>(new ClientHost.GeoCoordinateWatcher(as_GeoPosition));
 			lk_HostServices.Register<IScreenshotManager>(new ClientHost.ScreenshotManager());
+			var lk_Monitors = new ClientHost.MonitorHelper();
+			lk_HostServices.Register<IMonitorHelper>(lk_Monitors);
+			lk_HostServices.Register<IWmiHelper>(new ClientHost.WmiHelper(lk_Monitors));
 			if (!string.IsNullOrEmpty(as_ServiceBaseAddress))
 				lk_HostServices.Register<IWcfHost>(new k_WcfHost(new Uri(as_ServiceBaseAddress)));
 			lk_Scheduler.Start();

@@ -3,6 +3,7 @@ using System.Threading;
 using Dralevio.Collections.SpecializedT;
 using Dralevio.Common;
 using Dralevio.Longinus.Client.Monitoring;
+using Dralevio.Longinus.Client.Screenshot;
 using Dralevio.Longinus.Common;
 using Longinus.Client.Net.WebSockets;
 using SiteKiosk.Remote.Client.Instrumentation;
@@ -23,6 +24,9 @@ namespace Dralevio.Longinus.Client.Net
 		IClientCommand DirectoryInfoClientCommand(string as_Directory, e_DirectoryInfoDetails ae_Details, string as_SearchMask, long al_TimeBorderInSeconds, long al_CountLimit, CancellationToken ak_Cancel);
 		IClientCommand DiskInfoClientCommand(bool ab_FetchVendorReleaseInfo);
 		IClientCommand WmiDataClientCommand(string as_JobIdx, IEnumerable<WmiInstanceData> ak_Data);
+
+		/// <summary>Takes a picture of the display (index from 0) at the size the properties give and sends it.</summary>
+		IClientCommand ScreenshotClientCommand(IEnvironmentDescription ak_Environment, int ai_DisplayIdx, ScreenshotProperties ak_Properties, string as_JobIdx);
 
 		/// <summary>Downloads a file of the server; once sent, the response names the local file it was written to.</summary>
 		IClientCommand FileDownloadClientCommandV1(long al_FileId, long al_Offset, string as_JobIdx, out FileDownloadResponseV1 ak_Response);

@@ -73,7 +73,7 @@ namespace ClientHost
 			return File.ReadLines("/proc/stat").Select(l => l.Split(' ')[0]).Where(n => n.StartsWith("cpu") && n.Length > 3);
 		}
 
-		private static double ReadMemInfo(string as_Name)
+		internal static double ReadMemInfo(string as_Name)
 		{
 			return ReadValue(File.ReadLines("/proc/meminfo"), as_Name);
 		}
@@ -84,12 +84,12 @@ namespace ClientHost
 			return double.Parse(ls_Line.Substring(as_Name.Length + 1).Trim().Split(' ')[0], CultureInfo.InvariantCulture);
 		}
 
-		private static IEnumerable<string> ProcessIds()
+		internal static IEnumerable<string> ProcessIds()
 		{
 			return Directory.EnumerateDirectories("/proc").Select(Path.GetFileName).Where(n => n.All(char.IsDigit));
 		}
 
-		private static string ReadName(string as_Pid)
+		internal static string ReadName(string as_Pid)
 		{
 			try
 			{
@@ -116,14 +116,14 @@ namespace ClientHost
 			return lk_Fields.Length < 13 ? 0 : double.Parse(lk_Fields[11], CultureInfo.InvariantCulture) + double.Parse(lk_Fields[12], CultureInfo.InvariantCulture);
 		}
 
-		private static double ReadStatus(string as_Pid, string as_Name)
+		internal static double ReadStatus(string as_Pid, string as_Name)
 		{
 			string[] lk_Lines = ReadOrEmpty("/proc/" + as_Pid + "/status").Split('\n');
 			return lk_Lines.Any(l => l.StartsWith(as_Name + ":")) ? ReadValue(lk_Lines, as_Name) : 0;
 		}
 
 		/// <summary>The file's text; empty if the process ended meanwhile.</summary>
-		private static string ReadOrEmpty(string as_File)
+		internal static string ReadOrEmpty(string as_File)
 		{
 			try
 			{

@@ -4,7 +4,8 @@
 // a registration token, kept in its state file), lets registered machines log in ("Login"), sends
 // them jobs ("Job": idx, name, name=value arguments, senderAddress "console"), serves files for
 // "FileDownload" by id, and prints every request a client sends (commands, data, job results,
-// session events) as one line, answering it with no data.
+// session events) as one line, answering it with no data; a screenshot's picture it writes to a
+// file of the temporary folder, which it names in its place.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -175,6 +176,8 @@ namespace ServerStandIn
 			}
 			if (ak_Connection.MachineId == null)
 				throw new JsonRpcException(401, "Log in first.");
+			if (as_Method == "Screenshot")
+				SaveScreenshot(ak_Connection, (JObject)ak_Params["data"]);
 			Print("<- machine {0} {1}{2}: {3}", ak_Connection.MachineId, as_Method, ak_Params?["address"]?.Type == JTokenType.String ? " (to " + ak_Params["address"] + ")" : string.Empty,
 				ak_Params?["data"]?.ToString(Formatting.None));
 			if (as_Method != "FileDownload")
@@ -187,6 +190,15 @@ namespace ServerStandIn
 			byte[] lk_Content = File.ReadAllBytes(ls_Path);
 			long ll_Offset = Math.Min((long?)ak_Params["data"]["offset"] ?? 0, lk_Content.Length);
 			return new JObject { ["name"] = Path.GetFileName(ls_Path), ["content"] = Convert.ToBase64String(lk_Content, (int)ll_Offset, lk_Content.Length - (int)ll_Offset) };
+		}
+
+		/// <summary>Writes the picture to the temporary folder and puts the file's path in place of its content.</summary>
+		private static void SaveScreenshot(Connection ak_Connection, JObject ak_Data)
+		{
+			string ls_File = Path.Combine(Path.GetTempPath(), "screenshot-" + ak_Connection.MachineId + "-" + ak_Data["jobIdx"] + Path.GetExtension((string)ak_Data["name"]));
+			File.WriteAllBytes(ls_File, Convert.FromBase64String((string)ak_Data["content"]));
+			ak_Data.Remove("content");
+			ak_Data["file"] = ls_File;
 		}
 
 		private JToken Register(JToken ak_Params)

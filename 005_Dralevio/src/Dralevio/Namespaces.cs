@@ -15,3 +15,4 @@ namespace Dralevio.Prism.Common { }
 namespace Retry { }
 namespace SiteKiosk.Remote.Primitives.Session { }
 namespace Dralevio.Longinus.Common.Contracts { }
+namespace Longinus.Client.Contracts.Monitoring.Messages { }

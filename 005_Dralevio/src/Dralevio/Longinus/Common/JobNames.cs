@@ -11,6 +11,7 @@ namespace Dralevio.Longinus.Common
 	public static class ClientJobNames
 	{
 		public const string k_WindowsCmd = "WindowsCmd";
+		public const string k_WMI = "WMI";
 	}
 
 	/// <summary>Names of client jobs the server sends.</summary>

@@ -6,5 +6,8 @@ namespace SiteKiosk.Remote.Client
 		void LogoffUser();
 		void Restart();
 		void Shutdown();
+
+		/// <summary>How the system installs its updates: 1 never checks, 2 notifies, 3 downloads, 4 installs them.</summary>
+		int GetUpdateNotificationLevel();
 	}
 }

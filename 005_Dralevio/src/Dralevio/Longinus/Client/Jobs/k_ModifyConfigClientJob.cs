@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using Microsoft;
 using Dralevio.Common;
@@ -7,7 +8,11 @@ using Dralevio.Longinus.Common;
 
 namespace Dralevio.Longinus.Client.Jobs
 {
-	/// <summary>Changes a value of the client's configuration (declared; the change is not written yet).</summary>
+	/// <summary>
+	/// Changes a value of the client's configuration: sets the element at Path (element names
+	/// separated by '/') of the configuration ConfigurationName (default Main) to the text Value and
+	/// writes the configuration's file. The configuration manager announces the change.
+	/// </summary>
 	public class k_ModifyConfigClientJob : k_ClientJobBase
 	{
 		public const string JobName = "ModifyConfigJob";
@@ -24,7 +29,26 @@ namespace Dralevio.Longinus.Client.Jobs
 
 		protected override Task<bool> RunMethod(ISuspendNextJob suspender)
 		{
-			throw new k_ClientJobException(this, "The configuration job is not written yet.", e_JobResult.ErrorInternal);
+			string ls_Path = GetArgumentByName("Path", string.Empty, true);
+			if (ls_Path.Length == 0)
+				throw new k_ClientJobException(this, "Path is missing.", e_JobResult.ParameterMissing);
+			if (!Arguments.TryGetValue("Value", out string ls_Value))
+				throw new k_ClientJobException(this, "Value is missing.", e_JobResult.ParameterMissing);
+
+			k_Configuration lk_Configuration;
+			try
+			{
+				lk_Configuration = m_ConfigManager.GetConfiguration(GetArgumentByName("ConfigurationName", "Main"));
+			}
+			catch (KeyNotFoundException x)
+			{
+				throw new k_ClientJobException(this, x.Message, e_JobResult.ConfigurationError);
+			}
+			lk_Configuration.SetElement(ls_Path, ls_Value);
+			lk_Configuration.Write();
+
+			State = e_JobExecutionState.Finished;
+			return Task.FromResult(true);
 		}
 	}
 }

@@ -21,6 +21,7 @@ namespace Dralevio.Longinus.Client.Jobs
     public class k_WMIClientJob : k_ClientJobBase
     {
         const int k_CimArrayFlag = 0x2000;
+        const string k_WmiDateFormat = "yyyyMMddHHmmss.ffffff'+000'";
 
         static readonly TimeSpan s_CacheTime = TimeSpan.Zero;
 

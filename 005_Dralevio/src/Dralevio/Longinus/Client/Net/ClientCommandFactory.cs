@@ -22,16 +22,18 @@ namespace Dralevio.Longinus.Client.Net
 	/// <summary>
 	/// Builds the commands the client sends to its server, each a JSON-RPC request named after the
 	/// command (JobResult, SynchronizeBlackboard, ComponentInfo, DirectoryInfo, DiskInfo, WmiData,
-	/// MachineInfo, AppList, FileDownload) that carries its data, gathered when it is built.
+	/// Screenshot, MachineInfo, AppList, FileDownload) that carries its data, gathered when it is built.
 	/// </summary>
 	public sealed class ClientCommandFactory : IClientCommandFactory
 	{
 		private readonly ILogger mk_Logger;
+		private readonly IScreenshotManager mk_ScreenshotManager;
 
-		/// <summary>None of the commands so far needs the registration, the settings or the screenshot manager.</summary>
+		/// <summary>None of the commands so far needs the registration or the settings.</summary>
 		public ClientCommandFactory(IClientRegistration ak_Registration, ILoggerFactory ak_LoggerFactory, ILocalSettings ak_Settings, IScreenshotManager ak_ScreenshotManager)
 		{
 			mk_Logger = Requires.NotNull(ak_LoggerFactory, nameof(ak_LoggerFactory)).Create(typeof(ClientCommandFactory));
+			mk_ScreenshotManager = ak_ScreenshotManager;
 		}
 
 		/// <summary>The job's state and result, to the job's sender.</summary>
@@ -69,11 +71,12 @@ namespace Dralevio.Longinus.Client.Net
 			var lk_Data = new JObject { ["className"] = as_ClassName, ["blackboardId"] = al_BlackboardId, ["appliedVersion"] = ll_Applied, ["values"] = lk_Values };
 			return new JsonRpcClientCommand("SynchronizeBlackboard", lk_Data, null, ak_Result =>
 			{
+				var lk_Answer = ak_Result as JObject;
 				using (IBlackboard lk_Root = ak_Blackboard.Get(as_Root))
 				{
-					foreach (JProperty lk_Value in (ak_Result?["values"] as JObject)?.Properties() ?? Enumerable.Empty<JProperty>())
+					foreach (JProperty lk_Value in (lk_Answer?["values"] as JObject)?.Properties() ?? Enumerable.Empty<JProperty>())
 						lk_Root.SetValue(lk_Value.Name, (lk_Value.Value as JValue)?.Value);
-					lk_Root.AppliedVersion = (long?)ak_Result?["blackboardId"] ?? al_BlackboardId;
+					lk_Root.AppliedVersion = (long?)lk_Answer?["blackboardId"] ?? al_BlackboardId;
 				}
 			});
 		}
@@ -183,6 +186,31 @@ namespace Dralevio.Longinus.Client.Net
 		{
 			var lk_Data = new JObject { ["jobIdx"] = as_JobIdx, ["instances"] = ak_Data == null ? JValue.CreateNull() : JToken.FromObject(ak_Data) };
 			return new JsonRpcClientCommand("WmiData", lk_Data);
+		}
+
+		/// <summary>The picture the screenshot manager takes of the display, as PNG file content (base64), with the display's resolution.</summary>
+		public IClientCommand ScreenshotClientCommand(IEnvironmentDescription ak_Environment, int ai_DisplayIdx, ScreenshotProperties ak_Properties, string as_JobIdx)
+		{
+			mk_ScreenshotManager.SnapScreenshot(ak_Environment, default, default, ai_DisplayIdx, ak_Properties, out string ls_File, out int li_ResolutionX, out int li_ResolutionY);
+			byte[] lk_Content;
+			try
+			{
+				lk_Content = File.ReadAllBytes(ls_File);
+			}
+			finally
+			{
+				File.Delete(ls_File);
+			}
+			var lk_Data = new JObject
+			{
+				["jobIdx"] = as_JobIdx,
+				["display"] = ai_DisplayIdx,
+				["resolutionX"] = li_ResolutionX,
+				["resolutionY"] = li_ResolutionY,
+				["name"] = Path.GetFileName(ls_File),
+				["content"] = Convert.ToBase64String(lk_Content)
+			};
+			return new JsonRpcClientCommand("Screenshot", lk_Data);
 		}
 
 		/// <summary>The machine: its name, system, product, machine id and monitored applications.</summary>
