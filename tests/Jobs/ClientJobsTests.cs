@@ -13,7 +13,7 @@ namespace Tests.Jobs
 {
 	/// <summary>The jobs of the job creator, sent by the server stand-in to the running client.</summary>
 	[Collection("Stores")]
-	public sealed class ClientJobsTests : IClassFixture<JobsClient>
+	public sealed partial class ClientJobsTests : IClassFixture<JobsClient>
 	{
 		private readonly JobsClient mk_Jobs;
 
@@ -179,6 +179,23 @@ namespace Tests.Jobs
 		[InlineData("FileDownloadFromServer", "DownloadFileIdentifier=XYZ;TargetPath=/tmp/x", "Invalid download file identifier")]
 		[InlineData("UrlDownload", "Destination=/tmp/x", "Url is not specified")]
 		[InlineData("UrlDownload", "UrlBase=http://127.0.0.1/", "Destination folder is not specified")]
+		[InlineData("RunJob", "", "Executable is missing.")]
+		[InlineData("RunJob", "Executable=sh", "The path of the executable must be absolute.")]
+		[InlineData("ScreenCaptureJob", "Width=wide", "Invalid argument 'Width': a number of 0 or more is required.")]
+		[InlineData("ModifyConfigJob", "Value=x", "Path is missing.")]
+		[InlineData("ModifyConfigJob", "Path=a", "Value is missing.")]
+		[InlineData("ModifyConfigJob", "ConfigurationName=Other;Path=a;Value=b", "There is no configuration 'Other'.")]
+		[InlineData("Script", "ScriptLanguage=cobol;Script=x;TimeoutSeconds=1", "Invalid script language cobol")]
+		[InlineData("Script", "ScriptLanguage=ps;TimeoutSeconds=1", "Script is missing")]
+		[InlineData("Script", "ScriptLanguage=ps;Script=x;TimeoutSeconds=soon", "Invalid timeout soon; integer required.")]
+		[InlineData("WindowsCmd", "", "Command is not given!")]
+		[InlineData("WindowsCmd", "WindowsCmd=Hibernate", "Job threw an exception: Requested value 'Hibernate' was not found.")]
+		[InlineData("Dralevio.SetConfigParam", "value=1", "configFile is missing.")]
+		[InlineData("Dralevio.SetConfigParam", "configFile=CtS.Jobs.Count;value=many;type=3", "Input string was not in a correct format.")]
+		[InlineData("Command", "", "ClassName is required")]
+		[InlineData("CheckWMIStatus", "QueryString=SELECT * FROM Win32_Nothing", "Invalid class")]
+		[InlineData("CheckWMIStatus", "QueryString=SELECT Nothing FROM Win32_OperatingSystem", "Invalid query")]
+		[InlineData("CheckWMIStatusX", "ClassName=Other;PluginName=Other;QueryString=a", "Job threw an exception: Plugin not found for Other")]
 		public void AJobSentWithoutAnArgumentItNeedsEndsWithTheErrorItsCodeGives(string as_Job, string as_Arguments, string as_Error)
 		{
 			string[] k_Arguments = as_Arguments.Split(new[] { ';', '=' }, StringSplitOptions.RemoveEmptyEntries);
