@@ -16,3 +16,4 @@ namespace Retry { }
 namespace SiteKiosk.Remote.Primitives.Session { }
 namespace Dralevio.Longinus.Common.Contracts { }
 namespace System.Text.Json { }
+namespace Longinus.Client.Contracts.Monitoring.Messages { }
