@@ -15,4 +15,5 @@ namespace Dralevio.Prism.Common { }
 namespace Retry { }
 namespace SiteKiosk.Remote.Primitives.Session { }
 namespace Dralevio.Longinus.Common.Contracts { }
+namespace System.Text.Json { }
 namespace Longinus.Client.Contracts.Monitoring.Messages { }
