@@ -43,7 +43,7 @@ wait SECONDS | shutdown | quit";
             whCcTalkBus.Attach(mk_CoinAcceptor);
             whCcTalkBus.Attach(mk_NoteValidator);
             mk_Driver.BasePath = AppDomain.CurrentDomain.BaseDirectory;
-            Execute("load " + as_SettingsFile);
+            Load(as_SettingsFile);
             mk_Driver.OnEscrowed += delegate (decimal ar_Amount) { Print("OnEscrowed " + ar_Amount.ToString(CultureInfo.InvariantCulture)); };
             mk_Driver.OnInpayment += delegate (decimal ar_Amount) { Print("OnInpayment " + ar_Amount.ToString(CultureInfo.InvariantCulture)); };
             mk_Driver.Init(null, this, 0);
@@ -56,6 +56,20 @@ wait SECONDS | shutdown | quit";
                 Execute(s_Line);
             }
             Execute("shutdown");
+        }
+
+        /// <summary>
+        /// Loads the driver's settings from an XML file.
+        /// </summary>
+        void Load(string as_File)
+        {
+            DOMDocument k_In = new DOMDocumentClass();
+            if (!k_In.load(as_File))
+            {
+                throw new IOException("cannot read " + as_File);
+            }
+            mk_Driver.Load(k_In.documentElement);
+            Print("loaded " + as_File);
         }
 
         /// <summary>
@@ -112,13 +126,7 @@ wait SECONDS | shutdown | quit";
                         Print("IsChannelEnabled " + mk_Driver.IsChannelEnabled(i_Channel, i_Device) + ", IsChannelImageTagAvailable " + mk_Driver.IsChannelImageTagAvailable(i_Channel, i_Device) + ", GetChannelDescription '" + mk_Driver.GetChannelDescription(i_Channel, i_Device) + "', GetChannelHtmlString '" + mk_Driver.GetChannelHtmlString(i_Channel, i_Device) + "'");
                         break;
                     case "load":
-                        DOMDocument k_In = new DOMDocumentClass();
-                        if (!k_In.load(k_Words[1]))
-                        {
-                            throw new IOException("cannot read " + k_Words[1]);
-                        }
-                        mk_Driver.Load(k_In.documentElement);
-                        Print("loaded " + k_Words[1]);
+                        Load(k_Words[1]);
                         break;
                     case "save":
                         DOMDocument k_Out = new DOMDocumentClass();

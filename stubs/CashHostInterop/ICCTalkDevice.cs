@@ -1,23 +1,8 @@
 // Stand-in for the cash host's ccTalkLib type library: the first coin-information interface,
-// whose four members ICCTalkDevice2 repeats before its own. Its ids are not known.
-using System.Runtime.InteropServices;
-
+// whose four members ICCTalkDevice2 declares again before its own; nothing calls them through it.
 namespace ccTalkLib
 {
     public interface ICCTalkDevice
     {
-        [DispId(1)]
-        [return: MarshalAs(UnmanagedType.BStr)]
-        string GetCoinHtmlString([In] int Index);
-
-        [DispId(2)]
-        bool IsImageTagAvailable([In] int Index);
-
-        [DispId(3)]
-        bool IsCoinEnabled([In] int Index);
-
-        [DispId(4)]
-        [return: MarshalAs(UnmanagedType.BStr)]
-        string GetCoinDescription([In] int Index);
     }
 }

@@ -40,8 +40,9 @@ namespace ClientHost
 			var lk_Start = new ProcessStartInfo(as_Program, as_Arguments) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
 			using (Process lk_Process = Process.Start(lk_Start))
 			{
+				var lk_Error = lk_Process.StandardError.ReadToEndAsync();
 				string ls_Output = lk_Process.StandardOutput.ReadToEnd();
-				string ls_Error = lk_Process.StandardError.ReadToEnd();
+				string ls_Error = lk_Error.Result;
 				lk_Process.WaitForExit();
 				if (lk_Process.ExitCode != 0)
 					throw new System.InvalidOperationException(as_Program + " failed: " + ls_Error.Trim());

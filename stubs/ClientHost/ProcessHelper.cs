@@ -22,7 +22,7 @@ namespace ClientHost
 		public Process[] GetProcessesByExecutable(string as_Executable)
 		{
 			string ls_File = UnixPath.GetCompleteRealPath(Path.GetFullPath(as_Executable));
-			return Directory.GetDirectories("/proc").Select(Path.GetFileName).Where(d => d.All(char.IsDigit))
+			return PerformanceCounterHelper.ProcessIds()
 				.Where(d => ExecutableOf(d) == ls_File).Select(Open).Where(p => p != null).ToArray();
 		}
 

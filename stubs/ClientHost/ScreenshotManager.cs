@@ -29,8 +29,12 @@ namespace ClientHost
 		public void SnapScreenshot(IEnvironmentDescription env, e_ScreenshotType type, e_ScreenshotQuality quality, int displayIdx, ScreenshotProperties prop,
 			out string screenshotFileName, out int displayResolutionX, out int displayResolutionY)
 		{
-			SnapScreenshot(env, type, quality, displayIdx, prop, prop, out screenshotFileName, out string ls_Same, out displayResolutionX, out displayResolutionY);
-			File.Delete(ls_Same);
+			using (Bitmap lk_Screen = Capture(displayIdx))
+			{
+				screenshotFileName = Save(lk_Screen, prop);
+				displayResolutionX = lk_Screen.Width;
+				displayResolutionY = lk_Screen.Height;
+			}
 		}
 
 		private static Bitmap Capture(int ai_DisplayIdx)

@@ -64,8 +64,9 @@ namespace KioskHost
             {
                 k_Node.StandardInput.Write(as_Code);
                 k_Node.StandardInput.Close();
-                string s_Error = k_Node.StandardError.ReadToEndAsync().Result;
+                var k_Error = k_Node.StandardError.ReadToEndAsync();
                 string s_Value = k_Node.StandardOutput.ReadToEnd();
+                string s_Error = k_Error.Result;
                 k_Node.WaitForExit();
                 Console.WriteLine("script {0} -> {1}", as_Code, k_Node.ExitCode == 0 ? s_Value : "error: " + s_Error);
                 if (k_Node.ExitCode != 0)
