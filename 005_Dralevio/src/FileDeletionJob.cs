@@ -1,3 +1,4 @@
+using System.Text.Json;
 using Microsoft;
 using Dralevio.Framework.Diagnostic;
 using Dralevio.Framework.Serialization;

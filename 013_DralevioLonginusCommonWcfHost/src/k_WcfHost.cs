@@ -11,7 +11,7 @@ namespace Dralevio.Longinus.Common.WcfHost {
   /// its services, each service at its address below the base address. A host is opened again with
   /// all its services whenever one is added or removed.
   /// </summary>
-  public sealed class k_WcfHost : IWcfHost, IDisposable {
+  public sealed class k_WcfHost : IWcfHost {
     private readonly Uri mk_BaseAddress;
     private readonly Dictionary<string, k_Host> mk_Hosts = new Dictionary<string, k_Host>();
 
@@ -67,12 +67,6 @@ namespace Dralevio.Longinus.Common.WcfHost {
         Open(lk_Host);
         return true;
       }
-    }
-
-    public void Dispose() {
-      lock (mk_Hosts)
-        foreach (string ls_Name in mk_Hosts.Keys.ToArray())
-          RemoveHost(ls_Name);
     }
 
     /// <summary>

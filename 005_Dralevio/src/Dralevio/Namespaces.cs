@@ -2,11 +2,9 @@
 // yet; the later parts that bring their types fill them.
 
 namespace Dralevio.Common.Utilities { }
-namespace Dralevio.Diagnostic { }
 namespace Dralevio.Longinus.Common.Components { }
 namespace Dralevio.Longinus.Common.SiteKiosk { }
 namespace SiteKiosk.Remote.Client.Local { }
-namespace SiteKiosk.Remote.Client.SiteKiosk { }
 namespace Dralevio.Diagnostic.NLog { }
 namespace Dralevio.Common.Diagnostics { }
 namespace Dralevio.Longinus.Common.Logging { }

@@ -54,7 +54,7 @@ namespace Dralevio.Configuration.ReaderWriter
 
 		private static bool IsText(Type ak_Type, TypeConverter ak_Converter)
 		{
-			return ak_Type == typeof(byte[]) || (!IsElement(ak_Type) && ak_Converter.CanConvertFrom(typeof(string)));
+			return !IsElement(ak_Type) && ak_Converter.CanConvertFrom(typeof(string));
 		}
 
 		private static IEnumerable<(PropertyInfo Property, ConfigurationPropertyAttribute Attribute)> Properties(Type ak_Type)

@@ -5,7 +5,6 @@ namespace Dralevio.Framework.Diagnostic
 	/// <summary>A named logger; message texts take NLog's format (positional or named holes).</summary>
 	public interface ILogger
 	{
-		bool IsTraceEnabled { get; }
 		bool IsDebugEnabled { get; }
 
 		void Trace(string as_Message, params object[] ak_Args);
@@ -18,8 +17,6 @@ namespace Dralevio.Framework.Diagnostic
 		void Warn(Exception ak_Exception, string as_Message, params object[] ak_Args);
 		void Error(string as_Message, params object[] ak_Args);
 		void Error(Exception ak_Exception, string as_Message, params object[] ak_Args);
-		void Fatal(string as_Message, params object[] ak_Args);
-		void Fatal(Exception ak_Exception, string as_Message, params object[] ak_Args);
 	}
 
 	public interface ILoggerFactory
@@ -46,7 +43,6 @@ namespace Dralevio.Framework.Diagnostic
 				mk_Logger = ak_Logger;
 			}
 
-			public bool IsTraceEnabled => mk_Logger.IsTraceEnabled;
 			public bool IsDebugEnabled => mk_Logger.IsDebugEnabled;
 
 			public void Trace(string as_Message, params object[] ak_Args) => mk_Logger.Trace(as_Message, ak_Args);
@@ -59,8 +55,6 @@ namespace Dralevio.Framework.Diagnostic
 			public void Warn(Exception ak_Exception, string as_Message, params object[] ak_Args) => mk_Logger.Warn(ak_Exception, as_Message, ak_Args);
 			public void Error(string as_Message, params object[] ak_Args) => mk_Logger.Error(as_Message, ak_Args);
 			public void Error(Exception ak_Exception, string as_Message, params object[] ak_Args) => mk_Logger.Error(ak_Exception, as_Message, ak_Args);
-			public void Fatal(string as_Message, params object[] ak_Args) => mk_Logger.Fatal(as_Message, ak_Args);
-			public void Fatal(Exception ak_Exception, string as_Message, params object[] ak_Args) => mk_Logger.Fatal(ak_Exception, as_Message, ak_Args);
 		}
 	}
 }

@@ -83,7 +83,7 @@ namespace Dralevio.Data.Collections.SpecializedT
 
 		public void SetItem(string as_Path, object ak_Value, TimeSpan ar_ExpiresIn)
 		{
-			Write(as_Path, ak_Value, DateTime.UtcNow + ar_ExpiresIn, false, false);
+			Set(as_Path, ak_Value, ar_ExpiresIn);
 		}
 
 		/// <summary>Sets the value to expire after the time given; true if it was new or differed.</summary>
@@ -122,7 +122,7 @@ namespace Dralevio.Data.Collections.SpecializedT
 		/// <summary>Removes the items below the prefix whose key below it matches the pattern.</summary>
 		internal int RemoveAll(string as_Prefix, string as_Pattern)
 		{
-			return ReadItems(as_Prefix).Count(i => Regex.IsMatch(i.Key, as_Pattern) && RemoveItem(as_Prefix + i.Key));
+			return ReadItems(as_Prefix, as_Pattern).Count(i => RemoveItem(as_Prefix + i.Key));
 		}
 
 		public void AddChangeHandler(string as_Path, e_BlackboardChangeType ae_Changes, BlackboardChangeHandler ak_Handler)
@@ -156,8 +156,8 @@ namespace Dralevio.Data.Collections.SpecializedT
 				mk_Connection.Dispose();
 		}
 
-		/// <summary>The items below the prefix that have not expired, with their keys below it.</summary>
-		internal List<KeyValuePair<string, r_Expirable>> ReadItems(string as_Prefix)
+		/// <summary>The items below the prefix that have not expired and whose key below it matches the pattern, with those keys.</summary>
+		internal List<KeyValuePair<string, r_Expirable>> ReadItems(string as_Prefix, string as_Pattern)
 		{
 			var lk_Rows = new List<KeyValuePair<string, byte[]>>();
 			lock (mk_Lock)
@@ -174,7 +174,7 @@ namespace Dralevio.Data.Collections.SpecializedT
 					}
 				}
 			}
-			return lk_Rows.Select(r => new KeyValuePair<string, r_Expirable>(r.Key, new r_Expirable(Deserialize(r.Value)))).ToList();
+			return lk_Rows.Where(r => Regex.IsMatch(r.Key, as_Pattern)).Select(r => new KeyValuePair<string, r_Expirable>(r.Key, new r_Expirable(Deserialize(r.Value)))).ToList();
 		}
 
 		/// <summary>The number of the part taken for the prefix; the same prefix keeps its number.</summary>
@@ -331,11 +331,11 @@ namespace Dralevio.Data.Collections.SpecializedT
 
 		public bool Remove(string as_Key) => mk_Manager.RemoveItem(ms_Prefix + as_Key);
 
-		public IEnumerable<KeyValuePair<string, r_Expirable>> FindAll(string as_Pattern) => mk_Manager.ReadItems(ms_Prefix).Where(i => Regex.IsMatch(i.Key, as_Pattern)).ToList();
+		public IEnumerable<KeyValuePair<string, r_Expirable>> FindAll(string as_Pattern) => mk_Manager.ReadItems(ms_Prefix, as_Pattern);
 
 		public int RemoveAll(string as_Pattern) => mk_Manager.RemoveAll(ms_Prefix, as_Pattern);
 
-		public IEnumerator<KeyValuePair<string, r_Expirable>> GetEnumerator() => mk_Manager.ReadItems(ms_Prefix).GetEnumerator();
+		public IEnumerator<KeyValuePair<string, r_Expirable>> GetEnumerator() => mk_Manager.ReadItems(ms_Prefix, string.Empty).GetEnumerator();
 
 		IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 

@@ -18,13 +18,11 @@ namespace Dralevio.Longinus.Client.Jobs
 		public const string JobName = "ModifyConfigJob";
 
 		private readonly IConfigurationManager m_ConfigManager;
-		private readonly IEventBroker m_Broker;
 
 		public k_ModifyConfigClientJob(IConfigurationManager ak_ConfigManager, IEventBroker ak_Broker) : base(JobName)
 		{
 			Requires.NotNull(ak_ConfigManager, nameof(ak_ConfigManager));
 			m_ConfigManager = ak_ConfigManager;
-			m_Broker = ak_Broker;
 		}
 
 		protected override Task<bool> RunMethod(ISuspendNextJob suspender)

@@ -143,7 +143,7 @@ namespace Dralevio.Longinus.Client.Net
 					lk_Item["size"] = lk_File.Length;
 				else if (ae_Details != e_DirectoryInfoDetails.Info)
 				{
-					List<FileInfo> lk_Files = FilesBelow((DirectoryInfo)lk_Entry, ak_Cancel).ToList();
+					List<FileInfo> lk_Files = FilesBelow((DirectoryInfo)lk_Entry, ak_Cancel);
 					lk_Item["size"] = lk_Files.Sum(f => f.Length);
 					lk_Item["files"] = lk_Files.Count;
 				}
@@ -260,7 +260,7 @@ namespace Dralevio.Longinus.Client.Net
 			});
 		}
 
-		private IEnumerable<FileInfo> FilesBelow(DirectoryInfo ak_Directory, CancellationToken ak_Cancel)
+		private List<FileInfo> FilesBelow(DirectoryInfo ak_Directory, CancellationToken ak_Cancel)
 		{
 			var lk_Files = new List<FileInfo>();
 			var lk_Folders = new Stack<DirectoryInfo>(new[] { ak_Directory });

@@ -21,6 +21,8 @@ namespace Dralevio.Longinus.Client.Net.WebSockets.JsonRpc
 		/// <summary>The error code of a request whose method the handler does not know.</summary>
 		public const int MethodNotFound = -32601;
 
+		// Strings stay as sent (a job's arguments are strings, also those that look like dates).
+		private static readonly JsonSerializerSettings mk_ReceiveSettings = new JsonSerializerSettings { DateParseHandling = DateParseHandling.None };
 		private readonly WebSocket mk_Socket;
 		private readonly Func<string, JToken, Task<JToken>> mk_Handler;
 		private readonly ConcurrentDictionary<long, TaskCompletionSource<JToken>> mk_Pending = new ConcurrentDictionary<long, TaskCompletionSource<JToken>>();
@@ -102,8 +104,7 @@ namespace Dralevio.Longinus.Client.Net.WebSockets.JsonRpc
 					lk_Message.Write(lk_Buffer, 0, lk_Part.Count);
 					if (!lk_Part.EndOfMessage)
 						continue;
-					// Strings stay as sent (a job's arguments are strings, also those that look like dates).
-					Receive(JsonConvert.DeserializeObject<JObject>(Encoding.UTF8.GetString(lk_Message.GetBuffer(), 0, (int)lk_Message.Length), new JsonSerializerSettings { DateParseHandling = DateParseHandling.None }));
+					Receive(JsonConvert.DeserializeObject<JObject>(Encoding.UTF8.GetString(lk_Message.GetBuffer(), 0, (int)lk_Message.Length), mk_ReceiveSettings));
 					lk_Message.SetLength(0);
 				}
 			}
