@@ -66,9 +66,12 @@ namespace ServerStandIn
 		public void ServeFile(string as_Id, string as_Path)
 		{
 			lock (mk_Files)
-				mk_Files[long.Parse(as_Id, System.Globalization.NumberStyles.HexNumber).ToString("X")] = as_Path;
+				mk_Files[FileKey(as_Id)] = as_Path;
 			Print("serving {0} as file {1}", as_Path, as_Id);
 		}
+
+		/// <summary>A file id (hex) as one text, whatever its case and leading zeros.</summary>
+		private static string FileKey(string as_Id) => long.Parse(as_Id, System.Globalization.NumberStyles.HexNumber).ToString("X");
 
 		/// <summary>Sends the job to the machines logged in (or to the one given); returns its idx.</summary>
 		public string SendJob(string as_Name, IDictionary<string, string> ak_Arguments, int? ai_MachineId = null)
@@ -227,7 +230,7 @@ namespace ServerStandIn
 				return null;
 			string ls_Path;
 			lock (mk_Files)
-				mk_Files.TryGetValue(long.Parse((string)ak_Params["data"]["fileId"], System.Globalization.NumberStyles.HexNumber).ToString("X"), out ls_Path);
+				mk_Files.TryGetValue(FileKey((string)ak_Params["data"]["fileId"]), out ls_Path);
 			if (ls_Path == null)
 				throw new JsonRpcException(404, "No file with id " + ak_Params["data"]["fileId"] + ".");
 			byte[] lk_Content = File.ReadAllBytes(ls_Path);

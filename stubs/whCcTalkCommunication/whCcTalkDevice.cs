@@ -134,17 +134,14 @@ namespace whCcTalkCommunication
         }
 
         /// <summary>
-        /// Sends every held item to the cash box (accept) or back to the customer, and returns how
-        /// many there were.
+        /// Sends every held item to the cash box (accept) or back to the customer.
         /// </summary>
-        public int Route(bool ab_Accept)
+        public void Route(bool ab_Accept)
         {
             lock (this)
             {
                 Answer();
-                int i_Count = mk_Held.Count;
                 mk_Held.Clear();
-                return i_Count;
             }
         }
 
