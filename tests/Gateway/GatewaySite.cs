@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Web;
@@ -45,10 +44,7 @@ namespace Tests.Gateway
             Set(k_Config, "GatewayServer.Clients", "127.0.0.1=1111;127.0.0.3=;127.0.0.5=3333;127.0.0.6=1111;127.0.0.7=1111");
             k_Config.Save(s_Config);
 
-            var k_Listener = new TcpListener(IPAddress.Loopback, 0);
-            k_Listener.Start();
-            int i_Port = ((IPEndPoint)k_Listener.LocalEndpoint).Port;
-            k_Listener.Stop();
+            int i_Port = WebExpress.WebApplicationTests.FreePort();
             Url = "http://127.0.0.1:" + i_Port + "/";
             mk_App = new k_WebApplication(new k_WebHost("127.0.0.1", i_Port), "/", ms_Dir, "Login.aspx");
             mk_App.Start();

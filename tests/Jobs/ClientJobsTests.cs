@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using Dralevio.Common.LogMessages;
@@ -108,10 +107,7 @@ namespace Tests.Jobs
 		[Fact]
 		public void UrlDownloadJobFetchesTheFilesOfTheList()
 		{
-			var k_Listener = new TcpListener(IPAddress.Loopback, 0);
-			k_Listener.Start();
-			int i_Port = ((IPEndPoint)k_Listener.LocalEndpoint).Port;
-			k_Listener.Stop();
+			int i_Port = WebExpress.WebApplicationTests.FreePort();
 			using (var k_Http = new HttpListener())
 			{
 				k_Http.Prefixes.Add("http://127.0.0.1:" + i_Port + "/");

@@ -2,10 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using ServerStandIn;
+using Tests.Apps;
 using Tests.Stores;
-using Xunit;
 
 namespace Tests.Jobs
 {
@@ -68,17 +67,15 @@ namespace Tests.Jobs
 			}
 		}
 
-		public static void WaitFor(Func<bool> ak_Condition, string as_What)
-		{
-			for (int i = 0; i < 300 && !ak_Condition(); i++)
-				Thread.Sleep(100);
-			Assert.True(ak_Condition(), "Waited in vain for " + as_What);
-		}
+		public static void WaitFor(Func<bool> ak_Condition, string as_What) => AppsClient.WaitFor(ak_Condition, as_What, 30);
 
 		/// <summary>A new folder below Folder, with the files given as name and text.</summary>
-		public string NewFolder(string as_Name, params string[] ak_Files)
+		public string NewFolder(string as_Name, params string[] ak_Files) => NewFolder(Folder, as_Name, ak_Files);
+
+		/// <summary>A new folder below as_Parent, with the files given as name and text.</summary>
+		internal static string NewFolder(string as_Parent, string as_Name, string[] ak_Files)
 		{
-			string s_Folder = Directory.CreateDirectory(Path.Combine(Folder, as_Name)).FullName;
+			string s_Folder = Directory.CreateDirectory(Path.Combine(as_Parent, as_Name)).FullName;
 			foreach (string s_File in ak_Files)
 			{
 				Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(s_Folder, s_File)));
@@ -87,13 +84,19 @@ namespace Tests.Jobs
 			return s_Folder;
 		}
 
-		/// <summary>Sends the job (arguments as name, value, …) and returns the last result it sends once it ran: the JobResult line whose state is no longer Running.</summary>
-		public string Run(string as_Name, params string[] ak_Arguments)
+		/// <summary>Sends the job (arguments as name, value, …) and returns its idx at once.</summary>
+		public string Send(string as_Name, params string[] ak_Arguments)
 		{
 			var k_Arguments = new Dictionary<string, string>();
 			for (int i = 0; i + 1 < ak_Arguments.Length; i += 2)
 				k_Arguments[ak_Arguments[i]] = ak_Arguments[i + 1];
-			string s_Idx = Server.SendJob(as_Name, k_Arguments);
+			return Server.SendJob(as_Name, k_Arguments);
+		}
+
+		/// <summary>Sends the job (arguments as name, value, …) and returns the last result it sends once it ran: the JobResult line whose state is no longer Running.</summary>
+		public string Run(string as_Name, params string[] ak_Arguments)
+		{
+			string s_Idx = Send(as_Name, ak_Arguments);
 			string s_Start = "JobResult (to console): {\"jobIdx\":\"" + s_Idx + "\"";
 			string s_Line = null;
 			WaitFor(() => (s_Line = Output.Split('\n').LastOrDefault(l => l.Contains(s_Start) && !l.Contains("Running\""))) != null, "the result of " + as_Name);

@@ -69,12 +69,12 @@ namespace Tests.Jobs
 		public void ScriptJobHandsJavaScriptToTheJobPoolAndTakesTheKiosksAnswerAsItsResult()
 		{
 			IJobPool k_Pool = mk_Jobs.Client.Find<IJobPool>();
-			string s_Idx = mk_Jobs.Server.SendJob("Script", new Dictionary<string, string> { { "ScriptLanguage", "JavaScript" }, { "Script", "1 + 1" }, { "TimeoutSeconds", "10" } });
+			string s_Idx = mk_Jobs.Send("Script", "ScriptLanguage", "JavaScript", "Script", "1 + 1", "TimeoutSeconds", "10");
 			JobsClient.WaitFor(() => k_Pool.GetJobs("script").Any(j => j.Id == s_Idx && j.Params["Script"] == "1 + 1"), "the script in the job pool");
 			// As the kiosk answers: it takes the job and sets its response.
 			k_Pool.MarkAsReceived(new[] { s_Idx });
 			k_Pool.SetResponse(new k_Response { Id = s_Idx, Error = new k_ResponseError { Code = 7, Message = "script failed" } });
-			mk_Jobs.Server.SendJob("JobControl", new Dictionary<string, string> { { "job-idx", s_Idx }, { "command", "Run" } });
+			mk_Jobs.Send("JobControl", "job-idx", s_Idx, "command", "Run");
 			JobsClient.WaitFor(() => mk_Jobs.Output.Contains("{\"jobIdx\":\"" + s_Idx + "\",\"name\":\"Script\",\"state\":\"Finished\",\"result\":\"PermanentError\",\"errorCode\":7,\"errorMessage\":\"script failed\""), "the kiosk's answer as the result");
 			Assert.Null(k_Pool.GetJobInfo(s_Idx));
 		}

@@ -2,13 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using Dralevio.Collections.SpecializedT;
 using Dralevio.Longinus.Client.Net;
 using Dralevio.Longinus.Common.Blackboard;
 using ServerStandIn;
 using Tests.Stores;
 using Xunit;
+using static Tests.Apps.AppsClient;
 
 namespace Tests.Net
 {
@@ -37,13 +37,6 @@ namespace Tests.Net
 		}
 
 		private int Count(string as_Text) => Output.Split('\n').Count(l => l.Contains(as_Text));
-
-		private static void WaitFor(Func<bool> ak_Condition, string as_What)
-		{
-			for (int i = 0; i < 200 && !ak_Condition(); i++)
-				Thread.Sleep(100);
-			Assert.True(ak_Condition(), "Waited in vain for " + as_What);
-		}
 
 		/// <summary>Puts the login file where the shipped loader configuration watches for it and waits for the login.</summary>
 		private void Register(RunningClient ak_Client)

@@ -4,8 +4,6 @@ using System.Configuration;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using Dralevio.Common.LogMessages;
@@ -51,10 +49,7 @@ namespace Tests.Plugin
         /// </summary>
         private static string FreeServiceBaseAddress()
         {
-            var k_Listener = new TcpListener(IPAddress.Loopback, 0);
-            k_Listener.Start();
-            string s_Address = "http://127.0.0.1:" + ((IPEndPoint)k_Listener.LocalEndpoint).Port + "/";
-            k_Listener.Stop();
+            string s_Address = "http://127.0.0.1:" + WebExpress.WebApplicationTests.FreePort() + "/";
             Configuration k_Settings = ConfigurationManager.OpenExeConfiguration(typeof(SiteRemote).Assembly.Location);
             k_Settings.AppSettings.Settings["ServiceBaseAddress"].Value = s_Address;
             k_Settings.Save();

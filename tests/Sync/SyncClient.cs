@@ -23,10 +23,6 @@ namespace Tests.Sync
 
 		public WebDavServer WebDav { get; }
 
-		/// <summary>Sends the job (arguments as name, value, …) and returns its idx at once.</summary>
-		public string Send(string as_Name, params string[] ak_Arguments) =>
-			Server.SendJob(as_Name, Enumerable.Range(0, ak_Arguments.Length / 2).ToDictionary(i => ak_Arguments[2 * i], i => ak_Arguments[2 * i + 1]));
-
 		/// <summary>Waits for a result of the job that holds the text (e.g. "\"state\":\"Finished\"") and returns it.</summary>
 		public string Result(string as_Idx, string as_Text)
 		{

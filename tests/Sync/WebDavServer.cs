@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 
@@ -24,10 +23,7 @@ namespace Tests.Sync
 			Directory.CreateDirectory(Path.Combine(s_Folder, "lock"));
 			// Started by root, Apache serves as www-data, which writes to the folder and its lock database.
 			Run("chmod", "a+rwx " + Root + " " + Path.Combine(s_Folder, "lock"));
-			var k_Listener = new TcpListener(IPAddress.Loopback, 0);
-			k_Listener.Start();
-			Port = ((IPEndPoint)k_Listener.LocalEndpoint).Port;
-			k_Listener.Stop();
+			Port = WebExpress.WebApplicationTests.FreePort();
 			string s_Modules = "/usr/lib/apache2/modules/";
 			string s_Config = Path.Combine(s_Folder, "httpd.conf");
 			File.WriteAllText(s_Config, string.Join("\n",
@@ -63,12 +59,7 @@ namespace Tests.Sync
 		/// <summary>A folder below the root that the server may write to, with the files given as name and text.</summary>
 		public string NewFolder(string as_Name, params string[] ak_Files)
 		{
-			string s_Folder = Directory.CreateDirectory(Path.Combine(Root, as_Name)).FullName;
-			foreach (string s_File in ak_Files)
-			{
-				Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(s_Folder, s_File)));
-				File.WriteAllText(Path.Combine(s_Folder, s_File), s_File);
-			}
+			string s_Folder = Jobs.JobsClient.NewFolder(Root, as_Name, ak_Files);
 			Run("chmod", "-R a+rwX " + s_Folder);
 			return s_Folder;
 		}

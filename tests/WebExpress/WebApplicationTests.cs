@@ -10,7 +10,7 @@ namespace Tests.WebExpress
 {
     public class WebApplicationTests
     {
-        private static int FreePort()
+        internal static int FreePort()
         {
             var k_Listener = new TcpListener(IPAddress.Loopback, 0);
             k_Listener.Start();
