@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using System.Threading.Tasks;
 using System.Xml.Linq;
 using Dralevio.Collections.SpecializedT;
 using Dralevio.Common.Components;
@@ -13,39 +12,19 @@ using Dralevio.Longinus.Client;
 using Dralevio.Longinus.Common;
 using Dralevio.Longinus.Common.Blackboard;
 using SiteKiosk.Remote.Client;
+using Tests.Stores;
 using Xunit;
 
 namespace Tests.Apps
 {
 	/// <summary>
-	/// Loaded just before the application tracker: sees the client's locator and runs the test's
-	/// hook there (on the thread that starts the client, so clients of several tests may start at
-	/// once).
-	/// </summary>
-	public sealed class AppsProbe : IComponent
-	{
-		[ThreadStatic] public static IServiceLocator Locator;
-		[ThreadStatic] public static Action<IServiceLocator> OnInitialize;
-
-		public void Initialize(IServiceLocator ak_SvLocator, object ak_Arguments)
-		{
-			Locator = ak_SvLocator;
-			OnInitialize?.Invoke(ak_SvLocator);
-		}
-
-		public object FindService(Type ak_Type) => null;
-		public void Dispose() { }
-	}
-
-	/// <summary>
-	/// The launcher's client (Program.RunAsync) with the shipped loader configuration on a data
-	/// folder of its own, its main configuration given; Dispose stops it and ends the programs it
+	/// The launcher's client (a RunningClient, its probe just before the application tracker) on a
+	/// data folder of its own, its main configuration given; Dispose stops it and ends the programs it
 	/// watched.
 	/// </summary>
 	public sealed class AppsClient : IDisposable
 	{
-		private readonly TaskCompletionSource<bool> mk_Stop = new TaskCompletionSource<bool>();
-		private readonly Task<int> mk_Run;
+		private readonly RunningClient mk_Client;
 		private readonly List<string> mk_Programs = new List<string>();
 
 		public AppsClient(Func<AppsClient, XElement> ak_MainConfig = null, Action<IServiceLocator> ak_OnInitialize = null, string as_GeoPosition = null, string as_ServiceBaseAddress = null)
@@ -53,21 +32,14 @@ namespace Tests.Apps
 			Data = Path.Combine(Path.GetTempPath(), "apps-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(Path.Combine(Data, "Config"));
 			new XDocument(new XElement("Configuration", ak_MainConfig?.Invoke(this))).Save(Path.Combine(Data, "Config", "Client.config"));
-			var k_Config = XDocument.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "LoaderConfig.xml"));
-			XNamespace k_Ns = k_Config.Root.Name.Namespace;
-			k_Config.Root.Element(k_Ns + "Components").Elements().First(e => ((string)e.Attribute("Type")).Contains("ApplicationTrackerComponent"))
-				.AddBeforeSelf(new XElement(k_Ns + "Component", new XAttribute("Type", typeof(AppsProbe).AssemblyQualifiedName)));
-			k_Config.Save(Data + ".xml");
-			AppsProbe.OnInitialize = ak_OnInitialize;
-			mk_Run = Dralevio.Longinus.Launcher.Program.RunAsync(Data + ".xml", Data, () => false, mk_Stop.Task, as_GeoPosition, as_ServiceBaseAddress);
-			Locator = AppsProbe.Locator;
+			mk_Client = new RunningClient(Data, ak_OnInitialize, "ApplicationTrackerComponent", as_GeoPosition, as_ServiceBaseAddress);
 		}
 
 		public string Data { get; }
 
-		public IServiceLocator Locator { get; }
+		public IServiceLocator Locator => mk_Client.Locator;
 
-		public T Find<T>() where T : class => Locator.FindThrow<T>();
+		public T Find<T>() where T : class => mk_Client.Find<T>();
 
 		/// <summary>A program of this machine (sleep) copied under a name of its own into the data folder.</summary>
 		public string Program(string as_Name)
@@ -108,8 +80,7 @@ namespace Tests.Apps
 
 		public void Dispose()
 		{
-			mk_Stop.TrySetResult(true);
-			Assert.Equal(0, mk_Run.GetAwaiter().GetResult());
+			mk_Client.Dispose();
 			foreach (string s_Program in mk_Programs)
 				foreach (Process k_Process in new ClientHost.ProcessHelper().GetProcessesByExecutable(s_Program))
 					k_Process.Kill();

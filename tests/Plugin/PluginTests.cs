@@ -8,6 +8,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Xml.Linq;
 using Dralevio.Common.LogMessages;
 using Dralevio.Longinus.Common;
 using Dralevio.Longinus.Common.JobSystem;
@@ -104,7 +105,8 @@ namespace Tests.Plugin
 
     /// <summary>
     /// The launcher's client with its services, registered with the server stand-in, and a kiosk
-    /// installed for it (KioskPath).
+    /// installed for it (KioskPath); the internal constructor takes the main configuration and the
+    /// services' address (none if null).
     /// </summary>
     public sealed class RegisteredClient : IDisposable
     {
@@ -113,11 +115,15 @@ namespace Tests.Plugin
         public readonly AppsClient Client;
         public string Kiosk;
 
-        public RegisteredClient()
+        public RegisteredClient() : this(null, PluginTests.ServiceBaseAddress)
+        {
+        }
+
+        internal RegisteredClient(Func<AppsClient, XElement> ak_MainConfig, string as_ServiceBaseAddress)
         {
             Server = new StandInServer(0, mk_Output, Path.Combine(Path.GetTempPath(), "server-" + Guid.NewGuid().ToString("N") + ".json"));
             Server.Start();
-            Client = new AppsClient(null, l => Kiosk = KioskTests.InstallKiosk(l), null, PluginTests.ServiceBaseAddress);
+            Client = new AppsClient(ak_MainConfig, l => Kiosk = KioskTests.InstallKiosk(l), null, as_ServiceBaseAddress);
             File.WriteAllText(Path.Combine(Client.Data, "Registration", "login.json"), "{\"serverName\":\"127.0.0.1\",\"port\":" + Server.Port + "}");
             WaitFor(() => Lines("Login: machine 1").Any(), "the registration", 40);
         }
