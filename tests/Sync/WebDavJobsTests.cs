@@ -100,7 +100,9 @@ namespace Tests.Sync
 		public void AnInterruptedDirectoryCopyResumesAfterARestartAtTheFileItWasWriting()
 		{
 			string s_Source = mk_Sync.WebDav.NewFolder("resume", "a.txt", "c.txt");
-			var k_Slow = new byte[65536];
+			// Sent at 8 KiB/s, b.slow takes longer than the 10 s JobControl waits for the job it resumes:
+			// the copy's end reaches the server only as a change of the resumed job's state.
+			var k_Slow = new byte[106496];
 			new System.Random(9).NextBytes(k_Slow);
 			File.WriteAllBytes(Path.Combine(s_Source, "b.slow"), k_Slow);
 			string s_Target = Path.Combine(mk_Sync.Folder, "resumed"), s_Partial = Path.Combine(s_Target, "b.slow");

@@ -88,7 +88,7 @@ namespace Dralevio.Longinus.Client.Net.WebSockets
 		/// <summary>
 		/// Starts connecting (while the client is registered) and running jobs; the first start
 		/// also loads the job file, unless the job manager holds jobs already, and runs the
-		/// loaded jobs that start after a load.
+		/// loaded jobs that start after a load; the others report their state changes from then on.
 		/// </summary>
 		public Task Start()
 		{
@@ -315,6 +315,8 @@ namespace Dralevio.Longinus.Client.Net.WebSockets
 					mk_Jobs.Enqueue(lk_Job);
 					mk_JobArrived.Release();
 				}
+				else
+					lk_Job.StateChangedEvent += ReportResult;
 			}
 		}
 
