@@ -18,6 +18,9 @@ Then, one command a line from standard input:
   job NAME [NAME=VALUE ...]   sends the job to the machines logged in (""NAME=A VALUE"" for spaces)
   file ID=PATH                serves a file
   relay TEXT                  sends the text (and a line end) to the VNC relays connected at /repeater
+  torrent NAME FILE DIR [run|stop|remove] [Overwrite=false] [Sync=true]
+                              holds the torrent task NAME (the .torrent FILE, the download folder DIR)
+                              for the machines, which job Command ClassName=TorrentManager brings over
   quit
 Without standard input it serves until killed.";
 
@@ -70,6 +73,8 @@ Without standard input it serves until killed.";
 						lk_Server.SendJob(lk_Words[1], Arguments(lk_Words.Skip(2)));
 					else if (lk_Words.Count > 0 && lk_Words[0] == "relay")
 						lk_Server.SendToRelays(ls_Line.Trim().Substring(5).Trim() + "\n");
+					else if (lk_Words.Count >= 4 && lk_Words[0] == "torrent")
+						lk_Server.Torrent(lk_Words[1], lk_Words[2], lk_Words[3], lk_Words.Skip(4).FirstOrDefault(w => !w.Contains("=")), Arguments(lk_Words.Skip(4).Where(w => w.Contains("="))));
 					else if (lk_Words.Count == 2 && lk_Words[0] == "file")
 						ServeFile(lk_Server, lk_Words[1]);
 					else if (lk_Words.Count > 0)

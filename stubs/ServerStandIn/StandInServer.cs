@@ -3,8 +3,9 @@
 // does the server's part and no more. It registers machines ("Register": a machine id, a GUID and
 // a registration token, kept in its state file), lets registered machines log in ("Login"), sends
 // them jobs ("Job": idx, name, name=value arguments, senderAddress "console"), serves files for
-// "FileDownload" by id, and prints every request a client sends (commands, data, job results,
-// session events) as one line, answering it with no data; a screenshot's picture it writes to a
+// "FileDownload" by id, holds values for the machines' blackboards (below StC.) that it answers
+// "SynchronizeBlackboard" with, and prints every request a client sends (commands, data, job
+// results, session events) as one line, answering it with no data; a screenshot's picture it writes to a
 // file of the temporary folder, which it names in its place. A WebSocket to the path /repeater is a
 // client's VNC relay, as at the server's VNC repeater: what it sends is printed, and SendToRelays
 // sends it text (the viewer's side of the repeater is not here).
@@ -19,6 +20,7 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Threading.Tasks;
 using Dralevio.Longinus.Client.Net.WebSockets.JsonRpc;
+using Dralevio.Longinus.Common.Torrent;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -95,6 +97,40 @@ namespace ServerStandIn
 				_ = SendJobAsync(lk_Connection, lk_Job);
 			}
 			return ls_Idx;
+		}
+
+		/// <summary>
+		/// Holds the value for the machines' blackboards under the key below StC. ("Class.Name"),
+		/// in a new version; null: the machines hold it null (the server's way to drop a value).
+		/// </summary>
+		public void SetValue(string as_Key, JToken ak_Value)
+		{
+			lock (mk_State)
+			{
+				var lk_Values = (JObject)(mk_State["values"] ?? (mk_State["values"] = new JObject()));
+				lk_Values[as_Key] = ak_Value ?? JValue.CreateNull();
+				mk_State["valuesVersion"] = ((long?)mk_State["valuesVersion"] ?? 0) + 1;
+				SaveState();
+				Print("holding StC.{0} for the machines (version {1})", as_Key, mk_State["valuesVersion"]);
+			}
+		}
+
+		/// <summary>
+		/// Holds the torrent task as_Name for the machines (StC.TorrentManager.Torrents.NAME): the
+		/// .torrent file's bytes, the download folder, running unless as_Action is "stop", allowed to
+		/// overwrite; the options (e.g. Overwrite=false, Sync=true) set its other flags. "remove"
+		/// holds null in its place.
+		/// </summary>
+		public void Torrent(string as_Name, string as_File, string as_Folder, string as_Action, IDictionary<string, string> ak_Options)
+		{
+			JObject lk_Task = null;
+			if (as_Action != "remove")
+			{
+				lk_Task = JObject.FromObject(new k_TorrentTask { TorrentBytes = File.ReadAllBytes(as_File), DownloadDir = as_Folder, IsRunning = as_Action != "stop", Overwrite = true });
+				foreach (KeyValuePair<string, string> lk_Option in ak_Options)
+					lk_Task[lk_Task.Property(lk_Option.Key, StringComparison.OrdinalIgnoreCase)?.Name ?? lk_Option.Key] = bool.Parse(lk_Option.Value);
+			}
+			SetValue("TorrentManager.Torrents." + as_Name, lk_Task);
 		}
 
 		public void Dispose()
@@ -226,6 +262,8 @@ namespace ServerStandIn
 				SaveScreenshot(ak_Connection, (JObject)ak_Params["data"]);
 			Print("<- machine {0} {1}{2}: {3}", ak_Connection.MachineId, as_Method, ak_Params?["address"]?.Type == JTokenType.String ? " (to " + ak_Params["address"] + ")" : string.Empty,
 				ak_Params?["data"]?.ToString(Formatting.None));
+			if (as_Method == "SynchronizeBlackboard")
+				return Values(ak_Connection, (string)ak_Params["data"]?["className"]);
 			if (as_Method != "FileDownload")
 				return null;
 			string ls_Path;
@@ -236,6 +274,17 @@ namespace ServerStandIn
 			byte[] lk_Content = File.ReadAllBytes(ls_Path);
 			long ll_Offset = Math.Min((long?)ak_Params["data"]["offset"] ?? 0, lk_Content.Length);
 			return new JObject { ["name"] = Path.GetFileName(ls_Path), ["content"] = Convert.ToBase64String(lk_Content, (int)ll_Offset, lk_Content.Length - (int)ll_Offset) };
+		}
+
+		/// <summary>The values held for the machines below StC.CLASSNAME. (all without one), with their version as blackboardId.</summary>
+		private JObject Values(Connection ak_Connection, string as_ClassName)
+		{
+			string ls_Prefix = string.IsNullOrEmpty(as_ClassName) ? string.Empty : as_ClassName + ".";
+			JObject lk_Answer;
+			lock (mk_State)
+				lk_Answer = new JObject { ["blackboardId"] = mk_State["valuesVersion"], ["values"] = new JObject(((JObject)mk_State["values"])?.Properties().Where(p => p.Name.StartsWith(ls_Prefix, StringComparison.Ordinal)) ?? Enumerable.Empty<JProperty>()) };
+			Print("-> machine {0} values of version {1}: {2}", ak_Connection.MachineId, lk_Answer["blackboardId"], string.Join(", ", ((JObject)lk_Answer["values"]).Properties().Select(p => p.Name)));
+			return lk_Answer;
 		}
 
 		/// <summary>Writes the picture to the temporary folder and puts the file's path in place of its content.</summary>

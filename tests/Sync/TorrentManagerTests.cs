@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Tests.Sync
 {
-	/// <summary>The torrent manager: the server's torrent tasks on the blackboard, taken up and checked against their metainfo.</summary>
+	/// <summary>The torrent manager: the server's torrent tasks, brought to the blackboard by its synchronization, taken up and checked against their metainfo.</summary>
 	public sealed partial class SyncTests
 	{
 		private IBlackboardManager Blackboard => mk_Sync.Client.Find<IBlackboardManager>();
@@ -48,11 +48,25 @@ namespace Tests.Sync
 			}
 		}
 
-		/// <summary>Puts the task on the blackboard as the server does (StC.TorrentManager.Torrents.NAME); the manager takes it up at once.</summary>
-		private void Put(string as_Name, byte[] ak_Torrent, string as_Folder, bool ab_Running, bool ab_Overwrite = true) =>
-			Blackboard.SetItem(k_ClassPath<StC.TorrentManager.Torrents>.FP + as_Name, new k_TorrentTask { TorrentBytes = ak_Torrent, DownloadDir = as_Folder, IsRunning = ab_Running, Overwrite = ab_Overwrite, Sync = true }, TimeSpan.FromDays(1));
+		/// <summary>
+		/// Has the server stand-in hold the task (StC.TorrentManager.Torrents.NAME, its console command
+		/// torrent) and sends job Command, whose answer brings it to the blackboard: the manager takes
+		/// it up at once.
+		/// </summary>
+		private void Put(string as_Name, byte[] ak_Torrent, string as_Folder, bool ab_Running, bool ab_Overwrite = true)
+		{
+			string s_File = Path.Combine(mk_Sync.Folder, as_Name + ".torrent");
+			File.WriteAllBytes(s_File, ak_Torrent);
+			Synchronize(as_Name, s_File, as_Folder, ab_Running ? "run" : "stop", ab_Overwrite);
+		}
 
-		private void Remove(string as_Name) => Blackboard.RemoveItem(k_ClassPath<StC.TorrentManager.Torrents>.FP + as_Name);
+		private void Remove(string as_Name) => Synchronize(as_Name, null, null, "remove", true);
+
+		private void Synchronize(string as_Name, string as_File, string as_Folder, string as_Action, bool ab_Overwrite)
+		{
+			mk_Sync.Server.Torrent(as_Name, as_File, as_Folder, as_Action, new Dictionary<string, string> { { "overwrite", ab_Overwrite.ToString() }, { "Sync", "true" } });
+			Assert.Contains("\"result\":\"0\"", mk_Sync.Run("Command", "ClassName", "TorrentManager"));
+		}
 
 		private k_TorrentTask Taken(string as_InfoHash) =>
 			Blackboard.TryGetValue(k_ClassPath<Local.TorrentManager.Torrents>.FP + as_InfoHash, out k_TorrentTask k_Task) ? k_Task : null;

@@ -13,6 +13,7 @@ using Dralevio.Longinus.Client.Net.WebSockets.JsonRpc;
 using Dralevio.Longinus.Client.Screenshot;
 using Dralevio.Longinus.Common;
 using Dralevio.Longinus.Common.Blackboard;
+using Dralevio.Longinus.Common.Torrent;
 using Longinus.Client.Net.WebSockets;
 using SiteKiosk.Remote.Client;
 using SiteKiosk.Remote.Client.Instrumentation;
@@ -55,7 +56,8 @@ namespace Dralevio.Longinus.Client.Net
 		/// <summary>
 		/// Sends the client's CtS values of the class and the version of the server's values it
 		/// applied last; the server answers {"blackboardId": version, "values": {key: value}}, and
-		/// the values are set below as_Root.
+		/// the values are set below as_Root: plain ones as they are, an object below
+		/// StC.TorrentManager.Torrents as the torrent task (k_TorrentTask) the torrent manager reads.
 		/// </summary>
 		public IClientCommand SynchronizeBlackboardClientCommand(IBlackboardManager ak_Blackboard, string as_ClassName, long? al_BlackboardId, string as_Root)
 		{
@@ -75,7 +77,8 @@ namespace Dralevio.Longinus.Client.Net
 				using (IBlackboard lk_Root = ak_Blackboard.Get(as_Root))
 				{
 					foreach (JProperty lk_Value in (lk_Answer?["values"] as JObject)?.Properties() ?? Enumerable.Empty<JProperty>())
-						lk_Root.SetValue(lk_Value.Name, (lk_Value.Value as JValue)?.Value);
+						lk_Root.SetValue(lk_Value.Name, lk_Value.Value is JObject lk_Object && (as_Root + lk_Value.Name).StartsWith(k_ClassPath<StC.TorrentManager.Torrents>.FP, StringComparison.Ordinal)
+							? lk_Object.ToObject<k_TorrentTask>() : (lk_Value.Value as JValue)?.Value);
 					lk_Root.AppliedVersion = (long?)lk_Answer?["blackboardId"] ?? al_BlackboardId;
 				}
 			});
