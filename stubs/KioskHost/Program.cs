@@ -2,10 +2,12 @@
 // first commit): it does the host's part and no more. It creates the plug-in with new (Mono has no
 // COM activation), hands it the runtime stand-in (k_Runtime), calls Initialize, Run, Stop and
 // Uninitialize and prints the plug-in's status (ISiteRemote). Between Run and Stop it reads
-// commands from standard input: "help" lists them.
+// commands from standard input: "help" lists them. "page" shows the plug-in's page
+// (SiteRemote.WizardPage) in a window, as the host's configuration wizard does.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Windows.Forms;
 using PluginBaseLib;
 using SiteRemoteDll;
 
@@ -16,6 +18,7 @@ namespace KioskHost
         const string Commands = @"log LEVEL TYPE TEXT [NAME=VALUE ...]   write to the log (e.g. log 40 0 disk full)
 begin | end                            the screensaver begins or ends
 status                                 the plug-in's status
+page                                   show the plug-in's page in a window until it is closed
 quit                                   Stop and Uninitialize, then exit";
 
         /// <summary>
@@ -58,6 +61,17 @@ quit                                   Stop and Uninitialize, then exit";
                         break;
                     case "status":
                         PrintStatus(k_SiteRemote);
+                        break;
+                    case "page":
+                        Console.WriteLine("page shown; close its window to go on");
+                        using (Form k_Window = new Form { Text = k_SiteRemote.DisplayName })
+                        {
+                            Control k_Page = (Control)k_SiteRemote.WizardPage;
+                            k_Page.Dock = DockStyle.Fill;
+                            k_Window.Controls.Add(k_Page);
+                            k_Window.ShowDialog();
+                        }
+                        Console.WriteLine("page closed");
                         break;
                     default:
                         Console.WriteLine(Commands);

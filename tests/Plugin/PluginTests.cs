@@ -182,6 +182,9 @@ namespace Tests.Plugin
             WaitFor(() => (k_Message = mk_Client.Client.Messages().FirstOrDefault(m => m.Facility == "Disk")) != null, "the error in the log");
             Assert.Equal(("full", e_LogLevel.Error, (short)7, "C:"), (k_Message.Text, k_Message.Level, k_Message.Type, k_Message.Parameters["Drive"]));
             Assert.DoesNotContain(mk_Client.Client.Messages(), m => m.Text == "low");
+            mk_Runtime.Log.Write(9, 50, "Fault", "severe", ref k_Parameters);
+            WaitFor(() => (k_Message = mk_Client.Client.Messages().FirstOrDefault(m => m.Facility == "Fault")) != null, "the level-50 error in the log");
+            Assert.Equal(e_LogLevel.Error, k_Message.Level);
 
             string s_User = Environment.UserDomainName + "\\" + Environment.UserName;
             mk_Runtime.Saver.Begin();

@@ -8,8 +8,8 @@ namespace SiteRemoteDll.ServiceClient
 {
     /// <summary>
     /// Writes the host's log messages to the local client's message log. The host's level numbers
-    /// are the client's (e_LogLevel). A write that fails is traced and its channel dropped, so the
-    /// next write opens a new one.
+    /// are the client's (e_LogLevel), those above Error written as Error. A write that fails is
+    /// traced and its channel dropped, so the next write opens a new one.
     /// </summary>
     class k_MessageLogServiceClient : k_ServiceClientBase<IMessageLogService>
     {
@@ -21,7 +21,7 @@ namespace SiteRemoteDll.ServiceClient
             }
             try
             {
-                Face.Write(aw_Type, (e_LogLevel)aw_Level, as_Facility, as_Text, ak_Parameters);
+                Face.Write(aw_Type, (e_LogLevel)Math.Min(aw_Level, (short)e_LogLevel.Error), as_Facility, as_Text, ak_Parameters);
             }
             catch (Exception e)
             {
