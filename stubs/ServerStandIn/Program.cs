@@ -74,7 +74,14 @@ Without standard input it serves until killed.";
 					else if (lk_Words.Count > 0 && lk_Words[0] == "relay")
 						lk_Server.SendToRelays(ls_Line.Trim().Substring(5).Trim() + "\n");
 					else if (lk_Words.Count >= 4 && lk_Words[0] == "torrent")
-						lk_Server.Torrent(lk_Words[1], lk_Words[2], lk_Words[3], lk_Words.Skip(4).FirstOrDefault(w => !w.Contains("=")), Arguments(lk_Words.Skip(4).Where(w => w.Contains("="))));
+						try
+						{
+							lk_Server.Torrent(lk_Words[1], lk_Words[2], lk_Words[3], lk_Words.Skip(4).FirstOrDefault(w => !w.Contains("=")), Arguments(lk_Words.Skip(4).Where(w => w.Contains("="))));
+						}
+						catch (Exception x) when (x is System.IO.IOException || x is UnauthorizedAccessException || x is FormatException)
+						{
+							Console.WriteLine("torrent: " + x.Message);
+						}
 					else if (lk_Words.Count == 2 && lk_Words[0] == "file")
 						ServeFile(lk_Server, lk_Words[1]);
 					else if (lk_Words.Count > 0)

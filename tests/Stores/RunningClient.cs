@@ -52,6 +52,8 @@ namespace Tests.Stores
 			k_Config.Save(Data + ".xml");
 			StoreProbe.OnInitialize = ak_OnInitialize;
 			mk_Run = Program.RunAsync(Data + ".xml", Data, () => false, mk_Stop.Task, as_GeoPosition, as_ServiceBaseAddress);
+			if (mk_Run.IsFaulted)
+				mk_Run.GetAwaiter().GetResult(); // a start that failed shows its own error
 			Locator = StoreProbe.Locator;
 		}
 
