@@ -47,6 +47,7 @@ namespace ServerStandIn
 			ms_StateFile = as_StateFile;
 			mk_State = as_StateFile != null && File.Exists(as_StateFile) ? JObject.Parse(File.ReadAllText(as_StateFile))
 				: new JObject { ["nextMachineId"] = 1, ["nextJobIdx"] = 1, ["machines"] = new JArray() };
+			mk_State["values"] = mk_State["values"] ?? new JObject(); // the values held for the machines' blackboards
 		}
 
 		public int Port => ((IPEndPoint)mk_Listener.LocalEndpoint).Port;
@@ -107,8 +108,7 @@ namespace ServerStandIn
 		{
 			lock (mk_State)
 			{
-				var lk_Values = (JObject)(mk_State["values"] ?? (mk_State["values"] = new JObject()));
-				lk_Values[as_Key] = ak_Value ?? JValue.CreateNull();
+				mk_State["values"][as_Key] = ak_Value ?? JValue.CreateNull();
 				mk_State["valuesVersion"] = ((long?)mk_State["valuesVersion"] ?? 0) + 1;
 				SaveState();
 				Print("holding StC.{0} for the machines (version {1})", as_Key, mk_State["valuesVersion"]);
@@ -280,11 +280,15 @@ namespace ServerStandIn
 		private JObject Values(Connection ak_Connection, string as_ClassName)
 		{
 			string ls_Prefix = string.IsNullOrEmpty(as_ClassName) ? string.Empty : as_ClassName + ".";
-			JObject lk_Answer;
+			JObject lk_Values;
+			JToken lk_Version;
 			lock (mk_State)
-				lk_Answer = new JObject { ["blackboardId"] = mk_State["valuesVersion"], ["values"] = new JObject(((JObject)mk_State["values"])?.Properties().Where(p => p.Name.StartsWith(ls_Prefix, StringComparison.Ordinal)) ?? Enumerable.Empty<JProperty>()) };
-			Print("-> machine {0} values of version {1}: {2}", ak_Connection.MachineId, lk_Answer["blackboardId"], string.Join(", ", ((JObject)lk_Answer["values"]).Properties().Select(p => p.Name)));
-			return lk_Answer;
+			{
+				lk_Values = new JObject(((JObject)mk_State["values"]).Properties().Where(p => p.Name.StartsWith(ls_Prefix, StringComparison.Ordinal)));
+				lk_Version = mk_State["valuesVersion"];
+			}
+			Print("-> machine {0} values of version {1}: {2}", ak_Connection.MachineId, lk_Version, string.Join(", ", lk_Values.Properties().Select(p => p.Name)));
+			return new JObject { ["blackboardId"] = lk_Version, ["values"] = lk_Values };
 		}
 
 		/// <summary>Writes the picture to the temporary folder and puts the file's path in place of its content.</summary>
