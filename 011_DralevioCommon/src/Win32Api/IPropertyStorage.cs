@@ -14,8 +14,7 @@ namespace Dralevio.Common.Win32Api
 		internal interface IPropertyStorage
 		{
 			/// <summary>
-			/// Values pass through k_PropVariantMarshaller, which holds 32 slots, so cpspec must
-			/// not exceed 32.
+			/// Values pass through k_PropVariantMarshaller, whose buffer grows to the array's length.
 			/// </summary>
 			void ReadMultiple( [ In ] int cpspec,
 			                   [ In, MarshalAs( UnmanagedType.LPArray, SizeParamIndex = 0 ) ] PROPSPEC[] rgpspec,
@@ -33,11 +32,11 @@ namespace Dralevio.Common.Win32Api
 			                     [ In, MarshalAs( UnmanagedType.LPArray, SizeParamIndex = 0 ) ] PROPSPEC[] rgpspec );
 
 			/// <summary>
-			/// The returned name array is as long as cpropid.
+			/// The caller's name array, as long as cpropid, is filled in place.
 			/// </summary>
 			void ReadPropertyNames( [ In ] int cpropid,
 			                        [ In, MarshalAs( UnmanagedType.LPArray, SizeParamIndex = 0 ) ] int[] rgpropid,
-			                        [ Out, MarshalAs( UnmanagedType.LPArray, ArraySubType = UnmanagedType.LPWStr, SizeParamIndex = 0 ) ] out string[] rglpwstrName );
+			                        [ In, Out, MarshalAs( UnmanagedType.LPArray, ArraySubType = UnmanagedType.LPWStr, SizeParamIndex = 0 ) ] string[] rglpwstrName );
 
 			void WritePropertyNames( [ In ] int cpropid,
 			                         [ In, MarshalAs( UnmanagedType.LPArray, SizeParamIndex = 0 ) ] int[] rgpropid,
@@ -52,14 +51,13 @@ namespace Dralevio.Common.Win32Api
 			[ return: MarshalAs( UnmanagedType.Interface ) ]
 			IEnumSTATPROPSTG Enum();
 
-			void SetTimes( [ In, MarshalAs( UnmanagedType.LPStruct ) ] ref System.Runtime.InteropServices.ComTypes.FILETIME pctime,
-			               [ In, MarshalAs( UnmanagedType.LPStruct ) ] System.Runtime.InteropServices.ComTypes.FILETIME patime,
-			               [ In, MarshalAs( UnmanagedType.LPStruct ) ] System.Runtime.InteropServices.ComTypes.FILETIME pmtime );
+			void SetTimes( [ In ] ref System.Runtime.InteropServices.ComTypes.FILETIME pctime,
+			               [ In ] ref System.Runtime.InteropServices.ComTypes.FILETIME patime,
+			               [ In ] ref System.Runtime.InteropServices.ComTypes.FILETIME pmtime );
 
 			void SetClass( [ In ] ref Guid clsid );
 
-			[ return: MarshalAs( UnmanagedType.LPStruct ) ]
-			STATPROPSETSTG Stat();
+			void Stat( out STATPROPSETSTG pstatpsstg );
 		}
 
 		internal static readonly Guid IID_IPropertyStorage = typeof( IPropertyStorage ).GUID;

@@ -36,7 +36,7 @@ namespace Dralevio.Common.Win32Api
 			IStorage OpenStorage( [ In, MarshalAs( UnmanagedType.LPWStr ) ] string Name,
 			                      [ In, MarshalAs( UnmanagedType.Interface ) ] IStorage pstgPriority,
 			                      [ In ] STGM_Modes grfMode,
-			                      [ In ] int snbExclude,
+			                      [ In ] IntPtr snbExclude,
 			                      [ In ] int reserved = 0 );
 			
 			/// <summary>
@@ -44,7 +44,7 @@ namespace Dralevio.Common.Win32Api
 			/// </summary>
 			void CopyTo( [ In ] int ciidExclude,
 			             [ In, MarshalAs( UnmanagedType.LPArray, SizeParamIndex = 0 ) ] Guid[] rgiidExclude,
-			             [ In ] int snbExclude,
+			             [ In ] IntPtr snbExclude,
 			             [ In, MarshalAs( UnmanagedType.Interface ) ] IStorage pstgDest );
 			
 			void MoveElementTo( [ In, MarshalAs( UnmanagedType.LPWStr ) ] string Name,
@@ -58,7 +58,7 @@ namespace Dralevio.Common.Win32Api
 			
 			[return: MarshalAs( UnmanagedType.Interface )]
 			IEnumSTATSTG EnumElements( [ In ] int reserved1 = 0,
-			                           [ In ] int reserved2 = 0,
+			                           [ In ] IntPtr reserved2 = default( IntPtr ),
 			                           [ In ] int reserved3 = 0 );
 			
 			void DestroyElement( [ In, MarshalAs( UnmanagedType.LPWStr ) ] string Name );

@@ -7,10 +7,19 @@ using System.Runtime.CompilerServices;
 namespace Dralevio.Common.Win32Api {
 	partial class k_Ole32 {
 		/// <summary>
-		/// Sixteen bytes holds the type tag at offset 0 and one overlapped payload at offset 8;
-		/// every value field below shares that same slot.
+		/// A count and a pointer, the widest payload of the native structure (as in VT_BLOB).
 		/// </summary>
-		[ StructLayout( LayoutKind.Explicit, Size = 16 ) ]
+		[ StructLayout( LayoutKind.Sequential ) ]
+		internal struct BLOB {
+			internal int cbSize;
+			internal IntPtr pBlobData;
+		}
+
+		/// <summary>
+		/// The type tag at offset 0 and one overlapped payload at offset 8, as wide as a BLOB, so 16
+		/// bytes in a 32-bit process and 24 in a 64-bit one; every value field below shares that slot.
+		/// </summary>
+		[ StructLayout( LayoutKind.Explicit ) ]
 		internal struct VARIANT : IDisposable {
 			[ FieldOffset( 0 ) ] internal VarEnum vt;
 			[ FieldOffset( 8 ) ] internal byte Byte;
@@ -18,6 +27,7 @@ namespace Dralevio.Common.Win32Api {
 			[ FieldOffset( 8 ) ] internal float Float;
 			[ FieldOffset( 8 ) ] internal double Double;
 			[ FieldOffset( 8 ) ] internal IntPtr Ptr;
+			[ FieldOffset( 8 ) ] internal BLOB Blob;
 
 			/// <summary>
 			/// Matches the exact runtime type only, so boxed enums, decimals, chars and subclasses

@@ -158,10 +158,11 @@ namespace Dralevio.Common.Win32Api
 
 		/* Structure for legacy enumerator of property sets */
 		[ ComVisible( false ) ]
+		[ StructLayout( LayoutKind.Sequential, Pack = 4 ) ]
 		internal struct STATPROPSETSTG {
 			/// <summary>
 			/// Field order and sizes match the native structure: two GUIDs, the flags, then three
-			/// 8-byte file times.
+			/// 8-byte file times, which follow the flags unpadded as the native FILETIMEs do.
 			/// </summary>
 			public Guid FmtID; /* STATPROPSETSTG::fmtid */
 			public Guid ClsID; /* STATPROPSETSTG::clsid */
@@ -202,16 +203,13 @@ namespace Dralevio.Common.Win32Api
 
 		/* Structure for stat call in property storage */
 		[ ComVisible( false ) ]
-		[ StructLayout( LayoutKind.Explicit, Size = 12, CharSet = CharSet.Unicode ) ]
+		[ StructLayout( LayoutKind.Sequential, CharSet = CharSet.Unicode ) ]
 		public struct STATPROPSTG {
-			[ FieldOffset( 0 ) ]
 			[ MarshalAs( UnmanagedType.LPWStr ) ]
 			internal string PropName; /* STATPROPSTG::lpwstrName */
 
-			[ FieldOffset( 4 ) ]
 			internal int PropID; /* STATPROPSTG::propid */
 
-			[ FieldOffset( 8 ) ]
 			internal short VariantType; /* STATPROPSTG::vt */
 
 			/// <summary>
@@ -234,12 +232,10 @@ namespace Dralevio.Common.Win32Api
 		}
 
 		[ ComVisible( false ) ]
-		[ StructLayout( LayoutKind.Explicit, Size = 8, CharSet = CharSet.Unicode ) ]
+		[ StructLayout( LayoutKind.Sequential, CharSet = CharSet.Unicode ) ]
 		internal struct PROPSPEC : IDisposable {
-			[ FieldOffset( 0 ) ]
 			public PRPSPEC ulKind; /* PROPSPEC::ulKind */
 
-			[ FieldOffset( 4 ) ]
 			public IntPtr Name_Or_ID; /* PROPSPEC::propid or lpwstr */
 
 			/// <summary>
@@ -281,14 +277,14 @@ namespace Dralevio.Common.Win32Api
 			[ ThreadStatic ]
 			private static k_PropVariantMarshaller mk_Instance = new k_PropVariantMarshaller();
 
-			private readonly VARIANT[] mk_UnmanagedValues;
+			private VARIANT[] mk_UnmanagedValues;
 			private GCHandle mr_Handle;
 			private IntPtr mr_PinnedAddr;
 
 			private object[] mk_ManagedValues = null;
 
 			public k_PropVariantMarshaller() {
-				// The buffer is fixed at 32 entries and pinned, so its address stays valid for
+				// The buffer starts at 32 entries and is pinned, so its address stays valid for
 				// native writes.
 				mk_UnmanagedValues = new VARIANT[ 32 ];
 				mr_Handle = GCHandle.Alloc( mk_UnmanagedValues, GCHandleType.Pinned );
@@ -321,14 +317,28 @@ namespace Dralevio.Common.Win32Api
 			}
 
 			public int GetNativeDataSize() {
-				// Reports the whole 32-entry buffer, 512 bytes.
+				// Reports the whole buffer.
 				return Marshal.SizeOf( mk_UnmanagedValues );
 			}
 
 			public IntPtr MarshalManagedToNative( object ak_ManagedObj ) {
-				// Values are not converted on the way in; the native side receives the pinned
-				// buffer as it is.
+				// The pinned buffer grows to the array's length, and the array's values are
+				// converted into it; null entries stay empty.
 				mk_ManagedValues = ak_ManagedObj as object[];
+				if( mk_ManagedValues == null )
+					return mr_PinnedAddr;
+
+				if( mk_ManagedValues.Length > mk_UnmanagedValues.Length ) {
+					mr_Handle.Free();
+					mk_UnmanagedValues = new VARIANT[ mk_ManagedValues.Length ];
+					mr_Handle = GCHandle.Alloc( mk_UnmanagedValues, GCHandleType.Pinned );
+					mr_PinnedAddr = Marshal.UnsafeAddrOfPinnedArrayElement( mk_UnmanagedValues, 0 );
+				}
+
+				for( int i = 0; i != mk_ManagedValues.Length; i++ )
+					if( mk_ManagedValues[ i ] != null )
+						mk_UnmanagedValues[ i ] = VARIANT.FromObject( mk_ManagedValues[ i ], true );
+
 				return mr_PinnedAddr;
 			}
 
