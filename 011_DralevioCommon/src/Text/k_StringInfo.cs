@@ -101,8 +101,8 @@ namespace Dralevio.Common.Text
 		}
 
 		/// <summary>
-		/// Ignores the fallback chain and checks properties one way only: extra properties on the
-		/// other info still compare equal. A null property value here throws.
+		/// Ignores the fallback chain; both infos hold the same number of properties, with equal
+		/// values (null equals only null) under the same names.
 		/// </summary>
 		public override bool Equals (object ak_StringInfoObj)
 		{
@@ -110,7 +110,8 @@ namespace Dralevio.Common.Text
 			if (lk_StringInfo == null)
 				return false;
 
-			if (me_MetaFlags != lk_StringInfo.me_MetaFlags)
+			if (me_MetaFlags != lk_StringInfo.me_MetaFlags ||
+			    mk_MetaProperties.Count != lk_StringInfo.mk_MetaProperties.Count)
 				return false;
 
 			object lk_KeyObj;
@@ -119,7 +120,7 @@ namespace Dralevio.Common.Text
 				if (!lk_StringInfo.mk_MetaProperties.TryGetValue (lk_KeyValue.Key, out lk_KeyObj))
 					return false;
 
-				if (!lk_KeyValue.Value.Equals (lk_KeyObj))
+				if (!object.Equals (lk_KeyValue.Value, lk_KeyObj))
 					return false;
 			}
 		
@@ -128,10 +129,11 @@ namespace Dralevio.Common.Text
 
 		public override int GetHashCode()
 		{
-			// Uses the dictionary's reference hash, so infos holding equal but separate
-			// dictionaries usually hash differently.
-			var li_PropertiesHashCode =
-				mk_MetaProperties != null ? mk_MetaProperties.GetHashCode() : 0;
+			// Combines the property values' hashes regardless of their order, so infos holding
+			// equal but separate dictionaries hash alike.
+			var li_PropertiesHashCode = 0;
+			foreach (var lk_KeyValue in mk_MetaProperties)
+				li_PropertiesHashCode ^= lk_KeyValue.Value != null ? lk_KeyValue.Value.GetHashCode() : 0;
 
 			return ((int) me_MetaFlags) << 8 ^ (li_PropertiesHashCode << 16);
 		}
