@@ -44,6 +44,8 @@ namespace MSI
                 // is closed at most once.
                 m_handle = IntPtr.Zero;
             }
+            else if (m_handle != IntPtr.Zero)
+                MsiCloseHandle(m_handle);
         }
     }
 

@@ -2,6 +2,7 @@ namespace MSI
 {
 	using System;
 	using System.Collections.Generic;
+	using System.ComponentModel;
 	using System.Diagnostics;
 	using System.Threading;
 	using System.Windows.Forms;
@@ -115,6 +116,12 @@ namespace MSI
 			bool lb_NeedRestart;
 			if (lb_Deinstalling)
 				Install(string.Empty, null, out lb_NeedRestart);
+
+			else if (UninstallFileName.Length != 0)
+			{
+				using (Process loc_Process = Process.Start(new ProcessStartInfo(UninstallFileName, UninstallParameters) { WorkingDirectory = Application.StartupPath }))
+					loc_Process.WaitForExit();
+			}
 		}
 
 		//#########################################################################
@@ -135,8 +142,10 @@ namespace MSI
 					loc_Process.StartInfo = loc_ProcessStartInfo;
 					loc_Process.Start();
 				}
-				catch
+				catch (Win32Exception loc_Win32Exception)
 				{
+					mi_ExitCode = loc_Win32Exception.NativeErrorCode;
+					return;
 				}
 
 				while (!loc_Process.HasExited)
@@ -148,9 +157,10 @@ namespace MSI
 				}
 
 				mi_ExitCode = loc_Process.ExitCode;
+				loc_Process.Dispose();
 			}
-			catch
-			{}
+			catch (Exception loc_Exception)
+			{ mi_ExitCode = loc_Exception.HResult; }
 			finally
 			{ mb_ExecutableReady = true; }
 		}
