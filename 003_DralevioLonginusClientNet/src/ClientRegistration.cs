@@ -195,7 +195,8 @@ namespace Dralevio.Longinus.Client.Net
 			Port						= data.ServerPort;
 			ValidateServerCertificate	= data.ValidateServerCertificate;
 			MachineGuid				= data.Guid;
-			MachineId					= data.MachineId;
+			if (!needChangingMachineId)
+				MachineId				= data.MachineId;
 			MachineName				= data.MachineName;
 			RegistrationToken			= data.RegistrationToken;
 			WebServicesHostOrAddress	= data.WebServicesHostOrIpAddress;

@@ -321,9 +321,9 @@ namespace Dralevio.Longinus.Client.Net
 
 			if (ak_Value.GetType().IsArray)
 			{
-				if (((object[])ak_Value).Length > 0)
+				if (((Array)ak_Value).Length > 0)
 				{
-					ak_Value =  ((object[])ak_Value)[0];
+					ak_Value =  ((Array)ak_Value).GetValue(0);
 				}
 				else
 				{
@@ -336,7 +336,7 @@ namespace Dralevio.Longinus.Client.Net
 			if (ak_Value is Int32)
 				return CimType.SInt32;
 			if (ak_Value is Single)
-				return CimType.Real64;
+				return CimType.Real32;
 			if (ak_Value is String)
 				return CimType.String;
 			if (ak_Value is Boolean)

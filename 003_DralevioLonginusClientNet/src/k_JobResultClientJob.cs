@@ -50,7 +50,7 @@ namespace Dralevio.Longinus.Client.Net {
          Requires.NotNull(job, "job");
 
          using (IClientCommand command = Connection.CommandFactory.JobResultClientCommand(job)) {
-            await Connection.SendCommandAsync(command, job.SenderAddress);
+            await Connection.SendCommandAsync(command, SenderAddress);
          }
       }
    }

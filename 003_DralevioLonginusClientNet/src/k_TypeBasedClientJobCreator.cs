@@ -30,7 +30,7 @@ namespace Dralevio.Longinus.Client.Net {
       }
 
       public Boolean IsSupported(String as_Name) {
-         return mk_JobTable.ContainsKey(as_Name);
+         return mk_JobTable.ContainsKey(as_Name.Split(' ')[0]);
       }
 
       public IClientJob Create(String as_Name) {

@@ -208,7 +208,7 @@ namespace Dralevio.Longinus.Client.Net
                 lk_Writer.WriteStartDocument();
 
                 lk_Writer.WriteStartElement("ResumableJobs");
-                foreach (IClientJob lk_Job in mk_Jobs)
+                foreach (IClientJob lk_Job in GetJobs())
                 {
                     IPersistentClientJob lk_PJob = lk_Job as IPersistentClientJob;
                     if (lk_PJob != null && lk_PJob.JobIdx != null)

@@ -41,10 +41,15 @@ namespace Tests.Net
 		/// <summary>Puts the login file where the shipped loader configuration watches for it and waits for the login.</summary>
 		private void Register(RunningClient ak_Client)
 		{
+			PutLoginFile(ak_Client);
+			WaitFor(() => Count("Login: machine 1 'Kiosk 7'") == 1, "the login");
+		}
+
+		private void PutLoginFile(RunningClient ak_Client)
+		{
 			string s_Folder = Path.Combine(ak_Client.Data, "Registration");
 			File.WriteAllText(Path.Combine(s_Folder, "login.tmp"), "{\"serverName\":\"127.0.0.1\",\"port\":" + mk_Server.Port + ",\"displayName\":\"Kiosk 7\"}");
 			File.Move(Path.Combine(s_Folder, "login.tmp"), Path.Combine(s_Folder, "login.json"));
-			WaitFor(() => Count("Login: machine 1 'Kiosk 7'") == 1, "the login");
 		}
 
 		/// <summary>Sends the job and waits for the JobResult of the job with that idx that holds the text.</summary>
@@ -80,6 +85,25 @@ namespace Tests.Net
 		}
 
 		[Fact]
+		public void AMachineRegisteredAgainTakesItsNewIdOnlyAfterItsOldRegistrationIsGone()
+		{
+			using (var k_Client = new RunningClient())
+			{
+				Register(k_Client);
+				var k_Blackboard = k_Client.Find<IBlackboardManager>();
+				int i_IdWhenUnregistered = 0, i_Id = 0;
+				k_Client.Find<IClientRegistration>().RegistrationChanged += (ak_Sender, ae_Change) =>
+				{
+					if (ae_Change == e_RegistrationChange.Unregistered)
+						k_Blackboard.TryGetValue(k_ClassPath<Local.MachineInfo.Id>.FN, out i_IdWhenUnregistered);
+				};
+				PutLoginFile(k_Client);
+				WaitFor(() => k_Blackboard.TryGetValue(k_ClassPath<Local.MachineInfo.Id>.FN, out i_Id) && i_Id == 2, "the new machine id", 40);
+				Assert.Equal(1, i_IdWhenUnregistered);
+			}
+		}
+
+		[Fact]
 		public void AJobTheServerSendsRunsAndItsResultComesBackWhileAnUnknownJobIsRefused()
 		{
 			using (var k_Client = new RunningClient())
@@ -87,7 +111,12 @@ namespace Tests.Net
 				Register(k_Client);
 				string s_Idx = mk_Server.SendJob("JobResult", new Dictionary<string, string>());
 				Result(s_Idx, "\"name\":\"JobResult\",\"state\":\"Finished\",\"result\":\"0\"");
-				Assert.True(k_Client.Find<IClientJobManager>().TryGetJob(s_Idx, out _));
+				Assert.True(k_Client.Find<IClientJobManager>().TryGetJob(s_Idx, out IClientJob k_Job));
+
+				// A job another peer sent: its result goes to the one that asks for it.
+				k_Job.SenderAddress = "peer";
+				Result(mk_Server.SendJob("JobResult", new Dictionary<string, string> { { "job-idx", s_Idx } }), "\"state\":\"Finished\"");
+				Assert.Equal(2, Count("JobResult (to console): {\"jobIdx\":\"" + s_Idx + "\""));
 
 				string s_Unknown = mk_Server.SendJob("NoSuchJob", new Dictionary<string, string>());
 				WaitFor(() => Output.Contains("job " + s_Unknown + " refused: The client has no job 'NoSuchJob'."), "the refusal");

@@ -235,7 +235,7 @@ namespace Dralevio.Longinus.Client.Jobs
 
                         if (prop.Value != null)
                         {
-                            propObj.Value.AddRange(((object[])prop.Value).Select(x => x.ToString()));
+                            propObj.Value.AddRange(((Array)prop.Value).Cast<object>().Select(x => x.ToString()));
                         }
                     }
 
