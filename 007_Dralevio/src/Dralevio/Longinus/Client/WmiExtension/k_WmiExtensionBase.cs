@@ -50,7 +50,7 @@ namespace Dralevio.Longinus.Client.WmiExtension
 			Requires.Range(instanceNr < InstanceCount, nameof(instanceNr));
 
 			var li_Values = new List<KeyValuePair<string, object>>();
-			foreach (var s in PropertyNames)
+			foreach (var s in PropertyNames ?? new List<string>())
 			{
 				try
 				{
