@@ -570,13 +570,16 @@ namespace cct900
 
         public decimal GetCoinValue(int al_SlotNumber)
         {
-            // Slots are 0-based. A slot at or beyond the escrow count raises E_INVALIDARG.
-            if (this.mk_EscrowList.Count <= al_SlotNumber)
+            lock (this)
             {
-                throw new Win32Exception(-2147024809, string.Empty);
+                // Slots are 0-based. A slot at or beyond the escrow count raises E_INVALIDARG.
+                if (this.mk_EscrowList.Count <= al_SlotNumber)
+                {
+                    throw new Win32Exception(-2147024809, string.Empty);
+                }
+                // Stored channel values are in ten-thousandths. For example, a stored 20000 gives 2.
+                return this.mk_EscrowList[al_SlotNumber].mk_ccTalkDevice.DeviceConfig.mk_CoinOrBillSettings[this.mk_EscrowList[al_SlotNumber].mi_Index].mr_Value / new decimal(0x2710);
             }
-            // Stored channel values are in ten-thousandths. For example, a stored 20000 gives 2.
-            return this.mk_EscrowList[al_SlotNumber].mk_ccTalkDevice.DeviceConfig.mk_CoinOrBillSettings[this.mk_EscrowList[al_SlotNumber].mi_Index].mr_Value / new decimal(0x2710);
         }
 
         public void Reject(int al_SlotNumber)
