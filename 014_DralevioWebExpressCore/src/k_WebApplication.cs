@@ -68,7 +68,8 @@ namespace Dralevio.WebExpress.Core
 
             mk_WebListener.Start();
 
-            mk_ProcessingThread = new Thread(ProcessingThreadProc);
+            var k_WebListener = mk_WebListener;
+            mk_ProcessingThread = new Thread(() => ProcessingThreadProc(k_WebListener));
             mk_ProcessingThread.Start();
         }
 
@@ -79,8 +80,8 @@ namespace Dralevio.WebExpress.Core
 
             var k_WebListener = mk_WebListener;
 
-            // The field is cleared before stopping so the processing thread sees null after its
-            // current request and leaves its loop.
+            // The field is cleared before stopping so the processing thread sees that its listener
+            // is no longer the application's after its current request and leaves its loop.
             mk_WebListener = null;
             
             k_WebListener.Stop();
@@ -109,18 +110,19 @@ namespace Dralevio.WebExpress.Core
         }
 
         /// <summary>
-        /// Handles one request at a time until the listener stops or the domain unloads; other
-        /// errors are traced and the loop goes on.
+        /// Handles one request at a time on the listener it was started for, until that listener
+        /// stops or is no longer the application's, or the domain unloads; other errors are traced
+        /// and the loop goes on.
         /// </summary>
-        private void ProcessingThreadProc()
+        private void ProcessingThreadProc(k_WebApplicationListener ak_WebListener)
         {
-            while (mk_WebListener.IsListening)
+            while (ak_WebListener.IsListening)
             {
                 try
                 {
-                    mk_WebListener.ProcessRequest();
+                    ak_WebListener.ProcessRequest();
 
-                    if (mk_WebListener == null)
+                    if (mk_WebListener != ak_WebListener)
                         break;
                 }
                 catch (Exception ex)
@@ -130,12 +132,11 @@ namespace Dralevio.WebExpress.Core
                     var code = (ex is HttpListenerException) ? ((HttpListenerException)ex).ErrorCode : 0;
 
                     // Error 995 means the listener was stopped under a pending wait; together with
-                    // domain unload it ends the loop and raises Unloaded once.
+                    // domain unload it ends the loop and raises Unloaded once, unless the listener
+                    // was already stopped or replaced.
                     if (code == ERROR_OPERATION_ABORTED || ex is AppDomainUnloadedException)
                     {
-                        var k_WebListener = mk_WebListener;
-                        mk_WebListener = null;
-                        if (k_WebListener != null && Unloaded != null)
+                        if (Interlocked.CompareExchange(ref mk_WebListener, null, ak_WebListener) == ak_WebListener && Unloaded != null)
                             Unloaded(this, EventArgs.Empty);
                         break;
                     }
@@ -154,7 +155,11 @@ namespace Dralevio.WebExpress.Core
 
         public bool IsRunning
         {
-            get { return mk_ProcessingThread.IsAlive && mk_WebListener.IsListening; }
+            get
+            {
+                var k_WebListener = mk_WebListener;
+                return mk_ProcessingThread != null && mk_ProcessingThread.IsAlive && k_WebListener != null && k_WebListener.IsListening;
+            }
         }
 
         public void Dispose()

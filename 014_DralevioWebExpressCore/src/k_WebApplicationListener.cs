@@ -149,7 +149,16 @@ namespace Dralevio.WebExpress.Core
 
             public void ThreadProc()
             {
-                mk_ListenerConext = mk_Listener.GetContext();
+                try
+                {
+                    mk_ListenerConext = mk_Listener.GetContext();
+                }
+                catch (HttpListenerException)
+                {
+                }
+                catch (InvalidOperationException)
+                {
+                }
             }
 
             public HttpListenerContext ListenerContext

@@ -7,6 +7,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Web;
 using System.Diagnostics;
+using System.Globalization;
 using System.Net.Sockets;
 using Microsoft.Win32.SafeHandles;
 
@@ -77,7 +78,7 @@ namespace Dralevio.WebExpress.Core
 
             while (al_Length > 0)
             {
-                int k_Readed = ak_FileStream.Read(k_Buffer, 0, k_Buffer.Length);
+                int k_Readed = ak_FileStream.Read(k_Buffer, 0, (int)Math.Min(k_Buffer.Length, al_Length));
                 if (k_Readed != 0)
                 {
                     SendResponseFromMemory(k_Buffer, k_Readed);
@@ -136,7 +137,7 @@ namespace Dralevio.WebExpress.Core
 
         public override string GetRawUrl()
         {
-            return mk_RequestUri.OriginalString;
+            return mk_RequestUri.PathAndQuery;
         }
 
         public override string GetRemoteAddress()
@@ -156,9 +157,15 @@ namespace Dralevio.WebExpress.Core
 
         public override void SendKnownResponseHeader(int index, string value)
         {
-            // The runtime's known header index is cast directly to HttpResponseHeader, so both
+            // The listener takes the length and the chunked encoding through its properties only;
+            // any other known header index is cast directly to HttpResponseHeader, so both
             // enumerations must list headers in the same order.
-            mk_Response.Headers[(HttpResponseHeader)index] = value;
+            if (index == HeaderContentLength)
+                mk_Response.ContentLength64 = long.Parse(value, CultureInfo.InvariantCulture);
+            else if (index == HeaderTransferEncoding)
+                mk_Response.SendChunked = value.Equals("chunked", StringComparison.OrdinalIgnoreCase);
+            else
+                mk_Response.Headers[(HttpResponseHeader)index] = value;
         }
 
         public override void SendResponseFromFile(IntPtr ar_Handle, long al_Offset, long al_Length)

@@ -1,2 +1,2 @@
 <%@ Page Language="C#" %>
-<html><body>start page <%= 6 * 7 %></body></html>
+<html><body>start page <%= 6 * 7 %> at <%= Request.RawUrl %></body></html>

@@ -1,0 +1,1 @@
+<%@ Page Language="C#" %><% Response.TransmitFile(Server.MapPath("Range.bin"), 10, 70000); %>
