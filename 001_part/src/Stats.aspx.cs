@@ -10,14 +10,14 @@ public partial class Stats : System.Web.UI.Page
     {
         Page.Title = Global.SiteCafe.LoadString(40035);
 
+        if (!Request.IsLocal)
+        {
+            Session["LastError"] = "1000";
+            Response.Redirect("login.aspx");
+        }
+
         if (!IsPostBack)
         {
-            if (!Request.IsLocal)
-            {
-                Session["LastError"] = "1000";
-                Response.Redirect("login.aspx");
-            }
-
             LoadString();
 
             ClientsRpt.DataSource = Global.Clients.Values;
