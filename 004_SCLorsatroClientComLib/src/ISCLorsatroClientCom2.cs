@@ -49,6 +49,43 @@ public interface ISCLorsatroClientCom2 : ISCLorsatroClientCom
     [MethodImpl(MethodImplOptions.InternalCall)]
     bool UpdateCredit([In] double ad_NewValue, [In][MarshalAs(UnmanagedType.BStr)] string abs_Ip);
 
+    [DispId(54)]
+    object LocaleManager
+    {
+        [DispId(54)]
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        [return: MarshalAs(UnmanagedType.IDispatch)]
+        get;
+    }
+
+    [DispId(55)]
+    [IndexerName("UserMAC")]
+    string this [[In][MarshalAs(UnmanagedType.BStr)] string abs_Ip]
+    {
+        [DispId(55)]
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        [return: MarshalAs(UnmanagedType.BStr)]
+        get;
+    }
+
+    [DispId(56)]
+    object Config
+    {
+        [DispId(56)]
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        [return: MarshalAs(UnmanagedType.IDispatch)]
+        get;
+    }
+
+    [DispId(57)]
+    string News
+    {
+        [DispId(57)]
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        [return: MarshalAs(UnmanagedType.BStr)]
+        get;
+    }
+
     [DispId(58)]
     [MethodImpl(MethodImplOptions.InternalCall)]
     int LoginUser([In][MarshalAs(UnmanagedType.BStr)] string abs_Name, [In][MarshalAs(UnmanagedType.BStr)] string abs_Pwd, [In][MarshalAs(UnmanagedType.BStr)] string abs_Ip);
@@ -57,9 +94,33 @@ public interface ISCLorsatroClientCom2 : ISCLorsatroClientCom
     [MethodImpl(MethodImplOptions.InternalCall)]
     void ReActivate();
 
+    [DispId(61)]
+    bool FreePasswordLoginEnabled
+    {
+        [DispId(61)]
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        get;
+    }
+
     [DispId(62)]
     [MethodImpl(MethodImplOptions.InternalCall)]
     int LoginWithFreePassword([In][MarshalAs(UnmanagedType.BStr)] string abs_Pwd, [In][MarshalAs(UnmanagedType.BStr)] string abs_Ip);
+
+    [DispId(63)]
+    bool CodeLoginEnabled
+    {
+        [DispId(63)]
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        get;
+    }
+
+    [DispId(64)]
+    bool UserLoginEnabled
+    {
+        [DispId(64)]
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        get;
+    }
 
     /// <summary>
     /// LoadString sits last in the vtable, and adding members before it shifts its slot. Unlike

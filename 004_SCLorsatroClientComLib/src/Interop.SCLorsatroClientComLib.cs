@@ -108,6 +108,39 @@ namespace SCLorsatroClientComLib
         [MethodImplAttribute(MethodImplOptions.InternalCall)]
         public virtual extern bool UpdateCredit([In()] double ad_NewValue, [In()] [MarshalAs(UnmanagedType.BStr)] string abs_Ip);
         
+        [DispId(54)]
+        public virtual extern object LocaleManager
+        {
+            [MethodImplAttribute(MethodImplOptions.InternalCall)]
+            [return: MarshalAs(UnmanagedType.IDispatch)]
+            get;
+        }
+        
+        [DispId(55)]
+        [IndexerName("UserMAC")]
+        public virtual extern string this[[In()] [MarshalAs(UnmanagedType.BStr)] string abs_Ip]
+        {
+            [MethodImplAttribute(MethodImplOptions.InternalCall)]
+            [return: MarshalAs(UnmanagedType.BStr)]
+            get;
+        }
+        
+        [DispId(56)]
+        public virtual extern object Config
+        {
+            [MethodImplAttribute(MethodImplOptions.InternalCall)]
+            [return: MarshalAs(UnmanagedType.IDispatch)]
+            get;
+        }
+        
+        [DispId(57)]
+        public virtual extern string News
+        {
+            [MethodImplAttribute(MethodImplOptions.InternalCall)]
+            [return: MarshalAs(UnmanagedType.BStr)]
+            get;
+        }
+        
         [DispId(58)]
         [MethodImplAttribute(MethodImplOptions.InternalCall)]
         public virtual extern int LoginUser([In()] [MarshalAs(UnmanagedType.BStr)] string abs_Name, [In()] [MarshalAs(UnmanagedType.BStr)] string abs_Pwd, [In()] [MarshalAs(UnmanagedType.BStr)] string abs_Ip);
@@ -116,6 +149,13 @@ namespace SCLorsatroClientComLib
         [MethodImplAttribute(MethodImplOptions.InternalCall)]
         public virtual extern void ReActivate();
         
+        [DispId(61)]
+        public virtual extern bool FreePasswordLoginEnabled
+        {
+            [MethodImplAttribute(MethodImplOptions.InternalCall)]
+            get;
+        }
+        
         /// <summary>
         /// Dispatch ids 50 to 62 have gaps, so new members must not reuse a free number without the
         /// native server matching it.
@@ -123,6 +163,20 @@ namespace SCLorsatroClientComLib
         [DispId(62)]
         [MethodImplAttribute(MethodImplOptions.InternalCall)]
         public virtual extern int LoginWithFreePassword([In()] [MarshalAs(UnmanagedType.BStr)] string abs_Pwd, [In()] [MarshalAs(UnmanagedType.BStr)] string abs_Ip);
+        
+        [DispId(63)]
+        public virtual extern bool CodeLoginEnabled
+        {
+            [MethodImplAttribute(MethodImplOptions.InternalCall)]
+            get;
+        }
+        
+        [DispId(64)]
+        public virtual extern bool UserLoginEnabled
+        {
+            [MethodImplAttribute(MethodImplOptions.InternalCall)]
+            get;
+        }
         
         /// <summary>
         /// LoadString is listed after the login members but carries id 6; its place in the source
