@@ -321,9 +321,9 @@ namespace Dralevio.Longinus.Client.Net
 
 			if (ak_Value.GetType().IsArray)
 			{
-				if (((object[])ak_Value).Length > 0)
+				if (((Array)ak_Value).Length > 0)
 				{
-					ak_Value =  ((object[])ak_Value)[0];
+					ak_Value =  ((Array)ak_Value).GetValue(0);
 				}
 				else
 				{

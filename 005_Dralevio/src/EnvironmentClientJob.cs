@@ -48,19 +48,23 @@ sealed class EnvironmentClientJob : k_ClientJobBase
         }
 
         if(overwriteOkIfSameChecksum &&
-           File.Exists(targetFileName))
+           File.Exists(targetFileName) &&
+           downloadFileChecksumOpt == Crc32(targetFileName))
         {
             this.State = e_JobExecutionState.Completed;
 
             return true;
         }
 
+        // A file at the target is the job's once the download makes it or replaces it (only with overwriteOk).
+        bool ownsTarget = !File.Exists(targetFileName);
         using var initialV1Command = Connection.CommandFactory.FileDownloadClientCommandV1(downloadFileId, 0, JobIdx, out var initialV1Response);
         {       
             try
             {       
                 await Connection.SendCommandAsync(initialV1Command, SenderAddress);
 
+                ownsTarget |= overwriteOk;
                 await FileHelper.MoveOrCopyFileAsync(initialV1Response.DownloadedFileName, targetFileName, true, overwriteOk, true);
 
                 File.SetAttributes(targetFileName, FileAttributes.Normal);
@@ -74,7 +78,7 @@ sealed class EnvironmentClientJob : k_ClientJobBase
             }
             catch (Exception ex)
             {
-                if (File.Exists(targetFileName))
+                if (ownsTarget && File.Exists(targetFileName))
                 {
                     File.Delete(targetFileName);
                 }
@@ -108,6 +112,25 @@ sealed class EnvironmentClientJob : k_ClientJobBase
         this.State = e_JobExecutionState.Completed;
 
         return true;
+    }
+
+    /// <summary>The CRC-32 (IEEE 802.3) of the file, the checksum the server gives as DownloadChecksum.</summary>
+    private static uint Crc32(string fileName)
+    {
+        uint crc = 0xFFFFFFFF;
+        var buffer = new byte[81920];
+        using var stream = File.OpenRead(fileName);
+        for (int read; (read = stream.Read(buffer, 0, buffer.Length)) > 0;)
+        {
+            for (int i = 0; i < read; i++)
+            {
+                crc ^= buffer[i];
+                for (int bit = 0; bit < 8; bit++)
+                    crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xEDB88320 : crc >> 1;
+            }
+        }
+
+        return ~crc;
     }
 
     private void Parse(out string targetFileName, out long downloadFileId, out uint? downloadFileChecksum, out bool overwriteOk, out bool overwriteOkIfSameChecksum, out int? fileAttributesOpt, out DateTime? fileLastWriteTimeUtcOpt)

@@ -39,6 +39,11 @@ namespace System.Management.Automation
 			return new Collection<PSObject>();
 		}
 
+		/// <summary>Stops the running Invoke; none runs here.</summary>
+		public void Stop()
+		{
+		}
+
 		public void Dispose()
 		{
 		}

@@ -105,6 +105,19 @@ namespace Tests.Jobs
 		}
 
 		[Fact]
+		public void FileDownloadFromServerReplacesAFileOfAnotherChecksumAndKeepsTheFileThereWhenTheDownloadFails()
+		{
+			string s_Served = Path.Combine(mk_Jobs.NewFolder("checksummed", "served.txt"), "served.txt");
+			mk_Jobs.Server.ServeFile("2B", s_Served);
+			string s_Folder = mk_Jobs.NewFolder("replaced", "stale.txt", "kept.txt");
+			// 1EDDF0C4: the CRC-32 of the served file's text, "served.txt".
+			Succeeded(mk_Jobs.Run("FileDownloadFromServer", "DownloadFileIdentifier", "2B", "TargetPath", s_Folder + "/stale.txt", "OverwriteOk", "true", "OverwriteOkIfSameChecksum", "true", "DownloadChecksum", "1EDDF0C4"));
+			Assert.Equal("served.txt", File.ReadAllText(Path.Combine(s_Folder, "stale.txt")));
+			Assert.Contains("No file with id 2C.", mk_Jobs.Run("FileDownloadFromServer", "DownloadFileIdentifier", "2C", "TargetPath", s_Folder + "/kept.txt", "OverwriteOk", "true"));
+			Assert.Equal("kept.txt", File.ReadAllText(Path.Combine(s_Folder, "kept.txt")));
+		}
+
+		[Fact]
 		public void UrlDownloadJobFetchesTheFilesOfTheList()
 		{
 			int i_Port = WebExpress.WebApplicationTests.FreePort();
@@ -118,6 +131,8 @@ namespace Tests.Jobs
 					{
 						HttpListenerContext k_Context = k_Http.GetContext();
 						byte[] k_Body = Encoding.UTF8.GetBytes("at " + k_Context.Request.Url.AbsolutePath);
+						if (k_Context.Request.Url.AbsolutePath.EndsWith("two.txt"))
+							k_Context.Response.AddHeader("Content-Disposition", "attachment; filename=\"second.txt\"");
 						k_Context.Response.OutputStream.Write(k_Body, 0, k_Body.Length);
 						k_Context.Response.Close();
 					}
@@ -125,7 +140,7 @@ namespace Tests.Jobs
 				string s_Folder = Path.Combine(mk_Jobs.Folder, "fetched");
 				Succeeded(mk_Jobs.Run("UrlDownload", "UrlBase", "http://127.0.0.1:" + i_Port + "/files", "Destination", s_Folder, "FileList", "one.txt;two.txt"));
 				Assert.Equal("at /files/one.txt", File.ReadAllText(Path.Combine(s_Folder, "one.txt")));
-				Assert.Equal("at /files/two.txt", File.ReadAllText(Path.Combine(s_Folder, "two.txt")));
+				Assert.Equal("at /files/two.txt", File.ReadAllText(Path.Combine(s_Folder, "second.txt")));
 			}
 		}
 
@@ -167,6 +182,7 @@ namespace Tests.Jobs
 		[InlineData("FileAction", "action=rm;source_path=relative/file", "The source path should not be an URL")]
 		[InlineData("FileAction", "action=cp;source_path=/tmp/x", "Missing destination_path parameter")]
 		[InlineData("FileAction", "action=rm;source_path=/no/such/file", "File or directory was not found.")]
+		[InlineData("FileAction", "action=cp;source_path=/*.txt;destination_path=/tmp/x", "I/O-Error: Source directory is incorrect")]
 		[InlineData("DirectoryInfoJob", "", "Path argument is required")]
 		[InlineData("DiskInfoJob", "FetchVendorReleaseInfos=maybe", "Could not convert argument 'FetchVendorReleaseInfos' to boolean")]
 		[InlineData("ComponentInfoJob", "", "Mandatory parameter type could not be read.")]

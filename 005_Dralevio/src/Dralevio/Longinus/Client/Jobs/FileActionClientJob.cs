@@ -344,6 +344,10 @@ namespace Dralevio.Longinus.Client.Jobs
                 return false;
             }
             string sourceParentDir = Path.GetDirectoryName(sourcePath.Substring(0, globCharPos));
+            if (sourceParentDir == null)
+            {
+                throw new IOException("Source directory is incorrect");
+            }
             string searchRest = sourcePath.Substring(sourceParentDir.Length).TrimStart(Path.DirectorySeparatorChar);
             if (!Directory.Exists(sourceParentDir))
             {

@@ -47,8 +47,10 @@ public class SleepClientJob() : k_ClientJobBase("SleepClientJob")
         {
             Thread.Sleep(m_Time * 1000);
         }
-        catch(Exception)
+        catch(Exception ex)
         {
+            Result = e_JobResult.InvalidValue;
+            ErrorMessage = ex.Message;
         }
 
         this.State = e_JobExecutionState.Ended;

@@ -23,6 +23,7 @@ namespace Dralevio.Longinus.Client.Jobs
 		private string _ScriptCode;
 		private Thread _Thread;
 		private int _Timeout;
+		private PowerShell _PowerShell;
 
 		public k_ScriptClientJob(IJobPool jobPool) : base(k_JobNames.Script)
 		{
@@ -140,11 +141,14 @@ namespace Dralevio.Longinus.Client.Jobs
 				{
 					try
 					{
+						_PowerShell?.Stop();
 						thread.Interrupt();
 					}
 					catch
 					{
 					}
+
+					thread.Join(10000);
 				}
 
 				if (State != e_JobExecutionState.Completed)
@@ -219,14 +223,14 @@ namespace Dralevio.Longinus.Client.Jobs
 			return true;
 		}
 
-		private static void RunScriptInternal(Language language, string scriptCode)
+		private void RunScriptInternal(Language language, string scriptCode)
 		{
 			if (language != Language.Powershell)
 			{
 				throw new NotSupportedException("Script language '" + language + "' is not supported");
 			}
 
-			using (var powerShell = PowerShell.Create())
+			using (var powerShell = _PowerShell = PowerShell.Create())
 			{
 				powerShell.Commands.AddScript(scriptCode);
 				powerShell.Streams.Progress.DataAdded += OnScriptData;

@@ -99,7 +99,7 @@ namespace Dralevio.Longinus.Client.Jobs
 							{
 								if (string.Equals(response.Headers.GetKey(i), "Content-Disposition", StringComparison.OrdinalIgnoreCase))
 								{
-									text3 = (string)response.Headers[i];
+									text3 = new System.Net.Mime.ContentDisposition(response.Headers[i]).FileName;
 									break;
 								}
 							}

@@ -78,7 +78,8 @@ namespace Dralevio.Longinus.Client.Jobs
                 string itemLimitStr;
                 if (Arguments.TryGetValue("ItemLimit", out itemLimitStr))
                 {
-                    ushort.TryParse(itemLimitStr, out itemLimit);
+                    if (!ushort.TryParse(itemLimitStr, out itemLimit))
+                        itemLimit = ushort.MaxValue;
                 }
                 IEnumerable<WmiInstanceData> wmiData;
                 if (!s_CachedData.TryGetValue(queryStr, out wmiData))
@@ -235,7 +236,7 @@ namespace Dralevio.Longinus.Client.Jobs
 
                         if (prop.Value != null)
                         {
-                            propObj.Value.AddRange(((object[])prop.Value).Select(x => x.ToString()));
+                            propObj.Value.AddRange(((Array)prop.Value).Cast<object>().Select(x => x.ToString()));
                         }
                     }
 
