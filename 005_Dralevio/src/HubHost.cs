@@ -72,9 +72,10 @@ internal sealed class HubHost : IAsyncDisposable
 
   private void HubConnectionClosed(IHubClientProcessor<IHubClient> processor)
   {
-    if (_connectionsClosedEventHandlers != null)
+    Func<Task>? handlers = _connectionsClosedEventHandlers;
+    if (handlers != null)
     {
-      _ = Task.Run(() => _connectionsClosedEventHandlers!.Invoke());
+      _ = Task.Run(() => handlers.Invoke());
     }
   }
 

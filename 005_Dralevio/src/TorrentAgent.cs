@@ -118,7 +118,7 @@ internal sealed class TorrentDownloader : ITorrentJob, IDisposable
                             throw new OperationFailedException();
                         }
 
-                        VisualizeDownloadedFiles(downloadFiles, 0, i);
+                        VisualizeDownloadedFiles(downloadFiles, i + 1, downloadFiles.Count - i - 1);
 
                         m_FileActionScheduler.OnCompleted(this);
 

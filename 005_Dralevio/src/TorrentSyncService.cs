@@ -146,6 +146,9 @@ internal sealed class TorrentSyncService : ITorrentManager2, ITorrentTaskObserve
             _Logger.Error( ex, "Exception raised during StartTorrent(): " + ex.Message );
             throw;
         }
+        finally {
+            notification?.Set();
+        }
     }
 
     #region Progress events

@@ -252,6 +252,7 @@ internal sealed class WebDavSyncJob :
 
                         try
                         {
+                            targetFile.Refresh();
                             bool resume = targetFile.Exists && targetFile.Length != 0L;
                             Log.Info("downloading file: {0} {1}", resume, baseUrl + remoteFile);
 
@@ -393,7 +394,7 @@ internal sealed class WebDavSyncJob :
         }
         catch (Exception ex)
         {
-            if (!continueOnError)
+            if (!continueOnError || ex is OperationCanceledException)
             {
                 throw;
             }
@@ -642,7 +643,7 @@ internal sealed class WebDavSyncJob :
 
         if (!endWithPathSeparator)
         {
-            path = path.TrimStart(Path.AltDirectorySeparatorChar);
+            path = path.TrimEnd(Path.AltDirectorySeparatorChar);
         }
 
         return path;

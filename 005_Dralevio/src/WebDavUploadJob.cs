@@ -383,7 +383,7 @@ internal sealed class WebDavUploadJob : k_PersistentClientJobBase, IDisposable
         {
             var ls_we_Error = ex as WebDavException;
 
-            if (!g_b_ErrorAsSuccess_ || (ls_we_Error != null && ls_we_Error.GetStatusCode() == 401))
+            if (!g_b_ErrorAsSuccess_ || ex is OperationCanceledException || (ls_we_Error != null && ls_we_Error.GetStatusCode() == 401))
             {
                 throw;
             }
@@ -511,8 +511,8 @@ internal sealed class WebDavUploadJob : k_PersistentClientJobBase, IDisposable
 
         if (!ls_wr_Created.IsSuccessful)
         {
-            throw new WebDavException(ls_pr_Response.StatusCode,
-                StringLookup.qp(-1482060211) + a_str_Path + StringLookup.qp(-1482055245) + ls_pr_Response.Description);
+            throw new WebDavException(ls_wr_Created.StatusCode,
+                StringLookup.qp(-1482060211) + a_str_Path + StringLookup.qp(-1482055245) + ls_wr_Created.Description);
         }
     }
 

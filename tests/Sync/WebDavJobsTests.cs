@@ -1,5 +1,7 @@
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace Tests.Sync
@@ -125,6 +127,37 @@ namespace Tests.Sync
 			byte[] k_After = File.ReadAllBytes(s_Partial);
 			Assert.True(k_After.Length > k_Before.Length);
 			Assert.Equal(k_Before, k_After.Take(k_Before.Length));
+		}
+
+		[Fact]
+		public void ADirectoryCopyAbortedDuringAFileEndsAbortedWithoutThePartOfItAlsoWhenItGoesOnPastErrors()
+		{
+			File.WriteAllBytes(Path.Combine(mk_Sync.WebDav.NewFolder("abort"), "b.slow"), new byte[106496]);
+			string s_Target = Path.Combine(mk_Sync.Folder, "aborted"), s_Partial = Path.Combine(s_Target, "b.slow");
+			string s_Idx = mk_Sync.Send("DIRECTORY_COPY", "source_uri", "abort/", "target_dir", s_Target, "FileOptions", "b.slow", "skip_existing_file_check", "true");
+			SyncClient.WaitFor(() => File.Exists(s_Partial) && new FileInfo(s_Partial).Length > 0, "the start of b.slow");
+			mk_Sync.Send("JobControl", "job-idx", s_Idx, "command", "Abort");
+			mk_Sync.Result(s_Idx, "\"state\":\"Aborted\"");
+			Assert.False(File.Exists(s_Partial));
+		}
+
+		[Fact]
+		public void AnUploadAbortedDuringAFileEndsAbortedAlsoWhenItTakesErrorsForSuccess()
+		{
+			// The file is a pipe: the upload reads it until the test closes it. -1482061687 takes errors for success.
+			string s_Pipe = Path.Combine(mk_Sync.NewFolder("to-abort"), "piped.txt");
+			Process.Start(new ProcessStartInfo("mkfifo", s_Pipe) { UseShellExecute = false }).WaitForExit();
+			mk_Sync.WebDav.NewFolder("abort-sent");
+			string s_Idx = mk_Sync.Send("be-distribute", UploadArguments(Path.GetDirectoryName(s_Pipe), "piped.txt", "abort-sent/").Concat(new[] { "-1482061687", "-1482058969" }).ToArray());
+			Task<FileStream> k_Open = Task.Run(() => new FileStream(s_Pipe, FileMode.Open, FileAccess.Write, FileShare.ReadWrite));
+			Assert.True(k_Open.Wait(30000), "The upload did not open the file.");
+			using (FileStream k_Pipe = k_Open.Result)
+			{
+				k_Pipe.Write(new byte[4096], 0, 4096);
+				k_Pipe.Flush();
+				mk_Sync.Run("JobControl", "job-idx", s_Idx, "command", "Abort");
+			}
+			mk_Sync.Result(s_Idx, "\"state\":\"Aborted\"");
 		}
 
 		[Fact]

@@ -471,7 +471,7 @@ namespace Dralevio.Longinus.Client.Torrent
                   Start(_strInfoHash, ah_AbortTask);
             }
 
-            return ak_TorrentTask;
+            return _clone;
         }
         #endregion
 

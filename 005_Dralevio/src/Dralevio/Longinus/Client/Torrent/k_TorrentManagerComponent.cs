@@ -141,6 +141,7 @@ namespace Dralevio.Longinus.Client.Torrent
       catch (Exception e)
       {
         mt_Logger.Error(e, "Error occurred while instantiating torrent client: {0}", e.Message);
+        mt_ServiceLocator?.TryUnregister<ITorrentManager>(this);
       }
     }
 
@@ -388,7 +389,7 @@ namespace Dralevio.Longinus.Client.Torrent
           {
             mt_Thread.Join(TimeSpan.FromSeconds(60));
           }
-          wait = false;
+          wait = mt_Thread != null && mt_Thread.IsAlive;
         }
 
       }
