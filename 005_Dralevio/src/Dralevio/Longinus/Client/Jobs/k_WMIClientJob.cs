@@ -78,7 +78,8 @@ namespace Dralevio.Longinus.Client.Jobs
                 string itemLimitStr;
                 if (Arguments.TryGetValue("ItemLimit", out itemLimitStr))
                 {
-                    ushort.TryParse(itemLimitStr, out itemLimit);
+                    if (!ushort.TryParse(itemLimitStr, out itemLimit))
+                        itemLimit = ushort.MaxValue;
                 }
                 IEnumerable<WmiInstanceData> wmiData;
                 if (!s_CachedData.TryGetValue(queryStr, out wmiData))
