@@ -152,6 +152,11 @@ internal sealed class GeolocationTracker : IDisposable
   private void UpdateOfLastPosition(k_GeoAddress position)
   {
     Requires.NotNull(position);
+    if (!_updateLastPosition)
+    {
+      return;
+    }
+
     s_log.Trace($"Updating position");
 
     if (!string.IsNullOrEmpty(position.City))
@@ -185,6 +190,7 @@ internal sealed class GeolocationTracker : IDisposable
 
   public void Dispose()
   {
+    _blackboardForLocalState.RemoveChangeHandler(HandleCfgChanged);
     StopGeoLocation();
   }
 }

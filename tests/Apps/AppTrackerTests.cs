@@ -1,12 +1,17 @@
+using System;
 using System.Diagnostics;
 using System.Linq;
 using System.Xml.Linq;
 using Dralevio.Collections.SpecializedT;
 using Dralevio.Common;
 using Dralevio.Common.LogMessages;
+using Dralevio.Framework.Diagnostic;
 using Dralevio.Longinus.Client;
+using Dralevio.Longinus.Client.Application;
+using Dralevio.Longinus.Client.Monitoring;
 using Dralevio.Longinus.Common;
 using Dralevio.Longinus.Common.Blackboard;
+using SiteKiosk.Remote.Client;
 using Xunit;
 using static Tests.Apps.AppsClient;
 
@@ -79,6 +84,30 @@ namespace Tests.Apps
 				// Its second failure (the first: not running at the start) within the check time.
 				Assert.Equal(new[] { "LogoffUser" }, k_OsHelper.Requests);
 				Assert.Contains(k_Client.Messages(), m => m.Type == 1015 && m.Text == "Too frequently restarted application 'hung' was resetted.");
+			}
+		}
+
+		[Fact]
+		public void AnApplicationAddedTakesItsCachedFeaturesAndATrackerWithoutWatchdogTakesSessionEvents()
+		{
+			using (var k_Client = new AppsClient())
+			{
+				var k_Blackboard = k_Client.Find<IBlackboardManager>();
+				string s_Key = CtS.SiteRemote.Config.Files.GetFeaturesKey("Viewer");
+				k_Blackboard.SetValue(s_Key, ClientProductFeatures.AllowScreenshots);
+				var k_Config = new k_ApplicationConfiguration { DisplayName = "Viewer" };
+				k_Client.Find<IAppTracker>().Add(k_Config);
+				Assert.Equal(ClientProductFeatures.AllowScreenshots, k_Config.ConfiguredFeatures);
+				Assert.True(k_Blackboard.TryGetValue(s_Key, out ClientProductFeatures e_Stored));
+				Assert.Equal(ClientProductFeatures.AllowScreenshots, e_Stored);
+
+				var k_Broker = new k_EventBroker();
+				using (new k_AppTracker(k_Broker, LoggerFactory.Default, k_Blackboard, null, k_Client.Find<IScheduler>(), k_Client.Find<ILogManager>(),
+					k_Client.Find<ISessionInformation>(), k_Client.Find<IProcessHelper>(), k_Client.Find<IOsHelper>(), k_Client.Find<ITerminalSessionHelper>(), null))
+				{
+					k_Broker.Raise(k_EventNames.m_ConsoleEstablished, this, EventArgs.Empty);
+					k_Broker.Raise(k_EventNames.m_SessionLoggedIn, this, new EventArgs<e_SystemActivityEvent>(e_SystemActivityEvent.SessionLoggedOut));
+				}
 			}
 		}
 	}

@@ -58,7 +58,7 @@ namespace Tests.Apps
 			}
 		}
 
-		/// <summary>Both wait for their first round: two minutes.</summary>
+		/// <summary>Both wait for their first round: two minutes. A second kiosk, which only logs its location, sends none.</summary>
 		[Fact]
 		public void TheKiosksLocationIsSentAndAMissingHeartbeatInItsLogIsAnError()
 		{
@@ -68,12 +68,20 @@ namespace Tests.Apps
 				l.FindThrow<IBlackboardManager>().SetValue(k_ClassPath<Local.Client.Geolocation.UpdateLastPosition>.FN, true);
 				l.FindThrow<IBlackboardManager>().SetValue(k_ClassPath<Local.Client.Geolocation.Logging>.FN, true);
 			}, "52.52;13.405"))
+			using (var k_LoggingOnly = new AppsClient(null, l =>
+			{
+				InstallKiosk(l);
+				l.FindThrow<IBlackboardManager>().SetValue(k_ClassPath<Local.Client.Geolocation.Logging>.FN, true);
+			}, "52.52;13.405"))
 			{
 				string s_Position = null;
 				WaitFor(() => k_Client.Find<IBlackboardManager>().TryGetValue(k_ClassPath<CtS.GeoLocation>.FN, out s_Position), "the position", 150);
 				Assert.Contains("\"Latitude\":52.52", s_Position);
 				Assert.Contains(k_Client.Messages(), m => m.Type == 1022 && m.Text.StartsWith("52.52; 13.405; "));
 				WaitFor(() => Array.Exists(k_Client.Messages(), m => m.Type == 7008 && m.Level == e_LogLevel.Error), "the alert", 30);
+
+				WaitFor(() => Array.Exists(k_LoggingOnly.Messages(), m => m.Type == 1022), "the position logged", 30);
+				Assert.False(k_LoggingOnly.Find<IBlackboardManager>().TryGetValue(k_ClassPath<CtS.GeoLocation>.FN, out s_Position));
 			}
 		}
 	}

@@ -351,11 +351,13 @@ namespace Dralevio.Longinus.Client.Application
             Requires.NotNull (appConfig, nameof(appConfig));
             CheckDisposed ();
 
-            Remove (appConfig);
-            a_Monitored.Add (appConfig);
+            // cached features are loaded before Remove clears them, and stored again once added
             if ((long)appConfig.ConfiguredFeatures == long.MaxValue) {
                 LoadConfiguredFeaturesOfApplication (appConfig);
-            } else {
+            }
+            Remove (appConfig);
+            a_Monitored.Add (appConfig);
+            if ((long)appConfig.ConfiguredFeatures != long.MaxValue) {
                 StoreConfiguredFeaturesOfApplication (appConfig);
             }
             if (a_Watchdog != null) {
@@ -671,6 +673,9 @@ namespace Dralevio.Longinus.Client.Application
 
         void OnConsoleEstablished(object sender, EventArgs eventArgs)
         {
+            if (a_Watchdog == null) {
+                return;
+            }
             foreach (var rule in a_Watchdog.Rules.Where (r => r.SendSessionCommands && r.State == e_RuleState.Stable)) {
                 a_Log.Info ("Sending app event (watchdog) " + e_SystemActivityEvent.ApplicationTerminated + " for '" + rule.ApplicationName + "'");
                 a_SessionInformation.SendAppEvent (rule.ApplicationName, e_SystemActivityEvent.ApplicationTerminated);
@@ -681,6 +686,9 @@ namespace Dralevio.Longinus.Client.Application
         {
             var eventArgs1 = (EventArgs<e_SystemActivityEvent>) eventArgs;
             if (eventArgs1.Value != e_SystemActivityEvent.SessionLoggedIn && eventArgs1.Value != e_SystemActivityEvent.SessionLoggedOut) {
+                return;
+            }
+            if (a_Watchdog == null) {
                 return;
             }
 

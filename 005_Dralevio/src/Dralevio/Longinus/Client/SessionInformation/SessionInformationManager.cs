@@ -115,7 +115,7 @@ namespace Dralevio.Longinus.Client.SessionInformation
 
 				case e_SystemActivityEvent.Recovery_TorrentMissing:
 				{
-					lc_Msg = "RecoveryModule: The client could not download a required file {0} from the tracker.";
+					lc_Msg = String.Format("RecoveryModule: The client could not download a required file {0} from the tracker.", as_SourceName);
 					lv_LogmessageType = e_LogMessageType.RecoveryAutoRecoveryTorrentMissing;
 					logLevel = e_LogLevel.Error;
 				}
@@ -274,6 +274,7 @@ namespace Dralevio.Longinus.Client.SessionInformation
 					}
 
 					lv_MessageType = e_LogMessageType.TissueUsageIdle;
+					lv_Level = e_LogLevel.Information;
 					break;
 
 				case e_SystemActivityEvent.AppUserLogon:
@@ -286,6 +287,7 @@ namespace Dralevio.Longinus.Client.SessionInformation
 				case e_SystemActivityEvent.AppUsed:
 					lc_Msg = "SessionManagment: Application {0} is used.";
 					lv_MessageType = e_LogMessageType.TissueUsageEnded; ;
+					lv_Level = e_LogLevel.Information;
 					break;
 				default:
 					return;

@@ -153,8 +153,9 @@ namespace Dralevio.Longinus.Client.SiteKiosk
 
             if ( clientJobManager.TryGetJob( job.Id, out var clientJob ) )
             {
+                var pool = jobPool; // Dispose clears the field while the delete may still run
                 Task.Run( () => clientJob.Command( global::Dralevio.Longinus.Client.Net.NonFunctionalSuspender.Default, e_JobCommands.Delete )
-                    .ContinueWith( t => jobPool.RemoveJob( job.Id ), TaskScheduler.Default ) );
+                    .ContinueWith( t => pool.RemoveJob( job.Id ), TaskScheduler.Default ) );
                 return;
             }
 
