@@ -44,7 +44,7 @@ internal sealed class StatisticsStreamData : IStreamData
   /// </summary>
   public IStatisticsSample<T>[] GetData<T>()
   {
-    IStatisticsSample<T>[] returnArray = new IStatisticsSample<T>[_data!.Length];
+    IStatisticsSample<T>[] returnArray = new IStatisticsSample<T>[_data?.Length ?? 0];
 
     if (_data is not null)
     {

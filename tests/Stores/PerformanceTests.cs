@@ -57,6 +57,10 @@ namespace Tests.Stores
 
 				Assert.True(k_Repository.RemoveCounter(new k_CounterDefinition("Test", "Value", "a")));
 				Assert.Equal(1, ClientStoresTests.Query(s_File, "SELECT COUNT(*) FROM perfdata_t"));
+				k_Repository.ClearCounterData(DateTime.UtcNow);
+				Assert.Equal(1, ClientStoresTests.Query(s_File, "SELECT COUNT(*) FROM perfdata_t"));
+				k_Repository.ClearCounterData(DateTime.UtcNow.AddHours(-1));
+				Assert.Equal(0, ClientStoresTests.Query(s_File, "SELECT COUNT(*) FROM perfdata_t"));
 				k_Repository.CounterDefinitions = new ICounterDefinition[] { new k_CounterDefinition("Test", "Other", "c", Second) };
 				Assert.Equal(new[] { "Other c" }, k_Repository.CounterDefinitions.Select(d => d.CounterName + " " + d.InstanceName));
 			}
@@ -83,6 +87,21 @@ namespace Tests.Stores
 				Assert.True(i_Samples >= 3);
 				Assert.Equal(i_Samples, k_Seen.Count);
 				Assert.Equal(i_Samples, ClientStoresTests.Query(s_File, "SELECT COUNT(*) FROM perfdata_t"));
+
+				// Removed, added again (under the same number) and removed again, a counter is sampled no more.
+				k_Monitor = new k_PerformanceMonitor(k_Repository, LoggerFactory.Default, k_Scheduler);
+				k_Monitor.SampleAdded += (d, s) => { lock (k_Seen) k_Seen.Add(s.Value); };
+				var k_Counter = new k_CounterDefinition("Test", "Value", "y", TimeSpan.FromMilliseconds(100));
+				for (int i = 0; i < 2; i++)
+				{
+					k_Monitor.Counters = new ICounterDefinition[] { k_Counter };
+					Assert.True(k_Monitor.RemoveCounter(k_Counter));
+				}
+				Thread.Sleep(150);
+				i_Samples = k_Seen.Count;
+				Thread.Sleep(300);
+				Assert.Equal(i_Samples, k_Seen.Count);
+				k_Monitor.Dispose();
 			}
 			k_Scheduler.Stop();
 		}

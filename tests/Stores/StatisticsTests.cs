@@ -36,6 +36,11 @@ namespace Tests.Stores
 			Assert.True(k_Statistics.RemoveDefiniton("App.Runs"));
 			Assert.False(k_Statistics.ContainsDefinition("App.Runs"));
 			Assert.Equal(0, Samples(s_File));
+
+			// A stream whose samples cannot be read is left out of the data.
+			k_Statistics.AddDataNDefinition("App.Broken", DateTime.UtcNow, 3);
+			ClientStoresTests.Query(s_File, "UPDATE core_data SET timestamp = 'never'");
+			Assert.Empty(k_Statistics.GetData());
 		}
 
 		/// <summary>A connection that is there; the statistics job sends nothing.</summary>
@@ -68,6 +73,14 @@ namespace Tests.Stores
 				await k_Job.Command(new JobSuspender(), e_JobCommands.Run);
 				Assert.Equal(e_JobExecutionState.Aborted, k_Job.State);
 				Assert.Contains("Text", k_Job.ErrorMessage);
+
+				k_Job = k_Client.Find<IProxyClientJobCreator>().Create(k_StatsDefinitionsClientJob.c_CmdIdStatsDefinition);
+				k_Job.Connection = new NoConnection();
+				k_Statistics.AddDefinition(new k_StreamDefinition("Dropped", e_StatisticsValueType.Int32));
+				k_Job.Arguments = new Dictionary<string, string> { { k_StatsDefinitionsClientJob.c_ArgStatsDefinition, "<Streams/>" } };
+				await k_Job.Command(new JobSuspender(), e_JobCommands.Run);
+				Assert.True(e_JobExecutionState.Finished == k_Job.State, k_Job.ErrorMessage);
+				Assert.Empty(k_Statistics.GetDefinitions());
 			}
 		}
 	}

@@ -96,6 +96,7 @@ namespace Dralevio.Longinus.Client
                 if ( value != null )
                 {
                     m_Text = value.ToString();
+                    SetWatchField(ConditionFlags.Text, true);
                 }
             }
         }

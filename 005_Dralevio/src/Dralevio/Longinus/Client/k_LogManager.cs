@@ -183,8 +183,9 @@ namespace Dralevio.Longinus.Client
                      }
                   }
                }
-               catch
+               catch (Exception lk_Ex)
                {
+                  sk_Logger.Warn(lk_Ex, "k_LogManager: message '{0}' not stored: {1}", lk_Message.Text, lk_Ex.Message);
                   lb_CreateDb = true;
                }
             }
@@ -790,7 +791,17 @@ namespace Dralevio.Longinus.Client
          if (fk_Messages.Count >= 100 || (DateTime.UtcNow.Ticks - fl_LastFlushUtcTicks) > sk_MaximumEntryAge.Ticks)
          {
             fl_LastFlushUtcTicks = DateTime.UtcNow.Ticks;
-            ThreadPool.QueueUserWorkItem(_ => FlushCache(true));
+            ThreadPool.QueueUserWorkItem(_ =>
+            {
+               try
+               {
+                  FlushCache(true);
+               }
+               catch (Exception lk_Ex)
+               {
+                  sk_Logger.Warn(lk_Ex, "k_LogManager::FlushCache failed! Exception: {0}", lk_Ex.Message);
+               }
+            });
          }
 
          MessageWritten?.Invoke(k_Message);

@@ -291,7 +291,7 @@ WHERE iidx IN ({string.Join(", ", ai_CounterIdx)})";
 
             if (time.Ticks > 0)
             {
-                command.CommandText += @" AND itimestamp >= ?";
+                command.CommandText += (command.CommandText.Contains("WHERE") ? " AND" : " WHERE") + " itimestamp >= ?";
                 command.Parameters.Add(CreateDbParameter(DbType.Int64, time.Ticks));
             }
 
@@ -508,7 +508,7 @@ WHERE iidx IN ({string.Join(", ", ai_CounterIdx)})";
                         m_k_OnCounterDeleted?.Invoke(counter);
                         counter.Dispose();
                     }
-                    m_k_Counters = null;
+                    m_k_Counters.Clear();
                     m_k_Connection.Close();
                     m_k_Connection.Dispose();
                     m_k_PerfCounterHelper.CloseSharedResources();

@@ -44,6 +44,7 @@ namespace Dralevio.Longinus.Client.PerformanceSystem
 				if (lc_Counter != null)
 				{
 					mr_Scheduler.RemoveEvent(lc_Counter.ScheduledEvent);
+					m_Counters.Remove(lc_Counter);
 				}
 			}
 		}
@@ -77,6 +78,7 @@ namespace Dralevio.Longinus.Client.PerformanceSystem
 								if (lc_Schedule != null)
 								{
 									lv_Scheduler.RemoveEvent(lc_Schedule.ScheduledEvent);
+									m_Counters.Remove(lc_Schedule);
 								}
 							}
 
@@ -209,8 +211,8 @@ namespace Dralevio.Longinus.Client.PerformanceSystem
 					{
 						mr_Scheduler.RemoveEvent(lr_Counter.ScheduledEvent);
 					}
+					m_Counters.Clear();
 				}
-				m_Counters = null;
 
 				mr_Repository.CounterAdded -= OnCounterAdded;
 				mr_Repository.CounterRemoved -= OnCounterRemoved;

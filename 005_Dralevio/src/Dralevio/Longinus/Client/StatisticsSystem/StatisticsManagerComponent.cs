@@ -335,7 +335,7 @@ namespace Dralevio.Longinus.Client.StatisticsSystem
                 foreach ( var streamDefinitions in definitions.Values )
                 {
                     var streamData = LoadData( streamDefinitions );
-                    if ( streamData.GetData<Object>().Length > 0 )
+                    if ( streamData != null && streamData.GetData<Object>().Length > 0 )
                     {
                         result.Add( streamData );
                     }

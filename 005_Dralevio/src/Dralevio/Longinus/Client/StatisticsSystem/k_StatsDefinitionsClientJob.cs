@@ -55,6 +55,7 @@ namespace Dralevio.Longinus.Client.StatisticsSystem
 			var xmlSerializer = new XmlSerializer(typeof(k_StreamsArgument));
 
 			var kStreamsArgument = (k_StreamsArgument)xmlSerializer.Deserialize(new StringReader(argValue));
+			kStreamsArgument.mk_Streams ??= new k_StreamArgument[0]; // no stream elements: none is kept
 			var streamDefinitions = bmf.GetDefinitions();
 
 			// The passed xml defines how the stream definitions should look like.
