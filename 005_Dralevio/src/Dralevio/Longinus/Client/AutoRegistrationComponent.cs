@@ -65,6 +65,7 @@ namespace Dralevio.Longinus.Client
         return;
 
       mo_FsWatcher.EnableRaisingEvents = false;
+      mo_FsWatcher.Dispose();
       mo_FsWatcher = null;
 
       RemoveRetryRegistrationEvent();
@@ -173,7 +174,8 @@ namespace Dralevio.Longinus.Client
       {
         ms_CurrentRetryDelay = ms_InitialRetryDelay;
         mo_Status.SetLoginDataAvailable (false);
-        lo_Watcher.EnableRaisingEvents = true;
+        if (lo_Watcher == mo_FsWatcher) // not deactivated (and disposed) meanwhile
+          lo_Watcher.EnableRaisingEvents = true;
         return;
       }
 
@@ -214,7 +216,8 @@ namespace Dralevio.Longinus.Client
           ms_CurrentRetryDelay = ms_IntervalRetryDelay;
       }
 
-      lo_Watcher.EnableRaisingEvents = true;
+      if (lo_Watcher == mo_FsWatcher)
+        lo_Watcher.EnableRaisingEvents = true;
     }
 
     private void RemoveRetryRegistrationEvent()
@@ -308,6 +311,7 @@ namespace Dralevio.Longinus.Client
       if (mo_FsWatcher != null)
       {
         mo_FsWatcher.EnableRaisingEvents = false;
+        mo_FsWatcher.Dispose();
         mo_FsWatcher = null;
       }
     }

@@ -176,7 +176,7 @@ namespace Dralevio.Longinus.Client.Jobs
             var validateServerCertificate = ai.ValidateServerCertificate;
             var found = blackboardManager.TryGetItem<int>(k_ClassPath<TcpListenerPort>.FN, out var port, out var creationDate);
             var nextPort = PortHelper.GetNextUnusedTcpPort(5600, 100);
-            if (!found || nextPort != port || (creationDate - DateTime.UtcNow).TotalDays < 120)
+            if (!found || nextPort != port || (DateTime.UtcNow - creationDate).TotalDays > 120)
             {
                 port = nextPort;
                 sm_Logger.Debug($"Saving new Tcp listener Port '{k_ClassPath<TcpListenerPort>.FN}:{port}' in blackboard!");
