@@ -114,23 +114,13 @@ sealed class EnvironmentClientJob : k_ClientJobBase
         return true;
     }
 
-    /// <summary>The CRC-32 (IEEE 802.3) of the file, the checksum the server gives as DownloadChecksum.</summary>
+    /// <summary>The CRC-32 of the file, the checksum the server gives as DownloadChecksum.</summary>
     private static uint Crc32(string fileName)
     {
-        uint crc = 0xFFFFFFFF;
-        var buffer = new byte[81920];
+        var crc = new System.IO.Hashing.Crc32();
         using var stream = File.OpenRead(fileName);
-        for (int read; (read = stream.Read(buffer, 0, buffer.Length)) > 0;)
-        {
-            for (int i = 0; i < read; i++)
-            {
-                crc ^= buffer[i];
-                for (int bit = 0; bit < 8; bit++)
-                    crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xEDB88320 : crc >> 1;
-            }
-        }
-
-        return ~crc;
+        crc.Append(stream);
+        return crc.GetCurrentHashAsUInt32();
     }
 
     private void Parse(out string targetFileName, out long downloadFileId, out uint? downloadFileChecksum, out bool overwriteOk, out bool overwriteOkIfSameChecksum, out int? fileAttributesOpt, out DateTime? fileLastWriteTimeUtcOpt)
