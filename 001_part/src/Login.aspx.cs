@@ -148,9 +148,9 @@ public partial class _Login : System.Web.UI.Page
 			
             if (thisClient.IsSCClientConnected())
             {
-				int retVal = thisClient.VerifyExt();
+				int i_Result = thisClient.VerifyExt();
 					#region SUCCESS
-					if (retVal == (int)k_SCClient.r_Error.SUCCESS)
+					if (i_Result == (int)k_SCClient.r_Error.SUCCESS)
 					{
 						Client client = (Client)Global.Clients[ip.GetHashCode()];
 						string code = thisClient.Code;
@@ -176,7 +176,7 @@ public partial class _Login : System.Web.UI.Page
 					#endregion SUCCESS
 
 					#region INVALID_GROUP
-					else if ((int)k_SCClient.r_Error.INVALID_GROUP == retVal)
+					else if ((int)k_SCClient.r_Error.INVALID_GROUP == i_Result)
 					{
 						ErrorLbl.InnerHtml = "Error: " + thisClient.Message;
 						// Note: When a user use CLIENT WITH GROUP and no GROUP has been assign we should break.
