@@ -16,15 +16,15 @@ public sealed class _ISCLorsatroClientComEvents_SinkHelper : _ISCLorsatroClientC
     /// This is the cookie from Advise. Unadvise needs it to detach exactly this sink.
     /// </summary>
     public int m_dwCookie;
-    public void OnNewsReceived(string message) {
+    public void OnNewsReceived(string as_News) {
         if (m_OnNewsReceivedDelegate != null) {
-            m_OnNewsReceivedDelegate(message);
+            m_OnNewsReceivedDelegate(as_News);
             return;
         }
     }
-    public void OnSessionEnd(string message) {
+    public void OnSessionEnd(string as_ClientIp) {
         if (m_OnSessionEndDelegate != null) {
-            m_OnSessionEndDelegate(message);
+            m_OnSessionEndDelegate(as_ClientIp);
             return;
         }
     }
