@@ -11,6 +11,7 @@ using System.IO;
 using System.Globalization;
 using Microsoft.Win32;
 using MSXML2;
+using cct900.Interop;
 
 namespace cct900
 {
@@ -114,13 +115,13 @@ namespace cct900
         [ComRegisterFunction]
         public static void RegisterFunction(Type t)
         {
-            Registry.ClassesRoot.CreateSubKey(string.Concat("CLSID\\{", t.GUID.ToString().ToUpper(), "}\\Implemented Categories\\{58235a6e-3564-11d4-2293-00a0cc20d58c}"));
+            Registry.ClassesRoot.CreateSubKey(string.Concat("CLSID\\{", t.GUID.ToString().ToUpper(), "}\\Implemented Categories\\", CATID_SiteCashDevice));
         }
 
         [ComUnregisterFunction]
         public static void UnregisterFunction(Type t)
         {
-            Registry.ClassesRoot.DeleteSubKey(string.Concat("CLSID\\{", t.GUID.ToString().ToUpper(), "}\\Implemented Categories\\{58235a6e-3564-11d4-2293-00a0cc20d58c}"));
+            Registry.ClassesRoot.DeleteSubKey(string.Concat("CLSID\\{", t.GUID.ToString().ToUpper(), "}\\Implemented Categories\\", CATID_SiteCashDevice));
         }
 
         public k_cct900()
@@ -271,7 +272,7 @@ namespace cct900
             {
                 // E_NOTIMPL. This member belongs to the host interfaces but is not supported by
                 // this device.
-                throw new Win32Exception(-2147467263, string.Empty);
+                throw new Win32Exception(k_Win32Api.E_NOTIMPL, string.Empty);
             }
         }
 
@@ -367,7 +368,7 @@ namespace cct900
 
         public void Poll(DateTime CurDateTime)
         {
-            throw new Win32Exception(-2147467263, string.Empty);
+            throw new Win32Exception(k_Win32Api.E_NOTIMPL, string.Empty);
         }
 
         /// <summary>
@@ -453,7 +454,7 @@ namespace cct900
         {
             get
             {
-                throw new Win32Exception(-2147467263, string.Empty);
+                throw new Win32Exception(k_Win32Api.E_NOTIMPL, string.Empty);
             }
         }
 
@@ -461,7 +462,7 @@ namespace cct900
         {
             get
             {
-                throw new Win32Exception(-2147467263, string.Empty);
+                throw new Win32Exception(k_Win32Api.E_NOTIMPL, string.Empty);
             }
         }
 
@@ -469,33 +470,33 @@ namespace cct900
         {
             get
             {
-                throw new Win32Exception(-2147467263, string.Empty);
+                throw new Win32Exception(k_Win32Api.E_NOTIMPL, string.Empty);
             }
         }
 
         public decimal CheckChange(decimal amount)
         {
-            throw new Win32Exception(-2147467263, string.Empty);
+            throw new Win32Exception(k_Win32Api.E_NOTIMPL, string.Empty);
         }
 
         public void DebitTrial(decimal amount)
         {
-            throw new Win32Exception(-2147467263, string.Empty);
+            throw new Win32Exception(k_Win32Api.E_NOTIMPL, string.Empty);
         }
 
         public void EnterPullMode(decimal amount)
         {
-            throw new Win32Exception(-2147467263, string.Empty);
+            throw new Win32Exception(k_Win32Api.E_NOTIMPL, string.Empty);
         }
 
         public void ExitPullMode(bool avb_EatMoney)
         {
-            throw new Win32Exception(-2147467263, string.Empty);
+            throw new Win32Exception(k_Win32Api.E_NOTIMPL, string.Empty);
         }
 
         public void PayOutChange(decimal amount)
         {
-            throw new Win32Exception(-2147467263, string.Empty);
+            throw new Win32Exception(k_Win32Api.E_NOTIMPL, string.Empty);
         }
 
         /// <summary>
@@ -554,7 +555,7 @@ namespace cct900
         /// </summary>
         public void Accept(int al_SlotNumber)
         {
-            throw new Win32Exception(-2147467259, string.Empty);
+            throw new Win32Exception(k_Win32Api.E_FAIL, string.Empty);
         }
 
         /// <summary>
@@ -575,7 +576,7 @@ namespace cct900
                 // Slots are 0-based. A slot at or beyond the escrow count raises E_INVALIDARG.
                 if (this.mk_EscrowList.Count <= al_SlotNumber)
                 {
-                    throw new Win32Exception(-2147024809, string.Empty);
+                    throw new Win32Exception(k_Win32Api.E_INVALIDARG, string.Empty);
                 }
                 // Stored channel values are in ten-thousandths. For example, a stored 20000 gives 2.
                 return this.mk_EscrowList[al_SlotNumber].mk_ccTalkDevice.DeviceConfig.mk_CoinOrBillSettings[this.mk_EscrowList[al_SlotNumber].mi_Index].mr_Value / new decimal(0x2710);
@@ -584,7 +585,7 @@ namespace cct900
 
         public void Reject(int al_SlotNumber)
         {
-            throw new Win32Exception(-2147467259, string.Empty);
+            throw new Win32Exception(k_Win32Api.E_FAIL, string.Empty);
         }
 
         public void RejectAll()
@@ -601,7 +602,7 @@ namespace cct900
             // configuration only.
             if (ai_Index < 1 || ai_Index > 16)
             {
-                throw new Win32Exception(-2147024809, string.Empty);
+                throw new Win32Exception(k_Win32Api.E_INVALIDARG, string.Empty);
             }
             foreach (k_cct900Settings.k_DeviceConfig current in this.mk_Settings.DeviceConfigs)
             {
@@ -625,7 +626,7 @@ namespace cct900
         {
             if (ai_Index < 1 || ai_Index > 16)
             {
-                throw new Win32Exception(-2147024809, string.Empty);
+                throw new Win32Exception(k_Win32Api.E_INVALIDARG, string.Empty);
             }
             foreach (k_cct900Settings.k_DeviceConfig current in this.mk_Settings.DeviceConfigs)
             {
@@ -643,7 +644,7 @@ namespace cct900
         {
             if (ai_Index < 1 || ai_Index > 16)
             {
-                throw new Win32Exception(-2147024809, string.Empty);
+                throw new Win32Exception(k_Win32Api.E_INVALIDARG, string.Empty);
             }
             foreach (k_cct900Settings.k_DeviceConfig current in this.mk_Settings.DeviceConfigs)
             {
@@ -661,7 +662,7 @@ namespace cct900
         {
             if (ai_Index < 1 || ai_Index > 16)
             {
-                throw new Win32Exception(-2147024809, string.Empty);
+                throw new Win32Exception(k_Win32Api.E_INVALIDARG, string.Empty);
             }
             foreach (k_cct900Settings.k_DeviceConfig current in this.mk_Settings.DeviceConfigs)
             {
@@ -682,7 +683,7 @@ namespace cct900
         {
             if (ai_DevID < 1 || ai_DevID > this.mk_Settings.DeviceConfigs.Count || ai_Index < 1 || ai_Index > 16)
             {
-                throw new Win32Exception(-2147024809, string.Empty);
+                throw new Win32Exception(k_Win32Api.E_INVALIDARG, string.Empty);
             }
             int num = 0;
             foreach (k_cct900Settings.k_DeviceConfig current in this.mk_Settings.DeviceConfigs)
@@ -706,14 +707,14 @@ namespace cct900
                 string str1 = k_CoinOrBill.ms_Description;
                 return str1;
             }
-            throw new Win32Exception(-2147467263, string.Empty);
+            throw new Win32Exception(k_Win32Api.E_NOTIMPL, string.Empty);
         }
 
         public bool IsChannelImageTagAvailable(int ai_Index, int ai_DevID)
         {
             if (ai_DevID < 1 || ai_DevID > this.mk_Settings.DeviceConfigs.Count || ai_Index < 1 || ai_Index > 16)
             {
-                throw new Win32Exception(-2147024809, string.Empty);
+                throw new Win32Exception(k_Win32Api.E_INVALIDARG, string.Empty);
             }
             int num = 0;
             foreach (k_cct900Settings.k_DeviceConfig current in this.mk_Settings.DeviceConfigs)
@@ -730,14 +731,14 @@ namespace cct900
                     return flag;
                 }
             }
-            throw new Win32Exception(-2147467263, string.Empty);
+            throw new Win32Exception(k_Win32Api.E_NOTIMPL, string.Empty);
         }
 
         public bool IsChannelEnabled(int ai_Index, int ai_DevID)
         {
             if (ai_DevID < 1 || ai_DevID > this.mk_Settings.DeviceConfigs.Count || ai_Index < 1 || ai_Index > 16)
             {
-                throw new Win32Exception(-2147024809, string.Empty);
+                throw new Win32Exception(k_Win32Api.E_INVALIDARG, string.Empty);
             }
             int num = 0;
             foreach (k_cct900Settings.k_DeviceConfig current in this.mk_Settings.DeviceConfigs)
@@ -754,14 +755,14 @@ namespace cct900
                     return flag;
                 }
             }
-            throw new Win32Exception(-2147467263, string.Empty);
+            throw new Win32Exception(k_Win32Api.E_NOTIMPL, string.Empty);
         }
 
         public string GetChannelDescription(int ai_Index, int ai_DevID)
         {
             if (ai_DevID < 1 || ai_DevID > this.mk_Settings.DeviceConfigs.Count || ai_Index < 1 || ai_Index > 16)
             {
-                throw new Win32Exception(-2147024809, string.Empty);
+                throw new Win32Exception(k_Win32Api.E_INVALIDARG, string.Empty);
             }
             int num = 0;
             foreach (k_cct900Settings.k_DeviceConfig current in this.mk_Settings.DeviceConfigs)
@@ -778,7 +779,7 @@ namespace cct900
                     return str;
                 }
             }
-            throw new Win32Exception(-2147467263, string.Empty);
+            throw new Win32Exception(k_Win32Api.E_NOTIMPL, string.Empty);
         }
 
         public bool PauseDevice
