@@ -84,13 +84,11 @@ namespace cct900
         {
             get
             {
-                k_cct900Settings k_cct900Setting = this.mk_Settings;
-                return k_cct900Setting.ms_BasePath;
+                return this.mk_Settings.ms_BasePath;
             }
             set
             {
-                k_cct900Settings k_cct900Setting = this.mk_Settings;
-                k_cct900Setting.ms_BasePath = value;
+                this.mk_Settings.ms_BasePath = value;
             }
         }
 
@@ -98,13 +96,11 @@ namespace cct900
         {
             get
             {
-                k_cct900Settings k_cct900Setting = this.mk_Settings;
-                return k_cct900Setting.mb_Enabled;
+                return this.mk_Settings.mb_Enabled;
             }
             set
             {
-                k_cct900Settings k_cct900Setting = this.mk_Settings;
-                k_cct900Setting.mb_Enabled = value;
+                this.mk_Settings.mb_Enabled = value;
             }
         }
 
@@ -387,8 +383,7 @@ namespace cct900
                 {
                 }
             }
-            k_MainConfigDlg k_MainConfigDlg = new k_MainConfigDlg(this.mk_Settings, as_Currency);
-            k_MainConfigDlg.ShowDialog(new k_HandleWrapper(new IntPtr(ah_ParentWnd)));
+            new k_MainConfigDlg(this.mk_Settings, as_Currency).ShowDialog(new k_HandleWrapper(new IntPtr(ah_ParentWnd)));
         }
 
         /// <summary>
@@ -613,11 +608,9 @@ namespace cct900
                 k_cct900Settings.k_DeviceConfig.k_CoinOrBill k_CoinOrBill = current.mk_CoinOrBillSettings[ai_Index - 1];
                 if (k_CoinOrBill.ms_ImageFilename.Length > 0)
                 {
-                    string str = string.Format("<img src=\"{0}\" alt=\"{1}\">", k_CoinOrBill.ms_ImageFilename, k_CoinOrBill.ms_Description);
-                    return str;
+                    return string.Format("<img src=\"{0}\" alt=\"{1}\">", k_CoinOrBill.ms_ImageFilename, k_CoinOrBill.ms_Description);
                 }
-                string str1 = k_CoinOrBill.ms_Description;
-                return str1;
+                return k_CoinOrBill.ms_Description;
             }
             return "";
         }
@@ -634,8 +627,7 @@ namespace cct900
                 {
                     continue;
                 }
-                bool flag = current.mk_CoinOrBillSettings[ai_Index - 1].ms_ImageFilename.Length > 0;
-                return flag;
+                return current.mk_CoinOrBillSettings[ai_Index - 1].ms_ImageFilename.Length > 0;
             }
             return false;
         }
@@ -652,8 +644,7 @@ namespace cct900
                 {
                     continue;
                 }
-                bool flag = (!current.mk_CoinOrBillSettings[ai_Index - 1].mb_Enabled ? false : current.mk_CoinOrBillSettings[ai_Index - 1].mb_Available);
-                return flag;
+                return (!current.mk_CoinOrBillSettings[ai_Index - 1].mb_Enabled ? false : current.mk_CoinOrBillSettings[ai_Index - 1].mb_Available);
             }
             return false;
         }
@@ -701,11 +692,9 @@ namespace cct900
                 k_cct900Settings.k_DeviceConfig.k_CoinOrBill k_CoinOrBill = current.mk_CoinOrBillSettings[ai_Index - 1];
                 if (k_CoinOrBill.ms_ImageFilename.Length > 0)
                 {
-                    string str = string.Format("<img src=\"{0}\" alt=\"{1}\">", k_CoinOrBill.ms_ImageFilename, k_CoinOrBill.ms_Description);
-                    return str;
+                    return string.Format("<img src=\"{0}\" alt=\"{1}\">", k_CoinOrBill.ms_ImageFilename, k_CoinOrBill.ms_Description);
                 }
-                string str1 = k_CoinOrBill.ms_Description;
-                return str1;
+                return k_CoinOrBill.ms_Description;
             }
             throw new Win32Exception(k_Win32Api.E_NOTIMPL, string.Empty);
         }
@@ -723,12 +712,9 @@ namespace cct900
                 {
                     continue;
                 }
-                int num1 = num;
-                num = num1 + 1;
-                if (num1 + 1 == ai_DevID)
+                if (++num == ai_DevID)
                 {
-                    bool flag = (!current.mb_ConfigEnabled ? false : current.mk_CoinOrBillSettings[ai_Index - 1].ms_ImageFilename.Length > 0);
-                    return flag;
+                    return (!current.mb_ConfigEnabled ? false : current.mk_CoinOrBillSettings[ai_Index - 1].ms_ImageFilename.Length > 0);
                 }
             }
             throw new Win32Exception(k_Win32Api.E_NOTIMPL, string.Empty);
@@ -747,12 +733,9 @@ namespace cct900
                 {
                     continue;
                 }
-                int num1 = num;
-                num = num1 + 1;
-                if (num1 + 1 == ai_DevID)
+                if (++num == ai_DevID)
                 {
-                    bool flag = (!current.mb_ConfigEnabled || !current.mk_CoinOrBillSettings[ai_Index - 1].mb_Enabled ? false : current.mk_CoinOrBillSettings[ai_Index - 1].mb_Available);
-                    return flag;
+                    return (!current.mb_ConfigEnabled || !current.mk_CoinOrBillSettings[ai_Index - 1].mb_Enabled ? false : current.mk_CoinOrBillSettings[ai_Index - 1].mb_Available);
                 }
             }
             throw new Win32Exception(k_Win32Api.E_NOTIMPL, string.Empty);
@@ -771,12 +754,9 @@ namespace cct900
                 {
                     continue;
                 }
-                int num1 = num;
-                num = num1 + 1;
-                if (num1 + 1 == ai_DevID)
+                if (++num == ai_DevID)
                 {
-                    string str = (!current.mb_ConfigEnabled ? "" : current.mk_CoinOrBillSettings[ai_Index - 1].ms_Description);
-                    return str;
+                    return (!current.mb_ConfigEnabled ? "" : current.mk_CoinOrBillSettings[ai_Index - 1].ms_Description);
                 }
             }
             throw new Win32Exception(k_Win32Api.E_NOTIMPL, string.Empty);
@@ -786,12 +766,10 @@ namespace cct900
         {
             get
             {
-                bool flag;
                 lock (this)
                 {
-                    flag = this.mb_Paused;
+                    return this.mb_Paused;
                 }
-                return flag;
             }
             set
             {
@@ -1053,7 +1031,7 @@ namespace cct900
             // device has 16 channels, 0 to 15.
             if (ai_Index > 15 || ai_Index < 0 && (ae_Action == e_EscrowAction.Escrow || !this.mk_EscrowList.Exists((k_EscrowItem Item) => Item.mk_ccTalkDevice == ak_ccTalkDevice)))
             {
-                string str = string.Format(string.Concat("Notify{0}{1}: Invalid {0}-Index: {2}, valid: 0-15"), as_Item, strArrays[(int)ae_Action], (int)ai_Index);
+                string str = string.Format(string.Concat("Notify{0}{1}: Invalid {0}-Index: {2}, valid: 0-15"), as_Item, strArrays[(int)ae_Action], ai_Index);
                 this.ReportError(str);
                 return;
             }
@@ -1068,8 +1046,7 @@ namespace cct900
                             // example, two items stored as 5000 and 20000 report 0.5 + 2 = 2.5.
                             if (ai_Index < 0)
                             {
-                                List<k_EscrowItem> mkEscrowList = this.mk_EscrowList;
-                                foreach (k_EscrowItem escrowItem in mkEscrowList.FindAll((k_EscrowItem Item) => Item.mk_ccTalkDevice == ak_ccTalkDevice))
+                                foreach (k_EscrowItem escrowItem in this.mk_EscrowList.FindAll((k_EscrowItem Item) => Item.mk_ccTalkDevice == ak_ccTalkDevice))
                                 {
                                     num += ak_ccTalkDevice.DeviceConfig.mk_CoinOrBillSettings[escrowItem.mi_Index].mr_Value / new decimal(0x2710);
                                 }
@@ -1114,8 +1091,7 @@ namespace cct900
                             }
                             if (ai_Index < 0)
                             {
-                                List<k_EscrowItem> mkEscrowList1 = this.mk_EscrowList;
-                                foreach (k_EscrowItem escrowItem1 in mkEscrowList1.FindAll((k_EscrowItem Item) => Item.mk_ccTalkDevice == ak_ccTalkDevice))
+                                foreach (k_EscrowItem escrowItem1 in this.mk_EscrowList.FindAll((k_EscrowItem Item) => Item.mk_ccTalkDevice == ak_ccTalkDevice))
                                 {
                                     num += ak_ccTalkDevice.DeviceConfig.mk_CoinOrBillSettings[escrowItem1.mi_Index].mr_Value / new decimal(0x2710);
                                 }

@@ -26,8 +26,7 @@ namespace cct900.Interop
         /// </summary>
         public static bool FAILED(int ai_Result)
         {
-            bool lb_Out = (ai_Result < 0);
-            return lb_Out;
+            return (ai_Result < 0);
         }
 
     }
