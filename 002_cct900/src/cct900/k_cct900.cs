@@ -228,18 +228,18 @@ namespace cct900
             get
             {
                 string fileName = this.mk_Settings.ms_BasePath + "SiteCash\\html\\" + "cct900dlg.hsn";
-                string str = "<b>config error: file '" + fileName + "' not found!</b>";
+                string s_Snippet = "<b>config error: file '" + fileName + "' not found!</b>";
                 try
                 {
                     using (StreamReader streamReader = new StreamReader(fileName))
                     {
-                        str = streamReader.ReadToEnd();
+                        s_Snippet = streamReader.ReadToEnd();
                     }
                 }
                 catch (Exception)
                 {
                 }
-                return str;
+                return s_Snippet;
             }
         }
 
@@ -313,48 +313,48 @@ namespace cct900
             DateTime now = DateTime.Now;
             this.mk_LogFile = pLogfile as SiteKioskRuntimeLib.ILogfile2;
             this.mk_ccTalkDeviceList = new List<k_ccTalkDevice>();
-            foreach (k_cct900Settings.k_DeviceConfig mkDeviceConfig in this.mk_Settings.DeviceConfigs)
+            foreach (k_cct900Settings.k_DeviceConfig k_Config in this.mk_Settings.DeviceConfigs)
             {
-                if (!mkDeviceConfig.mb_ConfigEnabled)
+                if (!k_Config.mb_ConfigEnabled)
                 {
                     continue;
                 }
-                k_ccTalkDevice k_ccTalkDevice = null;
-                switch (mkDeviceConfig.me_Category)
+                k_ccTalkDevice k_Device = null;
+                switch (k_Config.me_Category)
                 {
                     case whCcTalkCommunication.whCcTalkCategory.Note:
                         {
-                            k_ccTalkDevice = new k_ccTalkBillValidator(mkDeviceConfig);
-                            k_ccTalkDevice.NotifyNoteAccepted += new NotifyNoteAcceptedDelegate(this.NotifyNoteAccepted);
-                            k_ccTalkDevice.NotifyNoteRejected += new NotifyNoteRejectedDelegate(this.NotifyNoteRejected);
-                            if (mkDeviceConfig.mb_EscrowEnabled)
+                            k_Device = new k_ccTalkBillValidator(k_Config);
+                            k_Device.NotifyNoteAccepted += new NotifyNoteAcceptedDelegate(this.NotifyNoteAccepted);
+                            k_Device.NotifyNoteRejected += new NotifyNoteRejectedDelegate(this.NotifyNoteRejected);
+                            if (k_Config.mb_EscrowEnabled)
                             {
-                                k_ccTalkDevice.NotifyNoteEscrowed += new NotifyNoteEscrowedDelegate(this.NotifyNoteEscrowed);
+                                k_Device.NotifyNoteEscrowed += new NotifyNoteEscrowedDelegate(this.NotifyNoteEscrowed);
                             }
                             break;
                         }
                     case whCcTalkCommunication.whCcTalkCategory.Coin:
                         {
-                            k_ccTalkDevice = new k_ccTalkCoinSelector(mkDeviceConfig);
-                            k_ccTalkDevice.NotifyCoinAccepted += new NotifyCoinAcceptedDelegate(this.NotifyCoinAccepted);
-                            k_ccTalkDevice.NotifyCoinRejected += new NotifyCoinRejectedDelegate(this.NotifyCoinRejected);
-                            k_ccTalkDevice.NotifyCoinEscrowed += new NotifyCoinEscrowedDelegate(this.NotifyCoinEscrowed);
+                            k_Device = new k_ccTalkCoinSelector(k_Config);
+                            k_Device.NotifyCoinAccepted += new NotifyCoinAcceptedDelegate(this.NotifyCoinAccepted);
+                            k_Device.NotifyCoinRejected += new NotifyCoinRejectedDelegate(this.NotifyCoinRejected);
+                            k_Device.NotifyCoinEscrowed += new NotifyCoinEscrowedDelegate(this.NotifyCoinEscrowed);
                             break;
                         }
                     case whCcTalkCommunication.whCcTalkCategory.Peripheral:
                         {
-                            k_ccTalkDevice = new k_ccTalkPeripheral(mkDeviceConfig);
+                            k_Device = new k_ccTalkPeripheral(k_Config);
                             break;
                         }
                 }
-                if (k_ccTalkDevice == null)
+                if (k_Device == null)
                 {
                     continue;
                 }
                 // Makes the device eligible for its first Init on the worker's next pass.
-                k_ccTalkDevice.NextInitTime = now;
-                k_ccTalkDevice.NotifyMessage += new NotifyMessageDelegate(this.Report);
-                this.mk_ccTalkDeviceList.Add(k_ccTalkDevice);
+                k_Device.NextInitTime = now;
+                k_Device.NotifyMessage += new NotifyMessageDelegate(this.Report);
+                this.mk_ccTalkDeviceList.Add(k_Device);
             }
         }
 
@@ -605,12 +605,12 @@ namespace cct900
                 {
                     continue;
                 }
-                k_cct900Settings.k_DeviceConfig.k_CoinOrBill k_CoinOrBill = current.mk_CoinOrBillSettings[ai_Index - 1];
-                if (k_CoinOrBill.ms_ImageFilename.Length > 0)
+                k_cct900Settings.k_DeviceConfig.k_CoinOrBill k_Item = current.mk_CoinOrBillSettings[ai_Index - 1];
+                if (k_Item.ms_ImageFilename.Length > 0)
                 {
-                    return string.Format("<img src=\"{0}\" alt=\"{1}\">", k_CoinOrBill.ms_ImageFilename, k_CoinOrBill.ms_Description);
+                    return string.Format("<img src=\"{0}\" alt=\"{1}\">", k_Item.ms_ImageFilename, k_Item.ms_Description);
                 }
-                return k_CoinOrBill.ms_Description;
+                return k_Item.ms_Description;
             }
             return "";
         }
@@ -676,12 +676,12 @@ namespace cct900
             {
                 throw new Win32Exception(k_Win32Api.E_INVALIDARG, string.Empty);
             }
-            int num = 0;
+            int i_DevID = 0;
             foreach (k_cct900Settings.k_DeviceConfig current in this.mk_Settings.DeviceConfigs)
             {
                 // The counter is incremented only for payment devices, because of short-circuit
                 // evaluation.
-                if (!current.IsPaymentDevice() || ++num != ai_DevID)
+                if (!current.IsPaymentDevice() || ++i_DevID != ai_DevID)
                 {
                     continue;
                 }
@@ -689,12 +689,12 @@ namespace cct900
                 {
                     return "";
                 }
-                k_cct900Settings.k_DeviceConfig.k_CoinOrBill k_CoinOrBill = current.mk_CoinOrBillSettings[ai_Index - 1];
-                if (k_CoinOrBill.ms_ImageFilename.Length > 0)
+                k_cct900Settings.k_DeviceConfig.k_CoinOrBill k_Item = current.mk_CoinOrBillSettings[ai_Index - 1];
+                if (k_Item.ms_ImageFilename.Length > 0)
                 {
-                    return string.Format("<img src=\"{0}\" alt=\"{1}\">", k_CoinOrBill.ms_ImageFilename, k_CoinOrBill.ms_Description);
+                    return string.Format("<img src=\"{0}\" alt=\"{1}\">", k_Item.ms_ImageFilename, k_Item.ms_Description);
                 }
-                return k_CoinOrBill.ms_Description;
+                return k_Item.ms_Description;
             }
             throw new Win32Exception(k_Win32Api.E_NOTIMPL, string.Empty);
         }
@@ -705,14 +705,14 @@ namespace cct900
             {
                 throw new Win32Exception(k_Win32Api.E_INVALIDARG, string.Empty);
             }
-            int num = 0;
+            int i_DevID = 0;
             foreach (k_cct900Settings.k_DeviceConfig current in this.mk_Settings.DeviceConfigs)
             {
                 if (!current.IsPaymentDevice())
                 {
                     continue;
                 }
-                if (++num == ai_DevID)
+                if (++i_DevID == ai_DevID)
                 {
                     return (!current.mb_ConfigEnabled ? false : current.mk_CoinOrBillSettings[ai_Index - 1].ms_ImageFilename.Length > 0);
                 }
@@ -726,14 +726,14 @@ namespace cct900
             {
                 throw new Win32Exception(k_Win32Api.E_INVALIDARG, string.Empty);
             }
-            int num = 0;
+            int i_DevID = 0;
             foreach (k_cct900Settings.k_DeviceConfig current in this.mk_Settings.DeviceConfigs)
             {
                 if (!current.IsPaymentDevice())
                 {
                     continue;
                 }
-                if (++num == ai_DevID)
+                if (++i_DevID == ai_DevID)
                 {
                     return (!current.mb_ConfigEnabled || !current.mk_CoinOrBillSettings[ai_Index - 1].mb_Enabled ? false : current.mk_CoinOrBillSettings[ai_Index - 1].mb_Available);
                 }
@@ -747,14 +747,14 @@ namespace cct900
             {
                 throw new Win32Exception(k_Win32Api.E_INVALIDARG, string.Empty);
             }
-            int num = 0;
+            int i_DevID = 0;
             foreach (k_cct900Settings.k_DeviceConfig current in this.mk_Settings.DeviceConfigs)
             {
                 if (!current.IsPaymentDevice())
                 {
                     continue;
                 }
-                if (++num == ai_DevID)
+                if (++i_DevID == ai_DevID)
                 {
                     return (!current.mb_ConfigEnabled ? "" : current.mk_CoinOrBillSettings[ai_Index - 1].ms_Description);
                 }
@@ -802,29 +802,29 @@ namespace cct900
         /// </summary>
         private bool CheckPaused()
         {
-            int num;
-            bool flag;
+            int i_Device;
+            bool b_Paused;
             lock (this)
             {
                 if (this.mk_Thread == null)
                 {
                     this.mb_PausedPending = false;
                     this.mb_Paused = this.mb_PausedPending;
-                    flag = this.mb_Paused;
+                    b_Paused = this.mb_Paused;
                 }
                 else if (!this.mb_PausedPending)
                 {
-                    flag = this.mb_Paused;
+                    b_Paused = this.mb_Paused;
                 }
                 else
                 {
-                    for (num = 0; num < this.mk_ccTalkDeviceList.Count; num++)
+                    for (i_Device = 0; i_Device < this.mk_ccTalkDeviceList.Count; i_Device++)
                     {
-                        k_ccTalkDevice mkCcTalkDeviceList = this.mk_ccTalkDeviceList[num];
-                        if (mkCcTalkDeviceList.IsOpen && !mkCcTalkDeviceList.SetPaused(this.mb_Paused))
+                        k_ccTalkDevice k_Device = this.mk_ccTalkDeviceList[i_Device];
+                        if (k_Device.IsOpen && !k_Device.SetPaused(this.mb_Paused))
                         {
                             this.mb_Paused = !this.mb_Paused;
-                            for (int i = num; i >= 0; i--)
+                            for (int i = i_Device; i >= 0; i--)
                             {
                                 if (this.mk_ccTalkDeviceList[i].IsOpen)
                                 {
@@ -835,10 +835,10 @@ namespace cct900
                         }
                     }
                     this.mb_PausedPending = false;
-                    flag = this.mb_Paused;
+                    b_Paused = this.mb_Paused;
                 }
             }
-            return flag;
+            return b_Paused;
         }
 
         /// <summary>
@@ -865,8 +865,8 @@ namespace cct900
         /// </summary>
         protected void RunProc()
         {
-            bool flag = true;
-            while (flag)
+            bool b_Running = true;
+            while (b_Running)
             {
                 try
                 {
@@ -887,7 +887,7 @@ namespace cct900
                 this.SetErrorCode(k_SiteCashErrors.e_Error.NoError);
                 // Escrow here means "no command". Only Accept and Reject cause routing below.
                 e_EscrowAction escrowAction = e_EscrowAction.Escrow;
-                bool flag1 = false;
+                bool b_DropNotes = false;
                 lock (this)
                 {
                     // Only the first queued command is acted on, and the rest are discarded. For
@@ -897,7 +897,7 @@ namespace cct900
                     {
                         escrowAction = this.mk_EscrowCommanList[0];
                         this.mk_EscrowCommanList.Clear();
-                        flag1 = true;
+                        b_DropNotes = true;
                     }
                 }
                 DateTime now = DateTime.Now;
@@ -944,14 +944,14 @@ namespace cct900
                                 // accept or reject callback then arrives with a negative index,
                                 // which NotifyAction totals across the device's escrow items.
                                 current.Route(escrowAction == e_EscrowAction.Accept, -1);
-                                // Only a coin device clears flag1. If no coin device was routed,
-                                // the escrowed notes are dropped from mk_EscrowList after the
-                                // loop.
+                                // Only a coin device clears b_DropNotes. If no coin device was
+                                // routed, the escrowed notes are dropped from mk_EscrowList after
+                                // the loop.
                                 if (current.DeviceConfig.me_Category != whCcTalkCommunication.whCcTalkCategory.Coin)
                                 {
                                     continue;
                                 }
-                                flag1 = false;
+                                b_DropNotes = false;
                             }
                             else if (!current.PollDevice() && current.PollRetryCount > 4)
                             {
@@ -970,7 +970,7 @@ namespace cct900
                             enumerator.Dispose();
                         }
                     }
-                    if (flag1)
+                    if (b_DropNotes)
                     {
                         this.mk_EscrowList.RemoveAll((k_EscrowItem Item) => Item.mk_ccTalkDevice.DeviceConfig.me_Category == whCcTalkCommunication.whCcTalkCategory.Note);
                     }
@@ -1025,17 +1025,16 @@ namespace cct900
 
         private void NotifyAction(int ai_Index, k_ccTalkDevice ak_ccTalkDevice, e_EscrowAction ae_Action, string as_Item)
         {
-            string[] strArrays = new string[] { "Accepted", "Rejected", "Escrowed" };
+            string[] s_Actions = new string[] { "Accepted", "Rejected", "Escrowed" };
             // A negative index is valid only for an accept or reject on a device that holds
             // escrowed items, meaning "all of them". Anything above 15 is rejected because each
             // device has 16 channels, 0 to 15.
             if (ai_Index > 15 || ai_Index < 0 && (ae_Action == e_EscrowAction.Escrow || !this.mk_EscrowList.Exists((k_EscrowItem Item) => Item.mk_ccTalkDevice == ak_ccTalkDevice)))
             {
-                string str = string.Format(string.Concat("Notify{0}{1}: Invalid {0}-Index: {2}, valid: 0-15"), as_Item, strArrays[(int)ae_Action], ai_Index);
-                this.ReportError(str);
+                this.ReportError(string.Format(string.Concat("Notify{0}{1}: Invalid {0}-Index: {2}, valid: 0-15"), as_Item, s_Actions[(int)ae_Action], ai_Index));
                 return;
             }
-            decimal num = new decimal(0);
+            decimal r_Amount = new decimal(0);
             switch (ae_Action)
             {
                 case e_EscrowAction.Accept:
@@ -1046,14 +1045,14 @@ namespace cct900
                             // example, two items stored as 5000 and 20000 report 0.5 + 2 = 2.5.
                             if (ai_Index < 0)
                             {
-                                foreach (k_EscrowItem escrowItem in this.mk_EscrowList.FindAll((k_EscrowItem Item) => Item.mk_ccTalkDevice == ak_ccTalkDevice))
+                                foreach (k_EscrowItem k_Item in this.mk_EscrowList.FindAll((k_EscrowItem Item) => Item.mk_ccTalkDevice == ak_ccTalkDevice))
                                 {
-                                    num += ak_ccTalkDevice.DeviceConfig.mk_CoinOrBillSettings[escrowItem.mi_Index].mr_Value / new decimal(0x2710);
+                                    r_Amount += ak_ccTalkDevice.DeviceConfig.mk_CoinOrBillSettings[k_Item.mi_Index].mr_Value / new decimal(0x2710);
                                 }
                             }
                             else
                             {
-                                num = ak_ccTalkDevice.DeviceConfig.mk_CoinOrBillSettings[ai_Index].mr_Value / new decimal(0x2710);
+                                r_Amount = ak_ccTalkDevice.DeviceConfig.mk_CoinOrBillSettings[ai_Index].mr_Value / new decimal(0x2710);
                             }
                             // Accepting clears all of this device's escrow entries, even when a
                             // single index was given.
@@ -1061,7 +1060,7 @@ namespace cct900
                         }
                         if (this.OnInpayment != null)
                         {
-                            this.OnInpayment(num);
+                            this.OnInpayment(r_Amount);
                         }
                         break;
                     }
@@ -1075,8 +1074,8 @@ namespace cct900
                         // CoinCount and GetCoinValue already include it when the host reacts.
                         if (this.OnEscrowed != null)
                         {
-                            num = ak_ccTalkDevice.DeviceConfig.mk_CoinOrBillSettings[ai_Index].mr_Value / new decimal(0x2710);
-                            this.OnEscrowed(num);
+                            r_Amount = ak_ccTalkDevice.DeviceConfig.mk_CoinOrBillSettings[ai_Index].mr_Value / new decimal(0x2710);
+                            this.OnEscrowed(r_Amount);
                         }
                         break;
                     }
@@ -1091,9 +1090,9 @@ namespace cct900
                             }
                             if (ai_Index < 0)
                             {
-                                foreach (k_EscrowItem escrowItem1 in this.mk_EscrowList.FindAll((k_EscrowItem Item) => Item.mk_ccTalkDevice == ak_ccTalkDevice))
+                                foreach (k_EscrowItem k_Item in this.mk_EscrowList.FindAll((k_EscrowItem Item) => Item.mk_ccTalkDevice == ak_ccTalkDevice))
                                 {
-                                    num += ak_ccTalkDevice.DeviceConfig.mk_CoinOrBillSettings[escrowItem1.mi_Index].mr_Value / new decimal(0x2710);
+                                    r_Amount += ak_ccTalkDevice.DeviceConfig.mk_CoinOrBillSettings[k_Item.mi_Index].mr_Value / new decimal(0x2710);
                                 }
                             }
                             this.mk_EscrowList.RemoveAll((k_EscrowItem Item) => Item.mk_ccTalkDevice == ak_ccTalkDevice);
@@ -1101,22 +1100,22 @@ namespace cct900
                         break;
                     }
             }
-            string str1;
+            string s_Message;
             if (ai_Index < 0)
             {
                 // Uses the invariant culture with an empty currency symbol, so totals are logged
                 // as plain numbers regardless of the thread culture.
                 CultureInfo cultureInfo = (CultureInfo)CultureInfo.InvariantCulture.Clone();
                 cultureInfo.NumberFormat.CurrencySymbol = "";
-                str1 = string.Format(cultureInfo, "{0}(s) of total value {1:C} was {2}", new object[] { as_Item, num, strArrays[(int)ae_Action].ToLower() });
+                s_Message = string.Format(cultureInfo, "{0}(s) of total value {1:C} was {2}", new object[] { as_Item, r_Amount, s_Actions[(int)ae_Action].ToLower() });
             }
             else
             {
                 // Single items are logged with a two-digit channel number and the channel's
                 // description.
-                str1 = string.Format("{0} {1:d2}: '{2}' was {3}", new object[] { as_Item, ai_Index, ak_ccTalkDevice.DeviceConfig.mk_CoinOrBillSettings[ai_Index].ms_Description, strArrays[(int)ae_Action].ToLower() });
+                s_Message = string.Format("{0} {1:d2}: '{2}' was {3}", new object[] { as_Item, ai_Index, ak_ccTalkDevice.DeviceConfig.mk_CoinOrBillSettings[ai_Index].ms_Description, s_Actions[(int)ae_Action].ToLower() });
             }
-            this.ReportNotification(str1);
+            this.ReportNotification(s_Message);
         }
 
         private void NotifyCoinEscrowed(int ai_CoinIndex, k_ccTalkDevice ak_ccTalkDevice)
