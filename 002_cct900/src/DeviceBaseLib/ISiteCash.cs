@@ -12,7 +12,7 @@ namespace DeviceBaseLib
     [ComImport]
     [Guid("4C3662F2-E692-427F-B751-0CFFE93441A6")]
     [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-    [TypeLibType((short)0x100)]
+    [TypeLibType(TypeLibTypeFlags.FOleAutomation)]
     public interface ISiteCashDevice2 : ISiteCashDevice
     {
         [MethodImpl(MethodImplOptions.InternalCall)]
@@ -68,7 +68,7 @@ namespace DeviceBaseLib
     }
 
     [ComImport]
-    [TypeLibType((short)0x100)]
+    [TypeLibType(TypeLibTypeFlags.FOleAutomation)]
     [Guid("CD02F2F5-D343-4984-B399-69A44EF9B19D")]
     [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface ISiteCashDevice
@@ -119,7 +119,7 @@ namespace DeviceBaseLib
     [ComImport]
     [Guid("1C105C52-8B1A-4A8E-9511-9B3FB3B7D20B")]
     [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-    [TypeLibType((short)0x100)]
+    [TypeLibType(TypeLibTypeFlags.FOleAutomation)]
     public interface ISiteCashECashMonetaryDevice : ISiteCashMonetaryDevice
     {
         /// <summary>
@@ -150,7 +150,7 @@ namespace DeviceBaseLib
 
     [Guid("E87B3AEF-D8E6-4F63-99F9-EF91C1DDBBF7")]
     [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-    [TypeLibType((short)0x100)]
+    [TypeLibType(TypeLibTypeFlags.FOleAutomation)]
     [ComImport]
     public interface ISiteCashMonetaryDevice
     {
@@ -175,7 +175,7 @@ namespace DeviceBaseLib
 
     [Guid("1B78EDA0-06BC-4209-A5E4-685A4F5B9078")]
     [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-    [TypeLibType((short)0x100)]
+    [TypeLibType(TypeLibTypeFlags.FOleAutomation)]
     [ComImport]
     public interface ISiteCashDeviceData
     {
@@ -200,7 +200,7 @@ namespace DeviceBaseLib
     /// </summary>
     [Guid("1317B559-337E-4DFF-999A-4EF72CD2F816")]
     [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-    [TypeLibType((short)0x100)]
+    [TypeLibType(TypeLibTypeFlags.FOleAutomation)]
     [ComImport]
     public interface ISiteCashDeviceDataXML : ISiteCashDeviceData
     {
@@ -225,7 +225,7 @@ namespace DeviceBaseLib
     /// </summary>
     [Guid("209E3211-954D-4A13-811E-559926121A2D")]
     [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-    [TypeLibType((short)0x100)]
+    [TypeLibType(TypeLibTypeFlags.FOleAutomation)]
     [ComImport]
     public interface ISiteCashEscrowDevice
     {
@@ -252,7 +252,7 @@ namespace DeviceBaseLib
 
     [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     [Guid("756E29E6-A3C3-4F76-83A5-469E72B1D5EF")]
-    [TypeLibType((short)0x100)]
+    [TypeLibType(TypeLibTypeFlags.FOleAutomation)]
     [ComImport]
     public interface ISiteCashAccessControlDevice
     {
@@ -270,7 +270,7 @@ namespace DeviceBaseLib
     /// must match the host's numbers.
     /// </summary>
     [Guid("539CA849-D343-461B-B82E-A456D0D9E229")]
-    [TypeLibType((short)0x1040)]
+    [TypeLibType(TypeLibTypeFlags.FDual | TypeLibTypeFlags.FDispatchable)]
     [ComImport]
     public interface ISiteCashSessionSettings
     {
