@@ -18,21 +18,21 @@ namespace Dralevio.Longinus.Client.Net
 
         protected override async Task<Boolean> RunMethod(ISuspendNextJob suspender)
 		{
-			string job_idx;
-			if (!Arguments.TryGetValue("job-idx", out job_idx))
+			string ls_JobIdx;
+			if (!Arguments.TryGetValue("job-idx", out ls_JobIdx))
 				throw new k_ClientJobException(this, "Argument \"job-idx\" is missing.", e_JobResult.JR_IllegalJobDefinition);
 			
-			String as_Command;
-			if (!Arguments.TryGetValue("command", out as_Command))
+			String ls_Command;
+			if (!Arguments.TryGetValue("command", out ls_Command))
 				throw new k_ClientJobException(this, "Argument \"command\" is missing.", e_JobResult.JR_IllegalJobDefinition);
 			
-			var ae_Command = (e_JobCommands)Enum.Parse(typeof(e_JobCommands), as_Command);
+			var le_Command = (e_JobCommands)Enum.Parse(typeof(e_JobCommands), ls_Command);
 			
 			IClientJob lk_Job = null; 
-			if (!mk_JobManager.TryGetJob(job_idx, out lk_Job))
+			if (!mk_JobManager.TryGetJob(ls_JobIdx, out lk_Job))
 				throw new k_ClientJobException(this, "Unknown job-idx!", e_JobResult.JR_IllegalJobDefinition);
 			
-			bool lb_Successful = await lk_Job.Command(NonFunctionalSuspender.Default, ae_Command);
+			bool lb_Successful = await lk_Job.Command(NonFunctionalSuspender.Default, le_Command);
 			
 			using (IClientCommand command = Connection.CommandFactory.JobResultClientCommand(lk_Job))
 			{

@@ -41,14 +41,14 @@ namespace Dralevio.Longinus.Client.Net
 
         private IPersistentClientJob CreateJob(String as_JobIdx, String as_JobName, Dictionary<String, String> ak_Arguments, string senderAddress)
         {
-            IPersistentClientJob I_Job = mk_JobCreator.Create(as_JobName) as IPersistentClientJob;
-            if (I_Job != null)
+            IPersistentClientJob lk_Job = mk_JobCreator.Create(as_JobName) as IPersistentClientJob;
+            if (lk_Job != null)
             {
-                I_Job.JobIdx = as_JobIdx;
-                I_Job.Arguments = ak_Arguments;
-                I_Job.SenderAddress = senderAddress;
+                lk_Job.JobIdx = as_JobIdx;
+                lk_Job.Arguments = ak_Arguments;
+                lk_Job.SenderAddress = senderAddress;
             }
-            return I_Job;
+            return lk_Job;
         }
 
         public void LoadJobs()
