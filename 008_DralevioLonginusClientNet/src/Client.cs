@@ -14,11 +14,11 @@ namespace Dralevio.Longinus.Client.Net
 	/// </summary>
 	public class k_RegistrationEventArgs : EventArgs
 	{
-		public k_RegistrationEventArgs( int ai_MachienId )
+		public k_RegistrationEventArgs( int ai_MachineId )
 		{
 			// The constructor is the only place the id is set; the setter is private, so the value
 			// is fixed once raised.
-			MachineId = ai_MachienId;
+			MachineId = ai_MachineId;
 		}
 
 		public int MachineId
