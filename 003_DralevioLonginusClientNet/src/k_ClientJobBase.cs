@@ -170,7 +170,7 @@ namespace Dralevio.Longinus.Client.Net
 					Result = e_JobResult.JR_UnexpectedError;
                     if (e is SystemException)
 					{
-                        ErrorCode = GetErrorCode((SystemException)e);
+                        ErrorCode = GetErrorCode(e);
 					}
 					ErrorMessage = "Job threw an exception: " + e.Message;
 				}

@@ -86,7 +86,7 @@ namespace Dralevio.Longinus.Client.Net
         {
             foreach (IClientJob lk_Job in mk_Jobs)
             {
-                ((object)lk_Job).SafeDispose(null);
+                lk_Job.SafeDispose(null);
             }
             mk_Jobs.Clear();
         }
