@@ -225,8 +225,7 @@ namespace Dralevio.Longinus.Client.Net
 		private static readonly ILogger Log;
 		static ClientRegistration()
 		{
-			var loggerFactory = LoggerFactory.Default;
-			Log = loggerFactory.Create("ClientRegistration");
+			Log = LoggerFactory.Default.Create("ClientRegistration");
 			SPUK_REG_KEY_NAME = @"HKEY_LOCAL_MACHINE\SOFTWARE\DRALEVIO\SiteKiosk";
 		}
 

@@ -104,15 +104,13 @@ namespace Dralevio.Longinus.Client.Net
         {
             get
             {
-                var allArgs = this.readPropertiesFromArgs
+                return this.readPropertiesFromArgs
                     ? base.Arguments
                     : new Dictionary<string, string>(base.Arguments)
                 {
                     { JobNameArg, this.NameOfJobToSuspend },
                     { CreationTimeUtcArg, this.creationTimeUtc.Ticks.ToString(CultureInfo.InvariantCulture) }
                 };
-
-                return allArgs;
             }
             set
             {

@@ -28,8 +28,7 @@ namespace Dralevio.Longinus.Client.Net {
          }
          String ls_JobName;
          if (Arguments.TryGetValue("job-name", out ls_JobName)) {
-            IClientJob[] aak_Jobs = mk_JobManager.GetJobs(ls_JobName);
-            foreach (IClientJob it in aak_Jobs) {
+            foreach (IClientJob it in mk_JobManager.GetJobs(ls_JobName)) {
                await SendJobResult(it);
             }
          }

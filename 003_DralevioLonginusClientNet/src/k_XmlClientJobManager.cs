@@ -303,8 +303,7 @@ namespace Dralevio.Longinus.Client.Net
                 {
                     using (FileStream lk_JobStream = File.Create(ms_JobFileName))
                     {
-                        XmlWriter lk_JobWriter = XmlWriter.Create(lk_JobStream);
-                        this.SaveJobs(lk_JobWriter);
+                        this.SaveJobs(XmlWriter.Create(lk_JobStream));
                     }
                 }
             }
