@@ -45,7 +45,7 @@ namespace Dralevio.Longinus.Client.Net
 				ErrorMessage = "The job did not accept the command.";
 			}
 			
-			Progress = 65535;
+			Progress = UInt16.MaxValue;
 			State = e_JobExecutionState.JES_Killed; 
 			
 			return true;

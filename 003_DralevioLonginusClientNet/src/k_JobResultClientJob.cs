@@ -39,7 +39,7 @@ namespace Dralevio.Longinus.Client.Net {
             }
          }
 
-         Progress = 0xFFFF; // For JobResults, we're always done
+         Progress = UInt16.MaxValue; // For JobResults, we're always done
          State = e_JobExecutionState.RunSucceeded;
 
          return true;
