@@ -41,14 +41,14 @@ namespace Dralevio.Longinus.Client.Net
 
         private IPersistentClientJob CreateJob(String as_JobIdx, String as_JobName, Dictionary<String, String> ak_Arguments, string senderAddress)
         {
-            IPersistentClientJob I_Job = mk_JobCreator.Create(as_JobName) as IPersistentClientJob;
-            if (I_Job != null)
+            IPersistentClientJob lk_Job = mk_JobCreator.Create(as_JobName) as IPersistentClientJob;
+            if (lk_Job != null)
             {
-                I_Job.JobIdx = as_JobIdx;
-                I_Job.Arguments = ak_Arguments;
-                I_Job.SenderAddress = senderAddress;
+                lk_Job.JobIdx = as_JobIdx;
+                lk_Job.Arguments = ak_Arguments;
+                lk_Job.SenderAddress = senderAddress;
             }
-            return I_Job;
+            return lk_Job;
         }
 
         public void LoadJobs()
@@ -86,7 +86,7 @@ namespace Dralevio.Longinus.Client.Net
         {
             foreach (IClientJob lk_Job in mk_Jobs)
             {
-                ((object)lk_Job).SafeDispose(null);
+                lk_Job.SafeDispose(null);
             }
             mk_Jobs.Clear();
         }
@@ -303,8 +303,7 @@ namespace Dralevio.Longinus.Client.Net
                 {
                     using (FileStream lk_JobStream = File.Create(ms_JobFileName))
                     {
-                        XmlWriter lk_JobWriter = XmlWriter.Create(lk_JobStream);
-                        this.SaveJobs(lk_JobWriter);
+                        this.SaveJobs(XmlWriter.Create(lk_JobStream));
                     }
                 }
             }
