@@ -98,7 +98,7 @@ namespace Dralevio.Common.Win32Api {
 				Ptr = IntPtr.Zero;
 				// True is stored as -1, all bits set, which is the native boolean convention;
 				// reading treats any nonzero value as true.
-				Long = ab_Boolean ? (int)-1 : 0;
+				Long = ab_Boolean ? -1 : 0;
 			}
 
 			internal VARIANT( sbyte ac_SByte ) {

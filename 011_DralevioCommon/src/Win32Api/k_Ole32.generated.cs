@@ -259,7 +259,7 @@ namespace Dralevio.Common.Win32Api
 			/// Dispose does nothing.
 			/// </summary>
 			public void Dispose() {
-				if( (int)ulKind == (int)PRPSPEC.PRSPEC_LPWSTR && Name_Or_ID != IntPtr.Zero ) {
+				if( ulKind == PRPSPEC.PRSPEC_LPWSTR && Name_Or_ID != IntPtr.Zero ) {
 					Marshal.FreeCoTaskMem( Name_Or_ID );
 					ulKind = PRPSPEC.PRSPEC_INVALID;
 					Name_Or_ID = IntPtr.Zero;
