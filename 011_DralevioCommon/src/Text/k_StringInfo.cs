@@ -114,13 +114,13 @@ namespace Dralevio.Common.Text
 			    mk_MetaProperties.Count != lk_StringInfo.mk_MetaProperties.Count)
 				return false;
 
-			object lk_KeyObj;
+			object lk_OtherValue;
 			foreach (var lk_KeyValue in mk_MetaProperties)
 			{
-				if (!lk_StringInfo.mk_MetaProperties.TryGetValue (lk_KeyValue.Key, out lk_KeyObj))
+				if (!lk_StringInfo.mk_MetaProperties.TryGetValue (lk_KeyValue.Key, out lk_OtherValue))
 					return false;
 
-				if (!object.Equals (lk_KeyValue.Value, lk_KeyObj))
+				if (!object.Equals (lk_KeyValue.Value, lk_OtherValue))
 					return false;
 			}
 		

@@ -90,10 +90,10 @@ namespace Dralevio.Common.Text
         /// </summary>
         public bool Resolve(string as_Name, string as_Parameter, out string as_Value)
         {
-            int search;
+            int li_StringId;
             return int.TryParse (as_Parameter, System.Globalization.NumberStyles.Number,
-                System.Globalization.NumberFormatInfo.InvariantInfo, out search) ?
-                    mk_StringTable.TryLoad(search, mk_StringTable.ActiveLcid, out as_Value) :
+                System.Globalization.NumberFormatInfo.InvariantInfo, out li_StringId) ?
+                    mk_StringTable.TryLoad(li_StringId, mk_StringTable.ActiveLcid, out as_Value) :
                     mk_StringTable.TryLoad (as_Parameter, out as_Value);
         }
     }
