@@ -60,8 +60,7 @@ namespace MSI
 				if (ms_Parameters == null)
 					return string.Empty;
 
-				string loc_Parameters = ms_Parameters;
-				return Environment.ExpandEnvironmentVariables(loc_Parameters);
+				return Environment.ExpandEnvironmentVariables(ms_Parameters);
 			}
 			set { ms_Parameters = value; }
 		}
@@ -111,10 +110,10 @@ namespace MSI
 		}
 
 		//#########################################################################
-		public override void Rollback(bool lb_Deinstalling)
+		public override void Rollback(bool ab_Deinstalling)
 		{
 			bool lb_NeedRestart;
-			if (lb_Deinstalling)
+			if (ab_Deinstalling)
 				Install(string.Empty, null, out lb_NeedRestart);
 
 			else if (UninstallFileName.Length != 0)
