@@ -19,7 +19,7 @@ namespace Dralevio.Longinus.Client
         void Add(k_ApplicationConfiguration ak_AppConfig);
 		bool Remove(k_ApplicationConfiguration ak_AppConfig);
         void NotifyConfiguredFeaturesChanged(string as_AppName, ClientProductFeatures ae_ConfiguredFeatures);
-        void NotifyConfiguredFeaturesRemoved(string ms_AppName);
+        void NotifyConfiguredFeaturesRemoved(string as_AppName);
         void NotifyConfigurationChanged(string as_AppName, string as_FilePath, string as_FileContent, string as_SetMethod);
 		void NotifyConfigurationRemoved(string as_AppName);
 		/// <summary>

@@ -24,7 +24,7 @@ namespace Dralevio.Longinus.Client.Monitoring
         /// <summary>
         /// Counterpart of NotifyConfiguredFeaturesChanged for the same application name.
         /// </summary>
-        void NotifyConfiguredFeaturesRemoved(string ms_AppName);
+        void NotifyConfiguredFeaturesRemoved(string as_AppName);
 
         /// <summary>
         /// Notificates the appTracker about custom configuration defined in a the config 

@@ -49,16 +49,16 @@ namespace Dralevio.Longinus.Client.WmiExtension
 		{
 			Requires.Range(instanceNr < InstanceCount, nameof(instanceNr));
 
-			var li_Values = new List<KeyValuePair<string, object>>();
+			var lk_Values = new List<KeyValuePair<string, object>>();
 			foreach (var s in PropertyNames ?? new List<string>())
 			{
 				try
 				{
-					li_Values.Add(new KeyValuePair<string, object>(s, GetValue(instanceNr, s)));
+					lk_Values.Add(new KeyValuePair<string, object>(s, GetValue(instanceNr, s)));
 				}
 				catch {}
 			}
-			return li_Values;
+			return lk_Values;
 		}
 
 		public virtual int InstanceCount => 1;

@@ -52,7 +52,7 @@ namespace Dralevio.Longinus.Client.Monitoring.Watchdog
         void AddProcess( Process ak_Process );
         void ClearProcesses();
         bool Execute();
-        bool RemoveProcess( Process lk_Process );
+        bool RemoveProcess( Process ak_Process );
         
         void AddFailureAction( IAction ak_Action );
         void AddPreparationAction( IAction ak_Action );
