@@ -148,7 +148,7 @@ namespace Dralevio.Longinus.Client.PerformanceSystem
 		#region Object overrides
 		public override string ToString()
 		{
-			if (string.IsNullOrEmpty(InstanceName) || InstanceName == "*")
+			if (string.IsNullOrEmpty(InstanceName) || InstanceName == Any)
 				return CategoryName + @"\" + CounterName;
 			return CategoryName + @"\" + CounterName + @"['" + InstanceName + "']";
 		}
