@@ -11,15 +11,15 @@ internal sealed class CopyDirContentsAction : FileActionBase
 {
     private readonly IEnumerable<Tuple<string, string>> m_FilesToCopy;
     private readonly bool m_AllowReplacements;
-    private readonly bool m_DeleteAfterCopy;
+    private readonly bool m_RemoveReadOnly;
 
-    public CopyDirContentsAction(bool allowReplacements, bool deleteAfterCopy, IEnumerable<Tuple<string, string>> link)
+    public CopyDirContentsAction(bool allowReplacements, bool removeReadOnly, IEnumerable<Tuple<string, string>> filesToCopy)
     {
-        Requires.NotNull(link, nameof(link));
+        Requires.NotNull(filesToCopy, nameof(filesToCopy));
 
         m_AllowReplacements = allowReplacements;
-        m_DeleteAfterCopy = deleteAfterCopy;
-        m_FilesToCopy = link;
+        m_RemoveReadOnly = removeReadOnly;
+        m_FilesToCopy = filesToCopy;
     }
 
     public override async Task ExecuteAsync(CancellationToken token)
@@ -35,7 +35,7 @@ internal sealed class CopyDirContentsAction : FileActionBase
                 Directory.CreateDirectory(targetDirectory);
             }
 
-            await FileHelper.CopyFileAsync(currentFile, currentFileTarget, m_AllowReplacements, m_DeleteAfterCopy, token);
+            await FileHelper.CopyFileAsync(currentFile, currentFileTarget, m_AllowReplacements, m_RemoveReadOnly, token);
             token.ThrowIfCancellationRequested();
         }
     }

@@ -14,19 +14,19 @@ internal sealed class DirectoryEnsureAction : FileActionBase
   /// Initializes instance of the <see cref="DirectoryEnsureAction"/> class.
   /// </summary>
   /// <param name="removeFileBeforeCreateDir">If true, parent file is removed when exists.</param>
-  /// <param name="removeEmptyDir">If true, directory is removed if empty.</param>
+  /// <param name="removeReadOnly">If true, a read-only file is removed too.</param>
   /// <param name="dirName">Name of the directory to be created.</param>
-  public DirectoryEnsureAction(bool removeFileBeforeCreateDir, bool removeEmptyDir, string dirName)
+  public DirectoryEnsureAction(bool removeFileBeforeCreateDir, bool removeReadOnly, string dirName)
   {
     Requires.NotNullOrEmpty(dirName, nameof(dirName));
     _removeFileBeforeDirCreate = removeFileBeforeCreateDir;
-    _removeEmptyDir = removeEmptyDir;
+    _removeReadOnly = removeReadOnly;
     _dirName = dirName;
   }
 
   private readonly string _dirName;
   private readonly bool _removeFileBeforeDirCreate;
-  private readonly bool _removeEmptyDir;
+  private readonly bool _removeReadOnly;
 
   /// <inheritdoc/>
   public override Task ExecuteAsync(CancellationToken cancellationToken)
@@ -36,7 +36,7 @@ internal sealed class DirectoryEnsureAction : FileActionBase
       string parentFile = _dirName.TrimEnd('\\', '/');
       if (_removeFileBeforeDirCreate && File.Exists(parentFile))
       {
-        FileHelper.RemoveFile(parentFile, _removeEmptyDir);
+        FileHelper.RemoveFile(parentFile, _removeReadOnly);
       }
 
       _ = Directory.CreateDirectory(_dirName);

@@ -10,16 +10,16 @@ using Dralevio.Longinus.Client.Jobs;
 /// </summary>
 internal sealed class FileDeletionJob : FileActionBase
 {
-  private readonly bool _rebuildIndex;
-  private readonly IEnumerable<string> _storageRootDirectories;
+  private readonly bool _removeReadOnly;
+  private readonly IEnumerable<string> _paths;
   /// <summary>
   /// Initializes a new instance of the <see cref="FileDeletionJob"/> class.
   /// </summary>
-  public FileDeletionJob(bool rebuildIndex, IEnumerable<string> c_StorageRootDirectories)
+  public FileDeletionJob(bool removeReadOnly, IEnumerable<string> paths)
   {
-    Requires.NotNull(c_StorageRootDirectories);
-    _rebuildIndex = rebuildIndex;
-    _storageRootDirectories = c_StorageRootDirectories;
+    Requires.NotNull(paths);
+    _removeReadOnly = removeReadOnly;
+    _paths = paths;
   }
 
   /// <summary>
@@ -27,17 +27,17 @@ internal sealed class FileDeletionJob : FileActionBase
   /// </summary>
   public override async Task ExecuteAsync(CancellationToken cancellationToken)
   {
-    foreach (string path in _storageRootDirectories)
+    foreach (string path in _paths)
     {
       cancellationToken.ThrowIfCancellationRequested();
 
       if (File.Exists(path))
       {
-        FileHelper.RemoveFile(path, _rebuildIndex);
+        FileHelper.RemoveFile(path, _removeReadOnly);
       }
       else if (Directory.Exists(path))
       {
-        await FileHelper.RemoveDirectoryAsync(path, true, _rebuildIndex, cancellationToken).ConfigureAwait(false);
+        await FileHelper.RemoveDirectoryAsync(path, true, _removeReadOnly, cancellationToken).ConfigureAwait(false);
       }
     }
   }

@@ -15,24 +15,24 @@ internal sealed class FileMoveAction : FileActionBase
   /// <summary>
   /// Initializes instance of the <see cref="FileMoveAction"/> class.
   /// </summary>
-  /// <param name="removeEmptyDir">if true, empty directories are removed.</param>
-  /// <param name="overwrite">if tru, files are overwritten.</param>
-  /// <param name="recursive">if true, directory is recursively copied/moved.</param>
+  /// <param name="overwrite">if true, files are overwritten.</param>
+  /// <param name="removeReadOnly">if true, read-only files are removed too.</param>
+  /// <param name="moveCrossDriveAllowed">if true, a file on another drive is copied and its source removed.</param>
   /// <param name="fileNames">List of file names to be moved. Tuple Item1 = source path, Item2 = target path.</param>
-  public FileMoveAction(bool removeEmptyDir, bool overwrite, bool recursive, IEnumerable<Tuple<string, string>> fileNames)
+  public FileMoveAction(bool overwrite, bool removeReadOnly, bool moveCrossDriveAllowed, IEnumerable<Tuple<string, string>> fileNames)
   {
     Requires.NotNull(fileNames, nameof(fileNames));
 
-    _removeEmptyDir = removeEmptyDir;
     _overwrite = overwrite;
-    _recursive = recursive;
+    _removeReadOnly = removeReadOnly;
+    _moveCrossDriveAllowed = moveCrossDriveAllowed;
     _fileNames  = fileNames;
   }
 
   private readonly IEnumerable<Tuple<string, string>> _fileNames;
-  private readonly bool _recursive;
-  private readonly bool _removeEmptyDir;
+  private readonly bool _moveCrossDriveAllowed;
   private readonly bool _overwrite;
+  private readonly bool _removeReadOnly;
 
   /// <inheritdoc />
   public override Task ExecuteAsync(CancellationToken cancellationToken)
@@ -49,7 +49,7 @@ internal sealed class FileMoveAction : FileActionBase
           Directory.CreateDirectory(targetDir);
         }
 
-        await MoveOrCopyFileAsync(item.Item1, targetFile, _recursive, _removeEmptyDir, _overwrite, cancellationToken)
+        await MoveOrCopyFileAsync(item.Item1, targetFile, _moveCrossDriveAllowed, _overwrite, _removeReadOnly, cancellationToken)
           .ConfigureAwait(false);
         cancellationToken.ThrowIfCancellationRequested();
       }
