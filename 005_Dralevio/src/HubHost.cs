@@ -19,19 +19,19 @@ internal sealed class HubHost : IAsyncDisposable
   /// <summary>
   /// Initializes a new instance of the <see cref="HubHost"/> class.
   /// </summary>
-  public HubHost(int port, Uri agentAuthority, bool useHttpsOnWindows)
+  public HubHost(int port, Uri agentAuthority, bool validateServerCertificate)
   {
     IPEndPoint connectionEndpoint = new(IPAddress.IPv6Any, port);
 
-    TcpSocketConnectionFactory converter = new(TaskScheduler.Default, new UnbufferedArrayPool<byte>());
+    TcpSocketConnectionFactory tcpConnectionFactory = new(TaskScheduler.Default, new UnbufferedArrayPool<byte>());
 
-    ConnectionSecurityPolicy securityPolicy = new(agentAuthority, useHttpsOnWindows);
-    TcpSocketServer<IHubConnection> connectionServer = new(LoggerFactory.Default, converter, securityPolicy, connectionEndpoint);
+    ConnectionSecurityPolicy securityPolicy = new(agentAuthority, validateServerCertificate);
+    TcpSocketServer<IHubConnection> connectionServer = new(LoggerFactory.Default, tcpConnectionFactory, securityPolicy, connectionEndpoint);
 
-    WebSocketConnectionFactory conditioner = new(TaskScheduler.Default, new UnbufferedArrayPool<byte>());
-    WebSocketHubClientProcessorFactory clientFactory = new(conditioner);
+    WebSocketConnectionFactory webSocketConnectionFactory = new(TaskScheduler.Default, new UnbufferedArrayPool<byte>());
+    WebSocketHubClientProcessorFactory processorFactory = new(webSocketConnectionFactory);
 
-    _hub = new(connectionServer, clientFactory, new HubClientFactory());
+    _hub = new(connectionServer, processorFactory, new HubClientFactory());
 
     _hub.ConnectionClosed += HubConnectionClosed;
 

@@ -61,11 +61,11 @@ internal sealed class WebSocketHubClientProcessorFactory : IHubClientProcessorFa
 {
   private static readonly ILogger s_log = LoggerFactory.Default.Create(nameof(WebSocketHubClientProcessorFactory));
 
-  private readonly WebSocketConnectionFactory _hubClientFactory;
+  private readonly WebSocketConnectionFactory _connectionFactory;
 
   public WebSocketHubClientProcessorFactory(WebSocketConnectionFactory connectionFactory)
   {
-    _hubClientFactory = connectionFactory;
+    _connectionFactory = connectionFactory;
   }
 
   public IHubClientProcessor<IHubClient> Create(IHubClient client, ISecurityContext securityContext)
@@ -78,8 +78,8 @@ internal sealed class WebSocketHubClientProcessorFactory : IHubClientProcessorFa
     IHubConnection hubConnection = ((HubClient)client).Connection;
     hubConnection.Log = securityContext.LogFactory.Create($"{nameof(WebSocketHubClientProcessorFactory)}");
 
-    IHubConnection hubConnectionIndividual = _hubClientFactory.Create(webSocketSecurityContext.ConnectionData, webSocketSecurityContext);
+    IHubConnection webSocketConnection = _connectionFactory.Create(webSocketSecurityContext.ConnectionData, webSocketSecurityContext);
 
-    return new HubClientProcessorCouplingTwoConnections(webSocketSecurityContext, (HubClient)client, hubConnection, hubConnectionIndividual);
+    return new HubClientProcessorCouplingTwoConnections(webSocketSecurityContext, (HubClient)client, hubConnection, webSocketConnection);
   }
 }

@@ -13,22 +13,22 @@ internal sealed class VncSession : IAsyncDisposable
 	#region Fields
 
 	/// <summary>Hub host.</summary>
-	private HubHost m_VncTask;
+	private HubHost m_HubHost;
 
 	#endregion
 
 	#region Constructor
 	/// <summary>Constructor.</summary>
-	/// <param name="p_ClickDelay">Passed to the hub host.</param>
+	/// <param name="p_Port">Passed to the hub host.</param>
 	/// <param name="p_ServerUri">Server URI.</param>
-	/// <param name="b_Insecure">Passed to the hub host.</param>
-	public VncSession(Int32 p_ClickDelay, Uri p_ServerUri, Boolean b_Insecure)
+	/// <param name="b_ValidateCertificate">Passed to the hub host.</param>
+	public VncSession(Int32 p_Port, Uri p_ServerUri, Boolean b_ValidateCertificate)
 	{
 		// Prepare the hub host.
-		this.m_VncTask = new HubHost(p_ClickDelay, p_ServerUri, b_Insecure);
+		this.m_HubHost = new HubHost(p_Port, p_ServerUri, b_ValidateCertificate);
 
 		// Register for shutdown.
-		this.m_VncTask.AddShutdownCallback(this.OnShutdownAsync);
+		this.m_HubHost.AddShutdownCallback(this.OnShutdownAsync);
 	}
 	#endregion
 
@@ -38,7 +38,7 @@ internal sealed class VncSession : IAsyncDisposable
 	public async Task StartAsync(CancellationToken p_Cancel)
 	{
 		// Start hub.
-		await this.m_VncTask.StartHubAsync(p_Cancel).ConfigureAwait(false);
+		await this.m_HubHost.StartHubAsync(p_Cancel).ConfigureAwait(false);
 
 		// Start VNC session.
 		await VncTools.StartVncSessionAsync(p_Cancel).ConfigureAwait(false);
@@ -49,17 +49,17 @@ internal sealed class VncSession : IAsyncDisposable
 	public async ValueTask DisposeAsync()
 	{
 		// Dispose hub host.
-		if (this.m_VncTask is HubHost s_VncTask)
+		if (this.m_HubHost is HubHost s_HubHost)
 		{
 			// Null.
-			this.m_VncTask = null;
+			this.m_HubHost = null;
 
 			// Stops the hub host.
-			s_VncTask.RemoveShutdownCallback(this.OnShutdownAsync);
-			await s_VncTask.StopHubAsync(CancellationToken.None);
+			s_HubHost.RemoveShutdownCallback(this.OnShutdownAsync);
+			await s_HubHost.StopHubAsync(CancellationToken.None);
 
 			// Dispose.
-			await s_VncTask.DisposeAsync();
+			await s_HubHost.DisposeAsync();
 		}
 	}
 

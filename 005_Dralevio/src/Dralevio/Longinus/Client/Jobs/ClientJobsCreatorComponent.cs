@@ -102,7 +102,7 @@ namespace Dralevio.Longinus.Client.Jobs
             WebDavSyncJob.JobTypeName,
             WebDavUploadJob.JobName,
             SleepClientJob.JobName,
-            RelayStopClientJob.JobName,
+            RelayStartClientJob.JobName,
             DeleteAllMachineLogsClientJob.JobName,
         };
 
@@ -142,8 +142,8 @@ namespace Dralevio.Longinus.Client.Jobs
                     return new WebDavUploadJob(m_Environment, m_WebDavConfig);
                 case SleepClientJob.JobName:
                     return new SleepClientJob();
-                case RelayStopClientJob.JobName:
-                    return new RelayStopClientJob(m_VncRepeater);
+                case RelayStartClientJob.JobName:
+                    return new RelayStartClientJob(m_VncRepeater);
                 case DeleteAllMachineLogsClientJob.JobName:
                     return new DeleteAllMachineLogsClientJob(m_LogMgr);
             }

@@ -7,12 +7,12 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 
-internal sealed class RelayStopClientJob : k_ClientJobBase
+internal sealed class RelayStartClientJob : k_ClientJobBase
 {
     public const string JobName = "ActivateScreen";
     private readonly VncSession vncSession;
 
-    public RelayStopClientJob(VncSession vncSession)
+    public RelayStartClientJob(VncSession vncSession)
         : base("ActivateScreen")
     {
         Requires.NotNull(vncSession, nameof(vncSession));
