@@ -93,7 +93,7 @@ namespace Dralevio.Longinus.Client.Jobs
             FileActionClientJob.JobName,
             k_WindowsClientJob.JobName,
             k_ScriptClientJob.JobName,
-            EnvironmentClientJob.JobName,
+            FileDownloadFromServerClientJob.JobName,
             k_RunClientJob.JobName,
             k_ScreenCaptureClientJob.JobName,
             k_ModifyConfigClientJob.JobName,
@@ -124,8 +124,8 @@ namespace Dralevio.Longinus.Client.Jobs
                     return new k_WindowsClientJob(m_JobPool, m_OsHelper, m_SkHelper);
                 case k_ScriptClientJob.JobName:
                     return new k_ScriptClientJob(m_JobPool);
-                case EnvironmentClientJob.JobName:
-                    return new EnvironmentClientJob(m_Environment);
+                case FileDownloadFromServerClientJob.JobName:
+                    return new FileDownloadFromServerClientJob(m_Environment);
                 case k_RunClientJob.JobName:
                     return new k_RunClientJob(m_Environment, m_ProcessHelper);
                 case k_ScreenCaptureClientJob.JobName:

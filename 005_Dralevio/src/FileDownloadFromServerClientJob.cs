@@ -14,12 +14,12 @@ using System.Security.Principal;
 /// <summary>
 /// Downloads a file from the server
 /// </summary>
-sealed class EnvironmentClientJob : k_ClientJobBase
+sealed class FileDownloadFromServerClientJob : k_ClientJobBase
 {
     public const string JobName = "FileDownloadFromServer";
     private IEnvironmentDescription environmentDescription;
 
-    public EnvironmentClientJob(IEnvironmentDescription environmentDescription) 
+    public FileDownloadFromServerClientJob(IEnvironmentDescription environmentDescription) 
         : base("FileDownloadFromServer")
     {
         if (environmentDescription == null)
