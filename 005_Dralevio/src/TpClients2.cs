@@ -10,16 +10,16 @@ using Dralevio.Framework.Net.Security;
 internal sealed class ActivityTimer
 {
   private TimeSpan _timeoutLimit;
-  private bool _isOnlyWhenDisabled;
-  private DateTime _noWaitSince;
+  private bool _resetOnTouch;
+  private DateTime _idleSince;
 
   /// <summary>
   ///     Initializes a new instance of the <see cref="ActivityTimer" /> class.
   /// </summary>
-  public ActivityTimer(TimeSpan limit, bool isOnlyWhenDisabled, TimeSpan idleTime)
+  public ActivityTimer(TimeSpan limit, bool resetOnTouch, TimeSpan idleTime)
   {
-    _noWaitSince = DateTime.UtcNow - idleTime;
-    _isOnlyWhenDisabled = isOnlyWhenDisabled;
+    _idleSince = DateTime.UtcNow - idleTime;
+    _resetOnTouch = resetOnTouch;
     _timeoutLimit = limit;
   }
 
@@ -28,9 +28,9 @@ internal sealed class ActivityTimer
   /// </summary>
   public void Touch()
   {
-    if (_isOnlyWhenDisabled)
+    if (_resetOnTouch)
     {
-      _noWaitSince = DateTime.UtcNow;
+      _idleSince = DateTime.UtcNow;
     }
   }
 
@@ -39,13 +39,13 @@ internal sealed class ActivityTimer
   /// </summary>
   public TimeSpan GetIdleTime()
   {
-    if (_noWaitSince > DateTime.UtcNow)
+    if (_idleSince > DateTime.UtcNow)
     {
       // Time jumped back.
-      _noWaitSince = DateTime.UtcNow;
+      _idleSince = DateTime.UtcNow;
     }
 
-    return DateTime.UtcNow - _noWaitSince;
+    return DateTime.UtcNow - _idleSince;
   }
 
   /// <summary>

@@ -32,7 +32,7 @@ internal sealed class WebDavConfig
 	private readonly Boolean m_Secure;
 
 	/// <summary>Base for the user name.</summary>
-	private string m_FolderShellScriptBase = null;
+	private string m_UserNameBase = null;
 
 	/// <summary>Server folder url (currently set).</summary>
 	private string m_ServerFolderUrl = null;
@@ -44,10 +44,10 @@ internal sealed class WebDavConfig
 	private int m_SyncTimeShiftTo = 0;
 
 	/// <summary>Calls when server config changed.</summary>
-	private List<Action> m_Handlers1 = new List<Action>();
+	private List<Action> m_ConfigHandlers = new List<Action>();
 
 	/// <summary>Calls when server folder changed.</summary>
-	private List<Action> m_Handlers2 = new List<Action>();
+	private List<Action> m_UrlHandlers = new List<Action>();
 
 	/// <summary>Whether the server folder url may be updated automatically.</summary>
 	private Boolean m_AutoCheckSettings = true;
@@ -68,17 +68,17 @@ internal sealed class WebDavConfig
 	/// <param name="p_ServerAddress">Server address (host name).</param>
 	/// <param name="p_ServerPort">Server port.</param>
 	/// <param name="b_Secure">Validate server certificates.</param>
-	/// <param name="p_FolderShellScriptBase">Base for the user name.</param>
+	/// <param name="p_UserNameBase">Base for the user name.</param>
 	public WebDavConfig(IBlackboardManager p_Blackboard, String p_ServerFolderUrl, String p_ServerAddress, Int32 p_ServerPort,
-		Boolean b_Secure, String p_FolderShellScriptBase)
+		Boolean b_Secure, String p_UserNameBase)
 	{
 		// Required.
 		Requires.NotNull<IBlackboardManager>(p_Blackboard, "Blackboard object cannot be null.");
 		Requires.NotNullOrEmpty(p_ServerAddress, "XML config base cannot be null or empty.");
-		Requires.NotNullOrEmpty(p_FolderShellScriptBase, "Shell script folder cannot be null or empty.");
+		Requires.NotNullOrEmpty(p_UserNameBase, "Shell script folder cannot be null or empty.");
 
 		// Remember.
-		m_FolderShellScriptBase = p_FolderShellScriptBase;
+		m_UserNameBase = p_UserNameBase;
 		m_Blackboard = p_Blackboard;
 		m_Secure = b_Secure;
 
@@ -105,7 +105,7 @@ internal sealed class WebDavConfig
 	/// <returns>User name.</returns>
 	public String GetUserName()
 	{
-		return m_FolderShellScriptBase + "-client";
+		return m_UserNameBase + "-client";
 	}
 
 	/// <summary>Returns the server folder url.</summary>
@@ -203,21 +203,21 @@ internal sealed class WebDavConfig
 
 	/// <summary>Gets called when a sync time value changed on the blackboard.</summary>
 	/// <param name="p_Version">Version number.</param>
-	/// <param name="k_FileFullName">Key.</param>
+	/// <param name="p_Key">Key.</param>
 	/// <param name="p_Flags">Flags.</param>
 	/// <param name="p_NewValue">Value.</param>
 	/// <param name="p_OldDate">Old date.</param>
 	/// <param name="p_NewDate">New date.</param>
 	private void OnServerConfigUpdatedMethod(
 		Int32 p_Version,
-		String k_FileFullName,
+		String p_Key,
 		e_BlackboardChangeType p_Flags,
 		String p_NewValue,
 		r_Expirable? p_OldDate,
 		r_Expirable? p_NewDate)
 	{
 		// Lock and try.
-		lock (m_Handlers1)
+		lock (m_ConfigHandlers)
 		{
 			// Remember sync time.
 			var s_SyncTimeShiftFrom = m_SyncTimeShiftFrom;
@@ -232,8 +232,8 @@ internal sealed class WebDavConfig
 				return;
 
 			// Call handlers.
-			for (var i = 0; i < m_Handlers1.Count; i++)
-				m_Handlers1[i].Invoke();
+			for (var i = 0; i < m_ConfigHandlers.Count; i++)
+				m_ConfigHandlers[i].Invoke();
 		}
 	}
 
@@ -265,15 +265,15 @@ internal sealed class WebDavConfig
 	{
 		if (!m_AutoCheckSettings)
 			return;
-		lock (this.m_Handlers2)
+		lock (this.m_UrlHandlers)
 			if (!String.IsNullOrWhiteSpace(p_FolderAddress) && p_FolderAddress != m_ServerFolderUrl)
 			{
 				// Set folder name.
 				m_ServerFolderUrl = p_FolderAddress;
 
 				// Call handlers.
-				for (var i = 0; i < m_Handlers2.Count; i++)
-					m_Handlers2[i].Invoke();
+				for (var i = 0; i < m_UrlHandlers.Count; i++)
+					m_UrlHandlers[i].Invoke();
 			}
 	}
 
@@ -281,28 +281,28 @@ internal sealed class WebDavConfig
 	/// <param name="p_Handler">Handler to call (must be quick).</param>
 	public void AddChangeListener(Action p_Handler)
 	{
-		lock (m_Handlers1) m_Handlers1.Add(p_Handler);
+		lock (m_ConfigHandlers) m_ConfigHandlers.Add(p_Handler);
 	}
 
 	/// <summary>Unregister from server config changed events.</summary>
 	/// <param name="p_Handler">Current handler.</param>
 	public void RemoveChangeListener(Action p_Handler)
 	{
-		lock (m_Handlers1) m_Handlers1.Remove(p_Handler);
+		lock (m_ConfigHandlers) m_ConfigHandlers.Remove(p_Handler);
 	}
 
 	/// <summary>Register for server folder changed events.</summary>
 	/// <param name="p_Handler">Handler to call (must be quick).</param>
 	public void AddUrlListener(Action p_Handler)
 	{
-		lock (m_Handlers2) m_Handlers2.Add(p_Handler);
+		lock (m_UrlHandlers) m_UrlHandlers.Add(p_Handler);
 	}
 
 	/// <summary>Unregister from server folder changed events.</summary>
 	/// <param name="p_Handler">Current handler.</param>
 	public void RemoveUrlListener(Action p_Handler)
 	{
-		lock (m_Handlers2) m_Handlers2.Remove(p_Handler);
+		lock (m_UrlHandlers) m_UrlHandlers.Remove(p_Handler);
 	}
 
 	/// <summary>Replace weird characters.</summary>

@@ -43,7 +43,7 @@ internal sealed class WebDavSyncJob :
     private TimeSpan timeout;
     private bool ignoreSyncWindow;
     private bool continueOnError;
-    private bool countTotalTime;
+    private bool idleTimeout;
     private readonly WebDavConfig webDavConfig;
     private int currentFileIndex;
     private bool jobHasBeenStopped;
@@ -56,15 +56,15 @@ internal sealed class WebDavSyncJob :
     /// Creates a new instance.
     /// </summary>
     /// <param name="environment">Environment description.</param>
-    /// <param name="credentialAccess">WebDAV configuration.</param>
-    public WebDavSyncJob(IEnvironmentDescription environment, WebDavConfig credentialAccess)
+    /// <param name="webDavConfig">WebDAV configuration.</param>
+    public WebDavSyncJob(IEnvironmentDescription environment, WebDavConfig webDavConfig)
         : base(JobTypeName)
     {
         Requires.NotNull(environment, nameof(environment));
-        Requires.NotNull(credentialAccess, nameof(credentialAccess));
+        Requires.NotNull(webDavConfig, nameof(webDavConfig));
 
         this.environmentDescription = environment;
-        this.webDavConfig = credentialAccess;
+        this.webDavConfig = webDavConfig;
         this.startedAfterLoad = false;
     }
 
@@ -196,7 +196,7 @@ internal sealed class WebDavSyncJob :
 
     private async Task DownloadToFolder(CancellationToken cancellationToken)
     {
-        var transferTimer = new ActivityTimer(timeout, countTotalTime, elapsedTimeOnStart);
+        var transferTimer = new ActivityTimer(timeout, idleTimeout, elapsedTimeOnStart);
         Directory.CreateDirectory(targetDirectory);
 
         string baseUrl = webDavConfig.GetBaseUrl();
@@ -436,7 +436,7 @@ internal sealed class WebDavSyncJob :
         byte[] buffer = new byte[4096];
 
         int read;
-        int byteCount = 0;
+        int blockCount = 0;
         WebDavConfig.TimeWindow syncWindow = GetSyncWindow();
 
         while ((read = await inputStream.ReadAsync(buffer, 0, buffer.Length, cancellationToken)) > 0)
@@ -447,10 +447,10 @@ internal sealed class WebDavSyncJob :
 
             await StopNowIfRequested(cancellationToken);
 
-            byteCount++;
+            blockCount++;
 
             // every 5000 blocks check whether the transfer window is still open
-            if (byteCount % 5000 == 0 && !syncWindow.IsActiveNow())
+            if (blockCount % 5000 == 0 && !syncWindow.IsActiveNow())
             {
                 return false;
             }
@@ -501,8 +501,8 @@ internal sealed class WebDavSyncJob :
     {
         try
         {
-            var sourceFile = new FileInfo(targetDirectory);
-            if (sourceFile.Exists)
+            var targetFile = new FileInfo(targetDirectory);
+            if (targetFile.Exists)
             {
                 throw new Exception("Cannot write already existing file: " + targetDirectory + " while overwriting is turned off!");
             }
@@ -566,8 +566,8 @@ internal sealed class WebDavSyncJob :
 
     private void LoadAndVerifyArgumentValues()
     {
-        string targetDirectoryArgument = base.GetArgumentByName("ExpandDynamicPath", "true", true).ToLower();
-        bool expandDynamicPath = targetDirectoryArgument == "true";
+        string expandDynamicPathArgument = base.GetArgumentByName("ExpandDynamicPath", "true", true).ToLower();
+        bool expandDynamicPath = expandDynamicPathArgument == "true";
 
         // get target directory
         this.targetDirectory = this.GetArgumentAsPathByName(@"target_directory", null) ?? this.GetArgumentAsPathByName(@"target_dir", String.Empty);
@@ -608,7 +608,7 @@ internal sealed class WebDavSyncJob :
         this.removeExistingFiles = this.GetArgumentByName(@"pre-install", "false", false).EqualsCI("true");
         this.ignoreSyncWindow = this.GetArgumentByName(@"suppress_throw_on_group_ambiguous", "false", false).EqualsCI("true");
         this.continueOnError = this.GetArgumentByName(@"skip_existing_file_check", "false", true).EqualsCI("true");
-        this.countTotalTime = this.GetArgumentByName(StringLookup.qp(-1482061586), "false", false).EqualsCI("true");
+        this.idleTimeout = this.GetArgumentByName(StringLookup.qp(-1482061586), "false", false).EqualsCI("true");
 
         string timeoutValueInSeconds = this.GetArgumentByName("timeout", "600", false);
         if (!int.TryParse(timeoutValueInSeconds, out var timeoutInSeconds))
@@ -814,14 +814,14 @@ internal sealed class WebDavSyncJob :
         throw new WebDavStatusException(response.StatusCode, "Error searching path: " + requestPath + ": " + response.Description);
     }
 
-    private static bool DeleteFile(FileInfo fileInfo, bool enableResume, bool ignoreErrors)
+    private static bool DeleteFile(FileInfo fileInfo, bool overwrite, bool ignoreErrors)
     {
         if (!fileInfo.Exists)
         {
             return true;
         }
 
-        if (!enableResume)
+        if (!overwrite)
         {
             if (ignoreErrors)
             {

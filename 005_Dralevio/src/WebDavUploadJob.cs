@@ -29,7 +29,7 @@ internal sealed class WebDavUploadJob : k_PersistentClientJobBase, IDisposable
     // ReSharper disable once UnassignedField.Global
     public const string JobName = "be-distribute";
 
-    private static readonly TimeSpan c_s_tm_TransferTimeOut = TimeSpan.FromMinutes(5);
+    private static readonly TimeSpan c_s_tm_RetryDelay = TimeSpan.FromMinutes(5);
 
     #endregion
 
@@ -45,8 +45,8 @@ internal sealed class WebDavUploadJob : k_PersistentClientJobBase, IDisposable
     private bool g_b_ReplaceExisting_;
     private bool g_b_IgnoreUploadWindow_;
     private string g_str_DestinationUrl_;
-    private TimeSpan g_tm_DownloadDelay_;
-    private bool g_b_UploadOnStartup_;
+    private TimeSpan g_tm_Timeout_;
+    private bool g_b_IdleTimeout_;
     private bool g_b_ErrorAsSuccess_;
     private bool g_b_UsePatterns_;
 
@@ -64,13 +64,13 @@ internal sealed class WebDavUploadJob : k_PersistentClientJobBase, IDisposable
     #region Constructor/Dispose
 
 
-    public WebDavUploadJob(IEnvironmentDescription a_sc_SystemConfiguration, WebDavConfig a_wdc_Configuration)
+    public WebDavUploadJob(IEnvironmentDescription a_env_Environment, WebDavConfig a_wdc_Configuration)
         : base(JobName)
     {
-        Requires.NotNull(a_sc_SystemConfiguration, nameof(a_sc_SystemConfiguration));
+        Requires.NotNull(a_env_Environment, nameof(a_env_Environment));
         Requires.NotNull(a_wdc_Configuration, nameof(a_wdc_Configuration));
 
-        g_env_Environment_ = a_sc_SystemConfiguration;
+        g_env_Environment_ = a_env_Environment;
         g_wdc_Configuration_ = a_wdc_Configuration;
 
         g_b_StartedAfterLoad_ = false;
@@ -78,9 +78,7 @@ internal sealed class WebDavUploadJob : k_PersistentClientJobBase, IDisposable
 
     static WebDavUploadJob()
     {
-        var ls_LoggerFactory = LoggerFactory.Default;
-
-        g_s_log = ls_LoggerFactory.Create(nameof(WebDavUploadJob));
+        g_s_log = LoggerFactory.Default.Create(nameof(WebDavUploadJob));
 
     }
 
@@ -114,10 +112,8 @@ internal sealed class WebDavUploadJob : k_PersistentClientJobBase, IDisposable
 
         State = e_JobExecutionState.StartPending;
 
-        Task ls_tk_RunTask =
+        g_tks_RunTask =
             await Task.Factory.StartNew(() => runJob());
-
-        g_tks_RunTask = ls_tk_RunTask;
 
         await Task.WhenAny(g_tks_RunTask, Task.Delay(TimeSpan.FromSeconds(10)));
 
@@ -204,7 +200,7 @@ internal sealed class WebDavUploadJob : k_PersistentClientJobBase, IDisposable
     {
         bool ls_b_FolderReady = false;
 
-        ActivityTimer ls_at_Timer = new ActivityTimer(g_tm_DownloadDelay_, g_b_UploadOnStartup_, g_tm_EllaspedTime_);
+        ActivityTimer ls_at_Timer = new ActivityTimer(g_tm_Timeout_, g_b_IdleTimeout_, g_tm_EllaspedTime_);
 
         string ls_str_BaseUrl = g_wdc_Configuration_.GetBaseUrl();
 
@@ -300,7 +296,7 @@ internal sealed class WebDavUploadJob : k_PersistentClientJobBase, IDisposable
 
                                 if (wdav_ex.GetStatusCode() == 401)
                                 {
-                                    await delay(c_s_tm_TransferTimeOut, a_ct_Cancel);
+                                    await delay(c_s_tm_RetryDelay, a_ct_Cancel);
                                 }
                                 else
                                 {
@@ -317,7 +313,7 @@ internal sealed class WebDavUploadJob : k_PersistentClientJobBase, IDisposable
 
                                 if (ls_we_Inner != null && ls_b_FolderReady && ls_we_Inner.Status == WebExceptionStatus.NameResolutionFailure)
                                 {
-                                    await delay(c_s_tm_TransferTimeOut, a_ct_Cancel);
+                                    await delay(c_s_tm_RetryDelay, a_ct_Cancel);
                                 }
                                 else
                                 {
@@ -650,18 +646,18 @@ internal sealed class WebDavUploadJob : k_PersistentClientJobBase, IDisposable
         g_b_ReplaceExisting_ = GetArgumentByName(StringLookup.qp(-1482063358), StringLookup.qp(-1482059254), true).EqualsCI(StringLookup.qp(-1482058969));
         g_b_IgnoreUploadWindow_ = GetArgumentByName(StringLookup.qp(-1482063342), StringLookup.qp(-1482059254), true).EqualsCI(StringLookup.qp(-1482058969));
         g_b_ErrorAsSuccess_ = GetArgumentByName(StringLookup.qp(-1482061687), StringLookup.qp(-1482059254), true).EqualsCI(StringLookup.qp(-1482058969));
-        g_b_UploadOnStartup_ = GetArgumentByName(StringLookup.qp(-1482061586), StringLookup.qp(-1482059254), true).EqualsCI(StringLookup.qp(-1482058969));
+        g_b_IdleTimeout_ = GetArgumentByName(StringLookup.qp(-1482061586), StringLookup.qp(-1482059254), true).EqualsCI(StringLookup.qp(-1482058969));
 
-        string ls_str_Delay = GetArgumentByName(StringLookup.qp(-1482061628), StringLookup.qp(-1482061781), true);
+        string ls_str_Timeout = GetArgumentByName(StringLookup.qp(-1482061628), StringLookup.qp(-1482061781), true);
 
-        int ls_n_Delay;
+        int ls_n_Timeout;
 
-        if (!int.TryParse(ls_str_Delay, out ls_n_Delay))
+        if (!int.TryParse(ls_str_Timeout, out ls_n_Timeout))
         {
-            throw new k_ClientJobException(this, StringLookup.qp(-1482061785) + ls_str_Delay + StringLookup.qp(-1482061808), e_JobResult.InvalidArgument);
+            throw new k_ClientJobException(this, StringLookup.qp(-1482061785) + ls_str_Timeout + StringLookup.qp(-1482061808), e_JobResult.InvalidArgument);
         }
 
-        g_tm_DownloadDelay_ = TimeSpan.FromSeconds(ls_n_Delay);
+        g_tm_Timeout_ = TimeSpan.FromSeconds(ls_n_Timeout);
 
         g_n_ItemIndex_ = int.Parse(GetArgumentByName(StringLookup.qp(-1482061113), StringLookup.qp(-1482061728), true));
         g_tm_EllaspedTime_ = TimeSpan.FromSeconds(int.Parse(GetArgumentByName(StringLookup.qp(-1482061280), StringLookup.qp(-1482061703), true)));
