@@ -7,15 +7,15 @@ internal interface ITorrentJob
 {
 	byte[] GetData();
 
-	void Start(k_TorrentTask task, string path, ITorrentTaskObserver observer, WebDavConfig webDavConfig);
+	void Initialize(k_TorrentTask task, string path, ITorrentTaskObserver observer, WebDavConfig webDavConfig);
 
 	string GetName();
 
 	SessionState GetState();
 
-	void Stop();
+	void Start();
 
-	void Remove();
+	void Stop();
 
 	k_TorrentTask GetTask();
 }

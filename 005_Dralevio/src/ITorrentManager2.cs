@@ -7,19 +7,19 @@ using Dralevio.Longinus.Common.Torrent;
 /// </summary>
 internal interface ITorrentManager2
 {
-	void Start(k_TorrentTask task, string path, EventWaitHandle waitHandle);
+	void Add(k_TorrentTask task, string path, EventWaitHandle waitHandle);
 
 	k_TorrentTask GetTask(string id);
 
 	SessionState GetState(string id);
 
-	void Cancel(string id);
+	void Remove(string id);
 
-	void Stop(string id, EventWaitHandle waitHandle);
+	void Start(string id, EventWaitHandle waitHandle);
 
 	void AddStateListener(Action<ITorrentManager2, k_TorrentTask, SessionState> listener);
 
 	void RemoveStateListener(Action<ITorrentManager2, k_TorrentTask, SessionState> listener);
 
-	void Remove(string id);
+	void Stop(string id);
 }

@@ -12,7 +12,7 @@ internal interface ITorrentTaskObserver
 
 	void OnFailed(ITorrentJob job, Exception exception);
 
-	void OnCompleted(ITorrentJob job);
+	void OnStateChanged(ITorrentJob job);
 
 	void OnRemoved(ITorrentJob job);
 }

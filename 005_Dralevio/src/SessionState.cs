@@ -2,87 +2,87 @@ using System.Text.Json;
 using NLog;
 
 /// <summary>
-/// Holds a timestamp, two state flags and a label.
+/// Holds the bytes downloaded, two state flags and an error text.
 /// </summary>
 internal sealed class SessionState
 {
-  private long _downloadId;
-  private bool _isRunning;
-  private bool _isProtected;
-  private string? _downloadDirectory;
+  private long _bytesDownloaded;
+  private bool _isComplete;
+  private bool _isFailed;
+  private string? _error;
 
   /// <summary>
   /// Initializes a new instance of the <see cref="SessionState"/> class.
   /// </summary>
-  public SessionState(long id, bool isRunning, bool isProtected)
+  public SessionState(long bytesDownloaded, bool isComplete, bool isFailed)
   {
-    SetTimestamp(id);
-    SetIsActive(isRunning);
-    SetIsPaused(isProtected);
-    SetLabel(null);
+    SetBytesDownloaded(bytesDownloaded);
+    SetIsComplete(isComplete);
+    SetIsFailed(isFailed);
+    SetError(null);
   }
 
   /// <summary>
-  ///   Gets the timestamp.
+  ///   Gets the bytes downloaded.
   /// </summary>
-  public long GetTimestamp()
+  public long GetBytesDownloaded()
   {
-    return _downloadId;
+    return _bytesDownloaded;
   }
 
   /// <summary>
-  ///   Sets the timestamp.
+  ///   Sets the bytes downloaded.
   /// </summary>
-  public void SetTimestamp(long value)
+  public void SetBytesDownloaded(long value)
   {
-    _downloadId = value;
+    _bytesDownloaded = value;
   }
 
   /// <summary>
-  ///   Gets a value indicating whether the state is active.
+  ///   Gets a value indicating whether the download is complete.
   /// </summary>
-  public bool GetIsActive()
+  public bool GetIsComplete()
   {
-    return _isRunning;
+    return _isComplete;
   }
 
   /// <summary>
-  ///   Sets a value indicating whether the state is active.
+  ///   Sets a value indicating whether the download is complete.
   /// </summary>
-  public void SetIsActive(bool value)
+  public void SetIsComplete(bool value)
   {
-    _isRunning = value;
+    _isComplete = value;
   }
 
   /// <summary>
-  ///   Gets a value indicating whether the state is paused.
+  ///   Gets a value indicating whether the download failed.
   /// </summary>
-  public bool GetIsPaused()
+  public bool GetIsFailed()
   {
-    return _isProtected;
+    return _isFailed;
   }
 
   /// <summary>
-  ///   Sets a value indicating whether the state is paused.
+  ///   Sets a value indicating whether the download failed.
   /// </summary>
-  public void SetIsPaused(bool value)
+  public void SetIsFailed(bool value)
   {
-    _isProtected = value;
+    _isFailed = value;
   }
 
   /// <summary>
-  ///   Gets the label.
+  ///   Gets the error text.
   /// </summary>
-  public string? GetLabel()
+  public string? GetError()
   {
-    return _downloadDirectory;
+    return _error;
   }
 
   /// <summary>
-  ///   Sets the label.
+  ///   Sets the error text.
   /// </summary>
-  public void SetLabel(string? value)
+  public void SetError(string? value)
   {
-    _downloadDirectory = value;
+    _error = value;
   }
 }

@@ -45,7 +45,7 @@ internal sealed class TorrentManagerProxy : ITorrentManager2, IDisposable
     StateChanged = null;
   }
 
-  public void Remove(string hash)
+  public void Stop(string hash)
   {
     if (_controlledHashes is null)
     {
@@ -55,13 +55,13 @@ internal sealed class TorrentManagerProxy : ITorrentManager2, IDisposable
     _torrentManager.Stop(hash);
   }
 
-  public void Cancel(string hash)
+  public void Remove(string hash)
   {
     _torrentManager.Remove(hash);
     _controlledHashes!.Remove(hash);
   }
 
-  public void Start(k_TorrentTask torrentTask, string targetDir, EventWaitHandle stateChangedEvent)
+  public void Add(k_TorrentTask torrentTask, string targetDir, EventWaitHandle stateChangedEvent)
   {
     if (_controlledHashes is null)
     {
@@ -83,7 +83,7 @@ internal sealed class TorrentManagerProxy : ITorrentManager2, IDisposable
     return state is null ? null : new SessionState(state.DataBytesDownloaded, state.Complete, state.IsFailed());
   }
 
-  public void Stop(string hash, EventWaitHandle stateChangedEvent)
+  public void Start(string hash, EventWaitHandle stateChangedEvent)
   {
     if (_controlledHashes is null)
     {

@@ -28,17 +28,17 @@ internal sealed class TorrentSyncService : ITorrentManager2, ITorrentTaskObserve
     private          WebDavConfig                        _WebDavConfig;
     private          ILoggerFactory                      _LoggerFactory;
     private          event Action <ITorrentManager2, k_TorrentTask, SessionState>?
-	                                                     TorrentProgressBytes;
+	                                                     StateChanged;
     private          TorrentClientStateManager           _TorrentClientStateManager;
     private readonly TaskLoop                            _TaskLoop;
 
     public TorrentSyncService( ILoggerFactory loggerFactory, string hostBaseDir, TorrentClientStateManager torrentClientStateManager,
 							  WebDavConfig webDavConfig,
-							  IBlackboardManager blackboardManagerManager,
+							  IBlackboardManager blackboardManager,
 							  TaskLoop taskLoop ) {
         Microsoft.Requires.NotNull( torrentClientStateManager, nameof( torrentClientStateManager ) );		
 		Microsoft.Requires.NotNull( taskLoop, nameof( taskLoop ) );
-		Microsoft.Requires.NotNull( blackboardManagerManager, nameof( blackboardManagerManager ) );
+		Microsoft.Requires.NotNull( blackboardManager, nameof( blackboardManager ) );
 		Microsoft.Requires.NotNull( loggerFactory, nameof( loggerFactory ) );
         _Logger = loggerFactory.Create( nameof( TorrentSyncService ) );
         _LoggerFactory = loggerFactory;
@@ -47,11 +47,11 @@ internal sealed class TorrentSyncService : ITorrentManager2, ITorrentTaskObserve
         _RemoteBaseDir			   = webDavConfig.GetBaseUrl();
         _HostBaseDir               = hostBaseDir;
         _TorrentClientStateManager = torrentClientStateManager;
-        _BlackboardManager         = blackboardManagerManager;
+        _BlackboardManager         = blackboardManager;
         _TaskLoop                  = taskLoop;
     }
 
-    public void Start( k_TorrentTask torrentTaskDesc, string downloadUrl, EventWaitHandle initFinished ) {
+    public void Add( k_TorrentTask torrentTaskDesc, string downloadUrl, EventWaitHandle initFinished ) {
         if ( torrentTaskDesc == null ) throw new ArgumentNullException( nameof( torrentTaskDesc ) );
         var torrentTaskDesc_ = (k_TorrentTask) torrentTaskDesc.Clone();
 
@@ -83,7 +83,7 @@ internal sealed class TorrentSyncService : ITorrentManager2, ITorrentTaskObserve
 			entry.SetRelativePath( downloadUrl );
 			entry.SetStatus( torrentState );
 			_TorrentTaskMap.Add( infoHash64, entry );
-			Stop( infoHash64, initFinished );
+			Start( infoHash64, initFinished );
 		} );
     }
 
@@ -100,7 +100,7 @@ internal sealed class TorrentSyncService : ITorrentManager2, ITorrentTaskObserve
         }
     }
 
-    public void Cancel( string infoHash64 ) {
+    public void Remove( string infoHash64 ) {
         string infoHash64_ = infoHash64;
         if ( string.IsNullOrEmpty(infoHash64_) ) {
             throw new ArgumentException( "Torrent state id must not be null or empty", nameof(infoHash64) );
@@ -108,7 +108,7 @@ internal sealed class TorrentSyncService : ITorrentManager2, ITorrentTaskObserve
         try {
             _TaskLoop.QueueWait( () => {
 				// Let's try to stop it (no-op if already stopped)
-				Remove( infoHash64_ );
+				Stop( infoHash64_ );
 
 				// Remove from local list
 				_TorrentTaskMap.Remove( infoHash64_ );
@@ -123,7 +123,7 @@ internal sealed class TorrentSyncService : ITorrentManager2, ITorrentTaskObserve
         }
     }
 
-    public void Stop( string infoHash64, EventWaitHandle notification) {
+    public void Start( string infoHash64, EventWaitHandle notification) {
         if ( infoHash64 == null ) {
             throw new ArgumentNullException( nameof(infoHash64) );
         }
@@ -132,12 +132,12 @@ internal sealed class TorrentSyncService : ITorrentManager2, ITorrentTaskObserve
                 var torrentTask = findTorrentTaskExtByInfoHash( infoHash64 );
                 var torrentTaskDesc = torrentTask.GetTask();
 
-                if ( torrentTaskDesc.IsRunning && torrentTask.GetStatus().GetIsActive() ) {
+                if ( torrentTaskDesc.IsRunning && torrentTask.GetStatus().GetIsComplete() ) {
                     return;
                 }
 
                 torrentTaskDesc.IsRunning = true;
-                torrentTask.GetStatus().SetIsPaused( false );
+                torrentTask.GetStatus().SetIsFailed( false );
                 _Logger.Debug( $"StartTorrent( {infoHash64}, ... ). DownloadDir= {torrentTask.GetTask().DownloadDir}" );
                 updateTorrentManagers_sys( torrentTask );
             } );
@@ -154,16 +154,16 @@ internal sealed class TorrentSyncService : ITorrentManager2, ITorrentTaskObserve
     #region Progress events
 
     public void AddStateListener( Action<ITorrentManager2, k_TorrentTask, SessionState> listener ) {
-        TorrentProgressBytes += listener;
+        StateChanged += listener;
     }
 
     public void RemoveStateListener( Action<ITorrentManager2, k_TorrentTask, SessionState> listener ) {
-        TorrentProgressBytes -= listener;
+        StateChanged -= listener;
     }
 
     #endregion
 
-    public void Remove( string infoHash64 ) {
+    public void Stop( string infoHash64 ) {
         if ( infoHash64 == null ) {
             throw new ArgumentNullException( nameof(infoHash64) );
         }
@@ -212,7 +212,7 @@ internal sealed class TorrentSyncService : ITorrentManager2, ITorrentTaskObserve
         _TaskLoop.Queue( () => onEngineChanged_sys( downloadContext ) );
     }
 
-    void ITorrentTaskObserver.OnCompleted( ITorrentJob downloadContext) {
+    void ITorrentTaskObserver.OnStateChanged( ITorrentJob downloadContext) {
         //Queue on TaskLoop, otherwise exceptions would get lost.
         try {
             _TaskLoop.Queue( () => {
@@ -234,14 +234,14 @@ internal sealed class TorrentSyncService : ITorrentManager2, ITorrentTaskObserve
 		_Disposed = true;
         if ( null != _engine ) {
             try {
-                _engine.Remove();
+                _engine.Stop();
                 _engine.Dispose();
             } catch ( Exception ex ) {
 				_Logger.Error( ex, "Exception raised while disposing ClientEngine: " + ex.Message );
             }
         }
         _engine = null;
-        TorrentProgressBytes = null;
+        StateChanged = null;
         _Logger.Debug( "Torrent client dispose()'ed" );
     }
 
@@ -262,7 +262,7 @@ internal sealed class TorrentSyncService : ITorrentManager2, ITorrentTaskObserve
 
         foreach ( string infoHash64 in _TorrentTaskMap.Keys ) {
             TaskEntry torrentTask = _TorrentTaskMap[ infoHash64 ];
-            if ( torrentTask.GetTask().IsRunning && !torrentTask.GetStatus().GetIsPaused() && !torrentTask.GetStatus().GetIsActive() ) {
+            if ( torrentTask.GetTask().IsRunning && !torrentTask.GetStatus().GetIsFailed() && !torrentTask.GetStatus().GetIsComplete() ) {
                 updateTorrentManagers_sys( torrentTask );
             }
         }
@@ -288,14 +288,14 @@ internal sealed class TorrentSyncService : ITorrentManager2, ITorrentTaskObserve
             }
 
             _engine = new TorrentDownloader( _LoggerFactory );
-            _engine.Start( torrentTask.GetTask(), outputPath, this, _WebDavConfig );
-            _engine.Stop();
+            _engine.Initialize( torrentTask.GetTask(), outputPath, this, _WebDavConfig );
+            _engine.Start();
 			_Logger.Debug( "Done starting download" );
         } else {
             if ( _engine == null || (object) _engine.GetTask() != torrentTask.GetTask() ) {
                 return;
             }
-            _engine.Remove();
+            _engine.Stop();
             _engine.Dispose();
             _engine = null;
             _Logger.Debug( "Stopped torrent download" );
@@ -325,23 +325,23 @@ internal sealed class TorrentSyncService : ITorrentManager2, ITorrentTaskObserve
 
         if ( !_TorrentClientStateManager.TryGetState( downloadContext.GetName(), out var peerState ) ) {
             peerState = new k_TorrentPeerState {
-                Complete = downloadContext.GetState().GetIsActive(),
-                DataBytesDownloaded = downloadContext.GetState().GetTimestamp(),
+                Complete = downloadContext.GetState().GetIsComplete(),
+                DataBytesDownloaded = downloadContext.GetState().GetBytesDownloaded(),
                 InfoHash64 = downloadContext.GetName(),
                 LastTrackerUpdate = new DateTime(0, DateTimeKind.Utc),
                 Name = downloadContext.GetTask().GetTorrent().Name,
                 BitMap = downloadContext.GetData(),
                 PieceCount = downloadContext.GetData().Length,
             };
-            peerState.SetFailed( downloadContext.GetState().GetIsPaused() );
+            peerState.SetFailed( downloadContext.GetState().GetIsFailed() );
         }
-        else if ( peerState.DataBytesDownloaded != downloadContext.GetState().GetTimestamp() 
-            || peerState.Complete != downloadContext.GetState().GetIsActive()
-            || peerState.IsFailed() != downloadContext.GetState().GetIsPaused() ) {
+        else if ( peerState.DataBytesDownloaded != downloadContext.GetState().GetBytesDownloaded() 
+            || peerState.Complete != downloadContext.GetState().GetIsComplete()
+            || peerState.IsFailed() != downloadContext.GetState().GetIsFailed() ) {
 
-			peerState.DataBytesDownloaded = downloadContext.GetState().GetTimestamp();
-            peerState.Complete = downloadContext.GetState().GetIsActive();
-            peerState.SetFailed( downloadContext.GetState().GetIsPaused() );
+			peerState.DataBytesDownloaded = downloadContext.GetState().GetBytesDownloaded();
+            peerState.Complete = downloadContext.GetState().GetIsComplete();
+            peerState.SetFailed( downloadContext.GetState().GetIsFailed() );
             peerState.BitMap = downloadContext.GetData();
         }
         else { 
@@ -353,7 +353,7 @@ internal sealed class TorrentSyncService : ITorrentManager2, ITorrentTaskObserve
 			peerState.Progress = peerState.CalculateProgress( 0, peerState.PieceCount - 1 );
 
 			_TorrentClientStateManager.SetState( downloadContext.GetName(), peerState, TimeSpan.FromDays( 150 ) );
-			TorrentProgressBytes?.Invoke( this, downloadContext.GetTask(), downloadContext.GetState() );
+			StateChanged?.Invoke( this, downloadContext.GetTask(), downloadContext.GetState() );
         }
         catch ( Exception ex ) {
             _Logger.Error( ex, "updateTorrentState_sys(): Update new state error: " + ex.Message );

@@ -18,23 +18,23 @@ using WebDav;
 
 internal sealed class TorrentDownloader : ITorrentJob, IDisposable
 {
-    public void Start(k_TorrentTask task, string serverUri, ITorrentTaskObserver fileActionScheduler, WebDavConfig clientFactory)
+    public void Initialize(k_TorrentTask task, string serverUri, ITorrentTaskObserver observer, WebDavConfig webDavConfig)
     {
         Requires.NotNull(task, nameof(task));
-        Requires.NotNull(fileActionScheduler, nameof(fileActionScheduler));
-        Requires.NotNull(clientFactory, nameof(clientFactory));
+        Requires.NotNull(observer, nameof(observer));
+        Requires.NotNull(webDavConfig, nameof(webDavConfig));
         Requires.NotNullOrEmpty(serverUri, nameof(serverUri));
 
         m_TorrentTask = task;
         m_ServerUri = new Uri(serverUri);
-        m_ClientFactoryAuth = clientFactory;
-        m_FileActionScheduler = fileActionScheduler;
+        m_WebDavConfig = webDavConfig;
+        m_Observer = observer;
 
         m_Torrent = m_TorrentTask.GetTorrent();
 
         m_DownloadMap = new byte[m_Torrent.Files.Max(f => f.EndPieceIndex) + 1];
 
-        m_Statistics = new SessionState(0, false, false);
+        m_State = new SessionState(0, false, false);
     }
 
     [System.Diagnostics.CodeAnalysis.SuppressMessage("Reliability", "CA2012:Use ValueTasks correctly", Justification = "Boolshit")]
@@ -44,7 +44,7 @@ internal sealed class TorrentDownloader : ITorrentJob, IDisposable
 
         try
         {
-            m_FileActionScheduler.OnStarted(this, cancellationToken);
+            m_Observer.OnStarted(this, cancellationToken);
 
             List<TorrentFile> downloadFiles;
             {
@@ -58,9 +58,9 @@ internal sealed class TorrentDownloader : ITorrentJob, IDisposable
                 }
             }
 
-            var client = m_ClientFactoryAuth.CreateClient(m_ServerUri.ToString());
+            var client = m_WebDavConfig.CreateClient(m_ServerUri.ToString());
 
-            m_FileActionScheduler.OnCompleted(this);
+            m_Observer.OnStateChanged(this);
 
             for (int i = 0; i < downloadFiles.Count; ++i)
             {
@@ -120,7 +120,7 @@ internal sealed class TorrentDownloader : ITorrentJob, IDisposable
 
                         VisualizeDownloadedFiles(downloadFiles, i + 1, downloadFiles.Count - i - 1);
 
-                        m_FileActionScheduler.OnCompleted(this);
+                        m_Observer.OnStateChanged(this);
 
                         m_Logger.Info("Successfully downloaded file: {FilePath}", (object) fullFilePath);
 
@@ -171,22 +171,22 @@ internal sealed class TorrentDownloader : ITorrentJob, IDisposable
                 }
             }
 
-            m_Statistics.SetIsActive(true);
+            m_State.SetIsComplete(true);
 
-            m_FileActionScheduler.OnCompleted(this);
+            m_Observer.OnStateChanged(this);
 
-            m_FileActionScheduler.OnFinished(this);
+            m_Observer.OnFinished(this);
         }
         catch (OperationCanceledException)
         {
-            m_FileActionScheduler.OnStopped(this);
+            m_Observer.OnStopped(this);
         }
         catch (Exception ex)
         {
-            m_Statistics.SetIsPaused(true);
-            m_Statistics.SetLabel(ex.Message);
-            m_FileActionScheduler.OnCompleted(this);
-            m_FileActionScheduler.OnFailed(this, ex);
+            m_State.SetIsFailed(true);
+            m_State.SetError(ex.Message);
+            m_Observer.OnStateChanged(this);
+            m_Observer.OnFailed(this, ex);
         }
 
         m_Logger.Debug("Download finished");
@@ -198,13 +198,13 @@ internal sealed class TorrentDownloader : ITorrentJob, IDisposable
 
         var result = new List<TorrentFile>();
 
-        foreach (var bonjour in m_Torrent.Files)
+        foreach (var torrentFile in m_Torrent.Files)
         {
-            string path = bonjour.Path;
+            string path = torrentFile.Path;
 
             if (Path.GetFileName(path).StartsWithCI(".sk"))
             {
-                fullSize += bonjour.Length;
+                fullSize += torrentFile.Length;
                 continue;
             }
 
@@ -212,15 +212,15 @@ internal sealed class TorrentDownloader : ITorrentJob, IDisposable
 
             if (info.Exists)
             {
-                fullSize += bonjour.Length;
+                fullSize += torrentFile.Length;
 
-                if (info.Length == bonjour.Length)
+                if (info.Length == torrentFile.Length)
                 {
                     continue;
                 }
             }
 
-            result.Add(bonjour);
+            result.Add(torrentFile);
         }
 
         return result;
@@ -259,10 +259,10 @@ internal sealed class TorrentDownloader : ITorrentJob, IDisposable
             await output.WriteAsync(buffer.AsMemory(0, read), cancellationToken).ConfigureAwait(false);
 
             var state = GetState();
-            state.SetTimestamp(state.GetTimestamp() + read);
+            state.SetBytesDownloaded(state.GetBytesDownloaded() + read);
             if (++totalIterations % 5000 == 0)
             {
-                m_FileActionScheduler.OnCompleted(this);
+                m_Observer.OnStateChanged(this);
             }
         }
     }
@@ -276,9 +276,9 @@ internal sealed class TorrentDownloader : ITorrentJob, IDisposable
     private Uri m_ServerUri = null;
     private string m_InfoHash64 = null;
     private Torrent m_Torrent = null;
-    private ITorrentTaskObserver m_FileActionScheduler = null;
-    private WebDavConfig m_ClientFactoryAuth = null;
-    private SessionState m_Statistics = null;
+    private ITorrentTaskObserver m_Observer = null;
+    private WebDavConfig m_WebDavConfig = null;
+    private SessionState m_State = null;
     private byte[] m_DownloadMap = null;
     private readonly ILogger m_Logger;
     private readonly CancellationTokenSource m_CancellationTokenSource = new();
@@ -300,12 +300,12 @@ internal sealed class TorrentDownloader : ITorrentJob, IDisposable
         return m_InfoHash64;
     }
 
-    public SessionState GetState() => m_Statistics;
+    public SessionState GetState() => m_State;
     public k_TorrentTask GetTask() => m_TorrentTask;
     public byte[] GetData() => m_DownloadMap;
 
     [System.Diagnostics.CodeAnalysis.SuppressMessage("Reliability", "CA2012:Use ValueTasks correctly", Justification = "Boolshit")]
-    public void Stop()
+    public void Start()
     {
         if (m_TaskEntryPoint is not null)
         {
@@ -318,7 +318,7 @@ internal sealed class TorrentDownloader : ITorrentJob, IDisposable
     }
 
     [System.Diagnostics.CodeAnalysis.SuppressMessage("Reliability", "CA2012:Use ValueTasks correctly", Justification = "Boolshit")]
-    public void Remove()
+    public void Stop()
     {
         if (m_TaskEntryPoint is null)
         {
@@ -333,7 +333,7 @@ internal sealed class TorrentDownloader : ITorrentJob, IDisposable
 
     public void Dispose()
     {
-        Remove();
+        Stop();
         GC.SuppressFinalize(this);
     }
 
