@@ -50,7 +50,7 @@ internal sealed class LogFileWatchdog : Dralevio.Framework.Processing.ProcessorW
 
   private async Task CheckLoopAsync()
   {
-    int port2Counter = 0;
+    int staleCheckCount = 0;
 
     while (!StopCancellationToken.IsCancellationRequested)
     {
@@ -63,25 +63,25 @@ internal sealed class LogFileWatchdog : Dralevio.Framework.Processing.ProcessorW
         break;
       }
 
-      CheckDisconnected(out bool disconnected, out string? lastMessage, out DateTimeOffset lastTimestamp);
-      if (disconnected)
+      CheckConnected(out bool connected, out string? lastMessage, out DateTimeOffset lastTimestamp);
+      if (connected)
       {
-        if ((port2Counter >= 2) || _sendRecoveryAlert)
+        if ((staleCheckCount >= 2) || _sendRecoveryAlert)
         {
           _sendRecoveryAlert = false;
           SendRecoveryAlert(lastTimestamp);
         }
 
-        port2Counter = 0;
+        staleCheckCount = 0;
       }
       else
       {
-        if (port2Counter <= 2)
+        if (staleCheckCount <= 2)
         {
-          port2Counter++;
+          staleCheckCount++;
         }
 
-        if ((port2Counter == 2))
+        if ((staleCheckCount == 2))
         {
           _sendRecoveryAlert = false;
           SendDisconnectionAlert(lastMessage);
@@ -92,13 +92,13 @@ internal sealed class LogFileWatchdog : Dralevio.Framework.Processing.ProcessorW
     Log.Info("Check loop stopped.");
   }
 
-  private void CheckDisconnected(out bool disconnected, out string? lastMessage, out DateTimeOffset lastTimestamp)
+  private void CheckConnected(out bool connected, out string? lastMessage, out DateTimeOffset lastTimestamp)
   {
     lastTimestamp = default;
-    disconnected = CheckDisconnected(out lastMessage) && DateTimeOffset.TryParse(lastMessage, CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal, out lastTimestamp) && ((DateTimeOffset.UtcNow - DisconnectionTimeout) < lastTimestamp) && (lastTimestamp < DateTimeOffset.UtcNow);
+    connected = ReadLastMessage(out lastMessage) && DateTimeOffset.TryParse(lastMessage, CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal, out lastTimestamp) && ((DateTimeOffset.UtcNow - DisconnectionTimeout) < lastTimestamp) && (lastTimestamp < DateTimeOffset.UtcNow);
   }
 
-  private bool CheckDisconnected(out string? lastMessage)
+  private bool ReadLastMessage(out string? lastMessage)
   {
     lastMessage = null;
     if (!File.Exists(_checkFile))

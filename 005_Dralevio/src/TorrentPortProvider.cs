@@ -11,16 +11,16 @@ internal sealed class TorrentPortProvider
 {
   private readonly ILogger _log;
   private readonly IBlackboardManager _globalBlackboard;
-  private readonly TimeSpan _idleTimeDetector;
+  private readonly TimeSpan _expiration;
 
   /// <summary>
   /// Initializes a new instance of the <see cref="TorrentPortProvider"/> class.
   /// </summary>
-  public TorrentPortProvider(ILogger log, IBlackboardManager globalBlackboard, TimeSpan idleTimeDetector)
+  public TorrentPortProvider(ILogger log, IBlackboardManager globalBlackboard, TimeSpan expiration)
   {
     _log = log;
     _globalBlackboard = globalBlackboard;
-    _idleTimeDetector = idleTimeDetector;
+    _expiration = expiration;
   }
 
   internal int GetOrAssignPort()
@@ -35,7 +35,7 @@ internal sealed class TorrentPortProvider
         TimeSpan timeSinceManagedBy = dateTime - DateTime.UtcNow;
         if (timeSinceManagedBy.TotalDays < 30)
         {
-          _ = localPortSettings.Set(null!, port, _idleTimeDetector);
+          _ = localPortSettings.Set(null!, port, _expiration);
         }
 
         _log.Info($"Decreasing {k_ClassPath<Blackboard.CtS.TorrentManager.Port>.FN} by using default value: {port}");

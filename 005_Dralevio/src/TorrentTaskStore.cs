@@ -126,14 +126,14 @@ internal sealed class TorrentTaskStore
   /// <summary>
   /// Tries to get the infos of an existing torrent.
   /// </summary>
-  public bool TryGetTask(string key, out k_SourceAssignedTask tinfo)
+  public bool TryGetTask(string key, out k_SourceAssignedTask task)
   {
     if (string.IsNullOrEmpty(key))
     {
       throw new ArgumentException("The key must not be null or empty.");
     }
 
-    return _blackboard.TryGetValue(key, out tinfo!);
+    return _blackboard.TryGetValue(key, out task!);
   }
 
   /// <summary>
@@ -181,16 +181,16 @@ internal sealed class TorrentTaskStore
     }
   }
 
-  private void TorrentIndexRemove(k_TorrentTask hashAndIndex)
+  private void TorrentIndexRemove(k_TorrentTask task)
   {
-    if (hashAndIndex is null)
+    if (task is null)
     {
-      throw new ArgumentNullException(nameof(hashAndIndex));
+      throw new ArgumentNullException(nameof(task));
     }
 
     lock (_lockObject)
     {
-      _ = _blackboard.Remove(hashAndIndex.GetTorrentInfoHash64());
+      _ = _blackboard.Remove(task.GetTorrentInfoHash64());
     }
   }
 }
