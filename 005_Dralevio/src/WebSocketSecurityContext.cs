@@ -2,13 +2,6 @@ using Dralevio.Framework.Diagnostic;
 using Dralevio.Framework.Net.Hubs;
 using Dralevio.Framework.Net.Security;
 
-internal sealed class MarkerException : Exception
-{
-  public MarkerException()
-  {
-  }
-}
-
 /// <summary>
 /// Security context for use with the <see cref="WebSocketConnectionFactory"/> class.
 /// </summary>

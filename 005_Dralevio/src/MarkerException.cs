@@ -1,0 +1,6 @@
+internal sealed class MarkerException : Exception
+{
+  public MarkerException()
+  {
+  }
+}
