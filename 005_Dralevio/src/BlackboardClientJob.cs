@@ -22,13 +22,13 @@ sealed class BlackboardClientJob : k_ClientJobBase
             
     protected override async Task<bool> RunMethod(ISuspendNextJob handler)
     {
-        var blackboardPath = Arguments.GetNInt64Value("BlackboardId");
+        var blackboardId = Arguments.GetNInt64Value("BlackboardId");
         if(!Arguments.TryGetValue("ClassName", out var blackboardClassPath))
         {
             throw new k_ClientJobException(this, "ClassName is required", e_JobResult.InvalidValue);
         }
 
-        using var clientJobCommand = Connection.CommandFactory.SynchronizeBlackboardClientCommand(blackboard, blackboardClassPath, blackboardPath, Dralevio.Longinus.Common.Blackboard.k_ClassPath<Dralevio.Longinus.Common.Blackboard.StC>.FP);
+        using var clientJobCommand = Connection.CommandFactory.SynchronizeBlackboardClientCommand(blackboard, blackboardClassPath, blackboardId, Dralevio.Longinus.Common.Blackboard.k_ClassPath<Dralevio.Longinus.Common.Blackboard.StC>.FP);
 
         await Connection.SendCommandAsync(clientJobCommand, SenderAddress);            
 

@@ -20,7 +20,7 @@ sealed class FileDownloadFromServerClientJob : k_ClientJobBase
     private IEnvironmentDescription environmentDescription;
 
     public FileDownloadFromServerClientJob(IEnvironmentDescription environmentDescription) 
-        : base("FileDownloadFromServer")
+        : base(JobName)
     {
         if (environmentDescription == null)
         {

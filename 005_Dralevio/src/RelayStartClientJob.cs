@@ -13,7 +13,7 @@ internal sealed class RelayStartClientJob : k_ClientJobBase
     private readonly VncSession vncSession;
 
     public RelayStartClientJob(VncSession vncSession)
-        : base("ActivateScreen")
+        : base(JobName)
     {
         Requires.NotNull(vncSession, nameof(vncSession));
 

@@ -34,9 +34,9 @@ internal sealed class StatisticsStreamData : IStreamData
   /// <summary>
   /// Sets the stream definition.
   /// </summary>
-  public void SetStreamDefinition(IStreamDefinition data)
+  public void SetStreamDefinition(IStreamDefinition streamDefinition)
   {
-    _streamDefinition = data;
+    _streamDefinition = streamDefinition;
   }
 
   /// <summary>
