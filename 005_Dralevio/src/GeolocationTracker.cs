@@ -182,7 +182,7 @@ internal sealed class GeolocationTracker : IDisposable
     _logManager.Notification(1022, "11", messageString, null);
   }
 
-  private void HandleCfgChanged(int change, string clsPath, e_BlackboardChangeType whatChanged, string key, r_Expirable? valueNew, r_Expirable? valueOld)
+  private void HandleCfgChanged(int blackboardId, string clsPath, e_BlackboardChangeType whatChanged, string key, r_Expirable? valueOld, r_Expirable? valueNew)
   {
     s_log.Info("GeolocationConfiguration changed");
     RunConfigurationChanged();

@@ -202,19 +202,19 @@ internal sealed class WebDavConfig
 	}
 
 	/// <summary>Gets called when a sync time value changed on the blackboard.</summary>
-	/// <param name="p_Version">Version number.</param>
-	/// <param name="p_Key">Key.</param>
+	/// <param name="p_BlackboardId">Blackboard id.</param>
+	/// <param name="p_Prefix">Path the handler is registered for.</param>
 	/// <param name="p_Flags">Flags.</param>
-	/// <param name="p_NewValue">Value.</param>
-	/// <param name="p_OldDate">Old date.</param>
-	/// <param name="p_NewDate">New date.</param>
+	/// <param name="p_Key">Key.</param>
+	/// <param name="p_OldValue">Old value.</param>
+	/// <param name="p_NewValue">New value.</param>
 	private void OnServerConfigUpdatedMethod(
-		Int32 p_Version,
-		String p_Key,
+		Int32 p_BlackboardId,
+		String p_Prefix,
 		e_BlackboardChangeType p_Flags,
-		String p_NewValue,
-		r_Expirable? p_OldDate,
-		r_Expirable? p_NewDate)
+		String p_Key,
+		r_Expirable? p_OldValue,
+		r_Expirable? p_NewValue)
 	{
 		// Lock and try.
 		lock (m_ConfigHandlers)
