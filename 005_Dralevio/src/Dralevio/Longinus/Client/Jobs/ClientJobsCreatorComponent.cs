@@ -93,7 +93,7 @@ namespace Dralevio.Longinus.Client.Jobs
             FileActionClientJob.JobName,
             k_WindowsClientJob.JobName,
             k_ScriptClientJob.JobName,
-            EnvironmentClientJob.JobName,
+            FileDownloadFromServerClientJob.JobName,
             k_RunClientJob.JobName,
             k_ScreenCaptureClientJob.JobName,
             k_ModifyConfigClientJob.JobName,
@@ -102,7 +102,7 @@ namespace Dralevio.Longinus.Client.Jobs
             WebDavSyncJob.JobTypeName,
             WebDavUploadJob.JobName,
             SleepClientJob.JobName,
-            RelayStopClientJob.JobName,
+            RelayStartClientJob.JobName,
             DeleteAllMachineLogsClientJob.JobName,
         };
 
@@ -124,8 +124,8 @@ namespace Dralevio.Longinus.Client.Jobs
                     return new k_WindowsClientJob(m_JobPool, m_OsHelper, m_SkHelper);
                 case k_ScriptClientJob.JobName:
                     return new k_ScriptClientJob(m_JobPool);
-                case EnvironmentClientJob.JobName:
-                    return new EnvironmentClientJob(m_Environment);
+                case FileDownloadFromServerClientJob.JobName:
+                    return new FileDownloadFromServerClientJob(m_Environment);
                 case k_RunClientJob.JobName:
                     return new k_RunClientJob(m_Environment, m_ProcessHelper);
                 case k_ScreenCaptureClientJob.JobName:
@@ -142,8 +142,8 @@ namespace Dralevio.Longinus.Client.Jobs
                     return new WebDavUploadJob(m_Environment, m_WebDavConfig);
                 case SleepClientJob.JobName:
                     return new SleepClientJob();
-                case RelayStopClientJob.JobName:
-                    return new RelayStopClientJob(m_VncRepeater);
+                case RelayStartClientJob.JobName:
+                    return new RelayStartClientJob(m_VncRepeater);
                 case DeleteAllMachineLogsClientJob.JobName:
                     return new DeleteAllMachineLogsClientJob(m_LogMgr);
             }

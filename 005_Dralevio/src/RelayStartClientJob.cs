@@ -7,13 +7,13 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 
-internal sealed class RelayStopClientJob : k_ClientJobBase
+internal sealed class RelayStartClientJob : k_ClientJobBase
 {
     public const string JobName = "ActivateScreen";
     private readonly VncSession vncSession;
 
-    public RelayStopClientJob(VncSession vncSession)
-        : base("ActivateScreen")
+    public RelayStartClientJob(VncSession vncSession)
+        : base(JobName)
     {
         Requires.NotNull(vncSession, nameof(vncSession));
 
