@@ -107,7 +107,7 @@ namespace Dralevio.WebExpress.Core
         /// </summary>
         internal void ProcessRequest()
         {
-            var k_Listener = new k_TreadListener(mk_Listener);
+            var k_Listener = new k_ThreadListener(mk_Listener);
 
             mk_Thread = new Thread(k_Listener.ThreadProc);
             mk_Thread.Start();
@@ -132,17 +132,16 @@ namespace Dralevio.WebExpress.Core
             // in that case.
             if (k_Context != null)
             {
-                var k_WorkerRequest = new k_WebWorkerRequest(this, k_Context);
-                HttpRuntime.ProcessRequest(k_WorkerRequest);
+                HttpRuntime.ProcessRequest(new k_WebWorkerRequest(this, k_Context));
             }
         }
 
-        class k_TreadListener
+        class k_ThreadListener
         {
-            private HttpListenerContext mk_ListenerConext;
+            private HttpListenerContext mk_ListenerContext;
             private HttpListener mk_Listener;
 
-            public k_TreadListener(HttpListener ak_Listener)
+            public k_ThreadListener(HttpListener ak_Listener)
             {
                 mk_Listener = ak_Listener;
             }
@@ -151,7 +150,7 @@ namespace Dralevio.WebExpress.Core
             {
                 try
                 {
-                    mk_ListenerConext = mk_Listener.GetContext();
+                    mk_ListenerContext = mk_Listener.GetContext();
                 }
                 catch (HttpListenerException)
                 {
@@ -163,7 +162,7 @@ namespace Dralevio.WebExpress.Core
 
             public HttpListenerContext ListenerContext
             {
-                get { return mk_ListenerConext; }
+                get { return mk_ListenerContext; }
             }
         }
 	}

@@ -78,11 +78,11 @@ namespace Dralevio.WebExpress.Core
 
             while (al_Length > 0)
             {
-                int k_Readed = ak_FileStream.Read(k_Buffer, 0, (int)Math.Min(k_Buffer.Length, al_Length));
-                if (k_Readed != 0)
+                int i_Read = ak_FileStream.Read(k_Buffer, 0, (int)Math.Min(k_Buffer.Length, al_Length));
+                if (i_Read != 0)
                 {
-                    SendResponseFromMemory(k_Buffer, k_Readed);
-                    al_Length -= k_Readed;
+                    SendResponseFromMemory(k_Buffer, i_Read);
+                    al_Length -= i_Read;
                     // The final flag is true only on the chunk that ends the range.
                     FlushResponse(al_Length == 0);
                 }
@@ -262,14 +262,14 @@ namespace Dralevio.WebExpress.Core
             // index, as name and value pairs.
             if (mk_UnknownRequestHeaders == null)
             {
-                var k_Tmp = new List<string[]>(mk_Request.Headers.Count);
+                var k_Headers = new List<string[]>(mk_Request.Headers.Count);
                 for (int k_Index = 0; k_Index != mk_Request.Headers.Count; k_Index++)
                 {
                     string k_Name = mk_Request.Headers.Keys[k_Index];
                     if (GetKnownRequestHeaderIndex(k_Name) == -1)
-                        k_Tmp.Add(new string[] { k_Name, mk_Request.Headers[k_Index] });
+                        k_Headers.Add(new string[] { k_Name, mk_Request.Headers[k_Index] });
                 }
-                mk_UnknownRequestHeaders = k_Tmp.ToArray();
+                mk_UnknownRequestHeaders = k_Headers.ToArray();
             }
             return mk_UnknownRequestHeaders;
         }
@@ -287,8 +287,7 @@ namespace Dralevio.WebExpress.Core
                 case HttpWorkerRequest.HeaderUserAgent:
                     return mk_Request.UserAgent;
                 default:
-                    string k_Key = GetKnownRequestHeaderName(ai_Index);
-                    return mk_Request.Headers[k_Key];
+                    return mk_Request.Headers[GetKnownRequestHeaderName(ai_Index)];
             }
         }
 

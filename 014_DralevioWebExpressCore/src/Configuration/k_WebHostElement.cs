@@ -97,7 +97,7 @@ namespace Dralevio.WebExpress.Core.Configuration
         [ConfigurationProperty(WebAppName)]
         public k_WebAppElement WebApp
         {
-            get { return (k_WebAppElement)(base[WebAppProp]); ; }
+            get { return (k_WebAppElement)(base[WebAppProp]); }
             set { base[WebAppProp] = value; }
         }
 

@@ -74,8 +74,7 @@ namespace Dralevio.WebExpress.Core.Utils
             k_ConfigInfo.Key.UrlPrefix = as_UrlPrefix; //urlrprefix to store in kernel urlacl stroage
             // SDDL that grants generic execute to this one SID, the right HTTP.sys checks when it
             // registers a URL.
-            String _sddl = String.Format("D:(A;;GX;;;{0})", ak_UserSid.ToString());
-            k_ConfigInfo.Param.Sddl = _sddl;
+            k_ConfigInfo.Param.Sddl = String.Format("D:(A;;GX;;;{0})", ak_UserSid.ToString());
 
             // Config mode of the HTTP API has to be initialised before reservations can be
             // changed, and is ended in the finally block.
