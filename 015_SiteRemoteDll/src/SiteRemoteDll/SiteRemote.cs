@@ -105,12 +105,12 @@ namespace SiteRemoteDll
 
                         if (!String.IsNullOrEmpty(s_DispName))
                         {
-                            Object l_Result;
+                            Object k_Result;
                             System.Runtime.InteropServices.ComTypes.DISPPARAMS x_DISPPARAMS = new System.Runtime.InteropServices.ComTypes.DISPPARAMS();
                             System.Runtime.InteropServices.ComTypes.EXCEPINFO x_EXCEPINFO = new System.Runtime.InteropServices.ComTypes.EXCEPINFO();
-                            diDispatchEx.InvokeEx(i_DispId, (UInt32)LocaleID.LOCALE_NEUTRAL, (UInt32)System.Runtime.InteropServices.ComTypes.INVOKEKIND.INVOKE_PROPERTYGET, ref x_DISPPARAMS, out l_Result, out x_EXCEPINFO, null);
+                            diDispatchEx.InvokeEx(i_DispId, (UInt32)LocaleID.LOCALE_NEUTRAL, (UInt32)System.Runtime.InteropServices.ComTypes.INVOKEKIND.INVOKE_PROPERTYGET, ref x_DISPPARAMS, out k_Result, out x_EXCEPINFO, null);
 
-                            String s_Result = l_Result as String;
+                            String s_Result = k_Result as String;
                             if (!String.IsNullOrEmpty(s_Result))
                             {
                                 // Add throws on a duplicate name; the inner catch then skips that
@@ -182,19 +182,19 @@ namespace SiteRemoteDll
         /// the machine is not registered it returns early and leaves the tracker and message log
         /// clients null.
         /// </summary>
-        public void Initialize(String pVal, Object pSiteKiosk, int LangCode)
+        public void Initialize(String as_InstallPath, Object pSiteKiosk, int LangCode)
         {
             if (pSiteKiosk != null)
             {
                 string s_LogDir;
-                if (string.IsNullOrEmpty(pVal))
+                if (string.IsNullOrEmpty(as_InstallPath))
                 {
                     // A relative path, so the log lands under the process's current directory.
                     s_LogDir = "Logfiles\\SiteremoteDll3\\";
                 }
                 else
                 {
-                    s_LogDir = System.IO.Path.Combine(pVal, @"Logfiles\SiteremoteDll3\");
+                    s_LogDir = System.IO.Path.Combine(as_InstallPath, @"Logfiles\SiteremoteDll3\");
                 }
 
                 try
@@ -235,7 +235,7 @@ namespace SiteRemoteDll
                 ms_FullUserName = s_UserName;
             }
 
-            ms_SiteKioskPath = pVal;
+            ms_SiteKioskPath = as_InstallPath;
             mk_PluginData = new SiteRemoteData();
 
             System.Threading.Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo(LangCode);
@@ -285,11 +285,11 @@ namespace SiteRemoteDll
             mk_AppTracker = new k_ServiceClientBase<IAppTrackerService>();
 
             mk_LogFileEventProvider = new _ILogfile2Events_EventProvider(mk_LogFile);
-            ((_ILogfile2Events_Event)mk_LogFileEventProvider).OnMessage +=
+            mk_LogFileEventProvider.OnMessage +=
                 new _ILogfile2Events_OnMessageEventHandler(OnLogMessage);
 
             mk_ScreenSaverEventProvider = new ScreenSaverEvents._IScreenSaverEvents_EventProvider(mk_SiteKiosk.ScreenSaver);
-            ScreenSaverEvents._IScreenSaverEvents_Event k_Event = (ScreenSaverEvents._IScreenSaverEvents_Event)mk_ScreenSaverEventProvider;
+            ScreenSaverEvents._IScreenSaverEvents_Event k_Event = mk_ScreenSaverEventProvider;
 
             k_Event.OnScreenSaverBegin += new ScreenSaverEvents._IScreenSaverEvents_OnScreenSaverBeginEventHandler(OnScreenSaverBegin);
             k_Event.OnScreenSaverEnd += new ScreenSaverEvents._IScreenSaverEvents_OnScreenSaverEndEventHandler(OnScreenSaverEnd);
@@ -494,7 +494,7 @@ namespace SiteRemoteDll
             get
             {
                 if (mk_PluginData == null)
-                    throw new System.Runtime.InteropServices.COMException(String.Empty, unchecked((int)0x8000FFFF));
+                    throw new System.Runtime.InteropServices.COMException(String.Empty, Interop.k_Win32Api.E_UNEXPECTED);
 
                 return mk_PluginData;
             }
@@ -512,7 +512,7 @@ namespace SiteRemoteDll
                 {
                     // Any failure to build the page is reported to COM as E_OUTOFMEMORY
                     // (0x8007000E).
-                    throw new System.Runtime.InteropServices.COMException(String.Empty, unchecked((int)0x8007000E));
+                    throw new System.Runtime.InteropServices.COMException(String.Empty, Interop.k_Win32Api.E_OUTOFMEMORY);
                 }
             }
         }
@@ -552,15 +552,15 @@ namespace SiteRemoteDll
                         string s_Host;
                         Int32 i_Port;
                         Int32 i_WebServicePort;
-                        Guid i_MachineGuid = Guid.Empty;
-                        k_RegServiceAccess.Face.GetRegistrationData(out b_Registered, out s_Host, out i_Port, out i_WebServicePort, out i_MachineGuid, out byte[] x_RegistrationToken);
+                        Guid x_MachineGuid = Guid.Empty;
+                        k_RegServiceAccess.Face.GetRegistrationData(out b_Registered, out s_Host, out i_Port, out i_WebServicePort, out x_MachineGuid, out byte[] x_RegistrationToken);
 
                         mk_RegistrationData = new k_RegistrationData();
                         mk_RegistrationData.mb_Registered = b_Registered;
                         mk_RegistrationData.ms_HostName = s_Host;
                         mk_RegistrationData.mi_Port = i_Port;
                         mk_RegistrationData.mi_WebServicePort = i_WebServicePort;
-                        mk_RegistrationData.machineGuid = i_MachineGuid;
+                        mk_RegistrationData.machineGuid = x_MachineGuid;
                     }
                     catch { }
                 }
@@ -573,9 +573,7 @@ namespace SiteRemoteDll
         {
             get
             {
-                k_RegistrationData k_RegData = RegistrationData;
-
-                return k_RegData != null;
+                return RegistrationData != null;
             }
         }
 
