@@ -30,7 +30,7 @@ namespace Dralevio.Longinus.Client
     private AutoRegistrationComponentArguments mo_Arguments;
     private IClientRegistrator mo_Registrator;
     private IServiceLocator mo_SvLocator;
-    private TimeSpan ms_CurrentRetryDelay;
+    private TimeSpan m_CurrentRetryDelay;
     private RegistrationStatus mo_Status;
     private ICallbackSchedulerEvent mo_RetryRegistrationEvent;
 
@@ -56,7 +56,7 @@ namespace Dralevio.Longinus.Client
         return;
 
       mo_FsWatcher = SetupFsWatcher(mo_Arguments.Path, mo_Arguments.FileName);
-      ms_CurrentRetryDelay = ms_InitialRetryDelay; // delay on new arrival of file will reset to the initial value
+      m_CurrentRetryDelay = ms_InitialRetryDelay; // delay on new arrival of file will reset to the initial value
     }
 
     public void Deactivate()
@@ -93,60 +93,60 @@ namespace Dralevio.Longinus.Client
       FileSystemWatcher loFsWatcher = new FileSystemWatcher (lsPath, lsFileName);
       loFsWatcher.Created += FsWatcher_Created;  // catches registration via explorer
       loFsWatcher.Renamed += FsWatcher_Renamed;  // catches registration via cmd.exe
-      loFsWatcher.Changed += (o, by) => 
+      loFsWatcher.Changed += (o, e) => 
                               {
-                                if (by.ChangeType != WatcherChangeTypes.Changed)
+                                if (e.ChangeType != WatcherChangeTypes.Changed)
                                   return;
 
                                 mk_Log.Info("File change detected");
-                                ProcessLoginFile (by);
+                                ProcessLoginFile (e);
                               };
       loFsWatcher.Deleted += FsWatcher_Deleted;
 
       mk_Log.Info("set up filewatcher for {0}", Path.Combine (lsPath, lsFileName));
 
       // if the loginfile exists at startup, process it
-      string loFileName = Path.Combine (lsPath, lsFileName);
-      if (File.Exists (loFileName))
-        RescheduledRetryRegistration (TimeSpan.FromSeconds (15), loFileName);
+      string lsLoginFile = Path.Combine (lsPath, lsFileName);
+      if (File.Exists (lsLoginFile))
+        RescheduledRetryRegistration (TimeSpan.FromSeconds (15), lsLoginFile);
       else
         loFsWatcher.EnableRaisingEvents = true;
 
       return loFsWatcher;
     }
 
-    private void FsWatcher_Created(object sender, FileSystemEventArgs by)
+    private void FsWatcher_Created(object sender, FileSystemEventArgs e)
     {
-      if (by.ChangeType != WatcherChangeTypes.Created) // applies to deleting or changing the content
+      if (e.ChangeType != WatcherChangeTypes.Created) // applies to deleting or changing the content
         return;
 
       mk_Log.Info("File creation detected");
 
-      ProcessLoginFile (by);
+      ProcessLoginFile (e);
     }
 
-    private void FsWatcher_Renamed(object sender, RenamedEventArgs by)
+    private void FsWatcher_Renamed(object sender, RenamedEventArgs e)
     {
-      if (by.ChangeType != WatcherChangeTypes.Renamed)
+      if (e.ChangeType != WatcherChangeTypes.Renamed)
         return;
 
       mk_Log.Info("File rename detected");
 
-      ProcessLoginFile(by);
+      ProcessLoginFile(e);
     }
 
-    private void FsWatcher_Deleted(object sender, FileSystemEventArgs by)
+    private void FsWatcher_Deleted(object sender, FileSystemEventArgs e)
     {
-      if (by.ChangeType != WatcherChangeTypes.Deleted)
+      if (e.ChangeType != WatcherChangeTypes.Deleted)
         return;
 
       mk_Log.Info("File deleted detected");
 
-      ProcessLoginFile(by);
+      ProcessLoginFile(e);
     }
 
 
-    private void ProcessLoginFile(FileSystemEventArgs by)
+    private void ProcessLoginFile(FileSystemEventArgs e)
     {
       mk_Log.Info("Reading login file");
 
@@ -159,7 +159,7 @@ namespace Dralevio.Longinus.Client
       RemoveRetryRegistrationEvent();
 
       lock (mo_Status) // events may come on several threads at once (Mono): one reading at a time
-        ReadAndProcessLoginFile(by.FullPath);
+        ReadAndProcessLoginFile(e.FullPath);
     }
 
     private void ReadAndProcessLoginFile(string as_LoginFile)
@@ -172,7 +172,7 @@ namespace Dralevio.Longinus.Client
       RegistrationData loNewClient;
       if (!TryCreateRegistrationData (as_LoginFile, lsMachineName, TimeZoneInfo.Local, out loNewClient))
       {
-        ms_CurrentRetryDelay = ms_InitialRetryDelay;
+        m_CurrentRetryDelay = ms_InitialRetryDelay;
         mo_Status.SetLoginDataAvailable (false);
         if (lo_Watcher == mo_FsWatcher) // not deactivated (and disposed) meanwhile
           lo_Watcher.EnableRaisingEvents = true;
@@ -196,7 +196,7 @@ namespace Dralevio.Longinus.Client
           mk_Log.Error(loEx, "Deleting registration file {0} failed: {1}", as_LoginFile, loEx.Message);
         }
 
-        ms_CurrentRetryDelay = ms_InitialRetryDelay;
+        m_CurrentRetryDelay = ms_InitialRetryDelay;
         mo_Status.SetLoginDataAvailable (false);
         mo_Status.SetRegistrationRunning (false);
         mo_Status.SetFailCount (0);
@@ -206,14 +206,14 @@ namespace Dralevio.Longinus.Client
         mo_Status.SetRegistrationRunning (false);
         mo_Status.SetFailCount (mo_Status.FailCount + 1);
 
-        mk_Log.Warn(loException, "Registration failed: {0}, retry in {1}", loException.Message, ms_CurrentRetryDelay);
+        mk_Log.Warn(loException, "Registration failed: {0}, retry in {1}", loException.Message, m_CurrentRetryDelay);
 
-        RescheduledRetryRegistration (ms_CurrentRetryDelay, as_LoginFile);
+        RescheduledRetryRegistration (m_CurrentRetryDelay, as_LoginFile);
 
-        ms_CurrentRetryDelay += ms_CurrentRetryDelay;
+        m_CurrentRetryDelay += m_CurrentRetryDelay;
 
-        if (ms_CurrentRetryDelay > ms_IntervalRetryDelay)
-          ms_CurrentRetryDelay = ms_IntervalRetryDelay;
+        if (m_CurrentRetryDelay > ms_IntervalRetryDelay)
+          m_CurrentRetryDelay = ms_IntervalRetryDelay;
       }
 
       if (lo_Watcher == mo_FsWatcher)
@@ -238,9 +238,9 @@ namespace Dralevio.Longinus.Client
       mo_RetryRegistrationEvent = null;
     }
 
-    private void RescheduledRetryRegistration (TimeSpan td, string by)
+    private void RescheduledRetryRegistration (TimeSpan at_Delay, string as_LoginFile)
     {
-      mo_RetryRegistrationEvent = mo_SvLocator.FindThrow<IScheduler>().AddOneTimeEvent(_ => ReadAndProcessLoginFile(by), null, DateTime.UtcNow + td);
+      mo_RetryRegistrationEvent = mo_SvLocator.FindThrow<IScheduler>().AddOneTimeEvent(_ => ReadAndProcessLoginFile(as_LoginFile), null, DateTime.UtcNow + at_Delay);
     }
 
     private bool TryCreateRegistrationData(string as_UserFilePath, string as_HostOrIpAddress, TimeZoneInfo as_TimeZone, out RegistrationData ao_NewClient)
