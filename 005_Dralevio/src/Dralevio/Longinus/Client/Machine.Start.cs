@@ -60,8 +60,8 @@ namespace Dralevio.Longinus.Client
 			AddConfiguration(lk_Configurations, MainConfigurationName, lk_Environment.ProductMainConfigFilePath);
 			AddConfiguration(lk_Configurations, LocalConfigurationName, lk_Environment.ProductLocalConfigFilePath);
 			AddConfiguration(lk_Configurations, IfSConfigurationName, lk_Environment.ExpandPath("$(ProductConfigDir)/" + IfSConfigurationName + ".config"));
-			m_DoItYourselfServiceTable.Register<IConfigurationManager>(lk_Configurations);
-			m_DoItYourselfServiceTable.Register<IConfigFileManager>(lk_Configurations);
+			m_OwnServiceTable.Register<IConfigurationManager>(lk_Configurations);
+			m_OwnServiceTable.Register<IConfigFileManager>(lk_Configurations);
 
 			m_Loader = new k_ComponentLoader(this, m_LoggerFactory.Create(typeof(k_ComponentLoader)));
 			m_ComponentLoader = m_Loader;
@@ -124,9 +124,9 @@ namespace Dralevio.Longinus.Client
 			FixEnvVariables(lk_Environment);
 
 			SetEnvironmentDescription(lk_Environment);
-			m_DoItYourselfServiceTable.Register<IEnvironmentDescription>(lk_Environment);
-			m_DoItYourselfServiceTable.Register<IEditableEnvironmentDescription>(lk_Environment);
-			m_DoItYourselfServiceTable.Register<IProductEnvironmentDescription>(lk_Environment);
+			m_OwnServiceTable.Register<IEnvironmentDescription>(lk_Environment);
+			m_OwnServiceTable.Register<IEditableEnvironmentDescription>(lk_Environment);
+			m_OwnServiceTable.Register<IProductEnvironmentDescription>(lk_Environment);
 			return lk_Environment;
 		}
 

@@ -32,7 +32,7 @@ namespace Dralevio.Longinus.Client
 		private readonly ILogger m_Logger;
 		private IComponentLoader m_ComponentLoader;
 		private readonly IGlobalServiceTable m_GlobalServiceTable;
-		private readonly IGlobalServiceTable m_DoItYourselfServiceTable;
+		private readonly IGlobalServiceTable m_OwnServiceTable;
 		private IEventBroker m_EventBroker;
 		private readonly ILoggerFactory m_LoggerFactory;
 		private ISessionInformation m_sessionInfo;
@@ -64,8 +64,8 @@ namespace Dralevio.Longinus.Client
 			m_AppCommonDataDirectory = appCommonDataDirectory;
 			m_VncAvailableResolver = vncAvailableResolver;
 
-			m_DoItYourselfServiceTable = new k_GlobalServiceTable();
-			m_DoItYourselfServiceTable.Register<IGlobalServiceTable>(m_DoItYourselfServiceTable);
+			m_OwnServiceTable = new k_GlobalServiceTable();
+			m_OwnServiceTable.Register<IGlobalServiceTable>(m_OwnServiceTable);
 
 			m_EventBroker = new k_EventBroker();
 		}
@@ -303,7 +303,7 @@ namespace Dralevio.Longinus.Client
 			if(service != null)
 				return service;
 
-			service = m_DoItYourselfServiceTable.FindService(serviceType);
+			service = m_OwnServiceTable.FindService(serviceType);
 			if(service != null)
 				return service;
 
@@ -483,12 +483,12 @@ namespace Dralevio.Longinus.Client
 
 				int storedVncPort;
 				TimeSpan timeSinceLastChange;
-				bool wasChanged = blackboard.TryGetItem(k_ClassPath<CtS.VNC.Server.Port>.FN, out storedVncPort, out DateTime updated);
+				bool hasStoredPort = blackboard.TryGetItem(k_ClassPath<CtS.VNC.Server.Port>.FN, out storedVncPort, out DateTime updated);
 
-				int nextUnusedPort = PortHelper.GetNextUnusedTcpPort(wasChanged ? storedVncPort : 5900, 100);
+				int nextUnusedPort = PortHelper.GetNextUnusedTcpPort(hasStoredPort ? storedVncPort : 5900, 100);
 
 				timeSinceLastChange = DateTime.UtcNow - updated;
-				if(!wasChanged || storedVncPort != nextUnusedPort || timeSinceLastChange.TotalDays > 120)
+				if(!hasStoredPort || storedVncPort != nextUnusedPort || timeSinceLastChange.TotalDays > 120)
 				{
 					storedVncPort = nextUnusedPort;
 					m_Logger.Debug("Setting " + k_ClassPath<CtS.VNC.Server.Port>.FN + " to " + nextUnusedPort + ".");
