@@ -552,7 +552,7 @@ namespace Dralevio.Longinus.Client
             int li_Equals = 0;
             foreach (k_LogMessage lk_Msg in lk_Messages)
             {
-               if (fi_AreDifferent(lk_LastMessage, lk_Msg))
+               if (fb_AreDifferent(lk_LastMessage, lk_Msg))
                {
 
                   if (lk_LastMessage != null)
@@ -603,7 +603,7 @@ namespace Dralevio.Longinus.Client
          return ak_Msg;
       }
 
-      private static bool fi_AreDifferent(k_LogMessage ak_Msg1, k_LogMessage ak_Msg2)
+      private static bool fb_AreDifferent(k_LogMessage ak_Msg1, k_LogMessage ak_Msg2)
       {
          if (ak_Msg1 == null)
          {
@@ -723,7 +723,7 @@ namespace Dralevio.Longinus.Client
 
       public void Error(string as_Text)
       {
-         Write(0, e_LogLevel.Error, fs_DefaultFacility, as_Text, null);
+         Write((short)e_LogMessageType.None, e_LogLevel.Error, fs_DefaultFacility, as_Text, null);
       }
 
       public void Error(short aw_Type, string as_Facility, string as_Text, IDictionary<string, string> ak_Parameters)
@@ -733,7 +733,7 @@ namespace Dralevio.Longinus.Client
 
       public void Notification(string as_Text)
       {
-         Write(0, e_LogLevel.Info, fs_DefaultFacility, as_Text, null);
+         Write((short)e_LogMessageType.None, e_LogLevel.Info, fs_DefaultFacility, as_Text, null);
       }
 
       public void Notification(short aw_Type, string as_Facility, string as_Text, IDictionary<string, string> ak_Parameters)
@@ -743,7 +743,7 @@ namespace Dralevio.Longinus.Client
 
       public void Warning(string as_Text)
       {
-         Write(0, e_LogLevel.Warning, fs_DefaultFacility, as_Text, null);
+         Write((short)e_LogMessageType.None, e_LogLevel.Warning, fs_DefaultFacility, as_Text, null);
       }
 
       public void Warning(short aw_Type, string as_Facility, string as_Text, IDictionary<string, string> ak_Parameters)
@@ -773,19 +773,18 @@ namespace Dralevio.Longinus.Client
       {
          fo_VerifyNotDisposed();
 
-         var k_Message = new k_LogMessage(created, type, logLevel, facility, text, parameters);
+         var lk_Message = new k_LogMessage(created, type, logLevel, facility, text, parameters);
 
-         if (fk_Conditions != null && fk_Conditions.Any(c => c.IsMatched((int)k_Message.Level, k_Message.Type, k_Message.Facility, k_Message.Text)))
+         if (fk_Conditions != null && fk_Conditions.Any(c => c.IsMatched((int)lk_Message.Level, lk_Message.Type, lk_Message.Facility, lk_Message.Text)))
          {
             return;
          }
 
          lock (fk_Lock)
          {
-            fk_Messages.Add(k_Message);
+            fk_Messages.Add(lk_Message);
             
-            int li_MessageCount = MessageCount + 1;
-            fo_SetMessageCount(li_MessageCount);
+            fo_SetMessageCount(MessageCount + 1);
          }
 
          if (fk_Messages.Count >= 100 || (DateTime.UtcNow.Ticks - fl_LastFlushUtcTicks) > sk_MaximumEntryAge.Ticks)
@@ -804,7 +803,7 @@ namespace Dralevio.Longinus.Client
             });
          }
 
-         MessageWritten?.Invoke(k_Message);
+         MessageWritten?.Invoke(lk_Message);
       }
 
       #endregion

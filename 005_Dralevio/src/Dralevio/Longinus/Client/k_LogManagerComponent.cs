@@ -43,12 +43,12 @@ namespace Dralevio.Longinus.Client
 
             var factory = m_ExternalLocator.FindThrow<IDbFactoryCreator>();
             m_logManager = new k_LogManager(factory.Create(), sFile, m_arguments.MaximumMessages.GetValueOrDefault(500000), m_arguments.DefaultFacility ?? string.Empty);
-            m_myConfiguration = m_ExternalLocator.FindThrow<IConfigurationManager>();
+            m_ConfigurationManager = m_ExternalLocator.FindThrow<IConfigurationManager>();
             FetchConfiguration();//read config and set the disabled catergories
 
-            if (m_ExternalLocator.TryFind(out IEventBroker oBrocker))
+            if (m_ExternalLocator.TryFind(out IEventBroker oBroker))
             {
-                oBrocker.AddHandler(EventStrings.PathChange, OnPathChange);
+                oBroker.AddHandler(EventStrings.PathChange, OnPathChange);
             }
 
             m_ExternalLocator.TryRegister<IMessageLog>(m_logManager);
@@ -92,9 +92,9 @@ namespace Dralevio.Longinus.Client
 
             if (m_ExternalLocator != null)
             {
-                if (m_ExternalLocator.TryFind(out IEventBroker oBrocker))
+                if (m_ExternalLocator.TryFind(out IEventBroker oBroker))
                 {
-                    oBrocker.RemoveHandler(EventStrings.PathChange, OnPathChange);
+                    oBroker.RemoveHandler(EventStrings.PathChange, OnPathChange);
                 }
 
                 m_ExternalLocator.TryUnregister<IMessageLog>(m_logManager);
@@ -130,7 +130,7 @@ namespace Dralevio.Longinus.Client
             {
                 try
                 {
-                    lmSettings = m_myConfiguration?.GetElement<LogManagerSettings>(m_arguments.Name, m_arguments.Path);
+                    lmSettings = m_ConfigurationManager?.GetElement<LogManagerSettings>(m_arguments.Name, m_arguments.Path);
                 }
                 catch (Exception e)
                 {
@@ -157,7 +157,7 @@ namespace Dralevio.Longinus.Client
 
         k_Arguments? m_arguments;
         private k_LogManager? m_logManager;
-        private IConfigurationManager? m_myConfiguration;
+        private IConfigurationManager? m_ConfigurationManager;
         #endregion
 
         #region Helper classes
