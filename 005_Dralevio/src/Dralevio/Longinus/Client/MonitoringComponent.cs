@@ -28,8 +28,7 @@ namespace Dralevio.Longinus.Client
 
 		static MonitoringComponent()
 		{
-			LoggerFactory loggerFactory = LoggerFactory.Default;
-			m_Logger = loggerFactory.Create(typeof(MonitoringComponent).FullName);
+			m_Logger = LoggerFactory.Default.Create(typeof(MonitoringComponent).FullName);
 		}
 		#endregion
 

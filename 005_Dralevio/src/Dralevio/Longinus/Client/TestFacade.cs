@@ -13,8 +13,7 @@ namespace Dralevio.Longinus.Client
 			Requires.NotNull(dbFactoryCreator, nameof(dbFactoryCreator));
 			Requires.NotNull(counterHelper, nameof(counterHelper));
 
-			ILoggerFactory loggerFactory = NullLoggerFactory.Default;
-			var result = new PerformanceRepository(dbFactoryCreator, counterHelper, dbFile, loggerFactory);
+			var result = new PerformanceRepository(dbFactoryCreator, counterHelper, dbFile, NullLoggerFactory.Default);
 			result.Init();
 
 			return result;
