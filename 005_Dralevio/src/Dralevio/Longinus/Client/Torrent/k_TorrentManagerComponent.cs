@@ -48,7 +48,7 @@ namespace Dralevio.Longinus.Client.Torrent
     private k_TorrentManager mt_TorrentManager;
     private IBlackboardManager mt_BlackboardManager;
     private IBlackboard mt_ClientStateBlackboard;
-    private TorrentPortProvider mt_ChangeHandler;
+    private TorrentPortProvider mt_PortProvider;
     private IEventBroker mt_EventBroker;
     private IScheduler mt_Scheduler;
     private ICallbackSchedulerEvent mt_SchedulerEvent;
@@ -81,7 +81,7 @@ namespace Dralevio.Longinus.Client.Torrent
       string ls_SavePath = mt_EnvironmentDescription.ExpandPath(lt_Arguments.ms_DefaultSavePath);
 
       mt_BlackboardManager = ak_SvLocator.FindThrow<IBlackboardManager>();
-      mt_ChangeHandler = new TorrentPortProvider(mt_Logger, mt_BlackboardManager, mt_ChangeExpiration);
+      mt_PortProvider = new TorrentPortProvider(mt_Logger, mt_BlackboardManager, mt_ChangeExpiration);
       mt_ClientStateBlackboard = mt_BlackboardManager.Get(k_ClassPath<StC.TorrentManager>.FP);
       mt_TorrentClientStateManager = new TorrentClientStateManager(mt_BlackboardManager, k_ClassPath<CtS.TorrentManager.Torrents>.FP);
 
@@ -97,7 +97,7 @@ namespace Dralevio.Longinus.Client.Torrent
       try
       {
         mt_Logger.Info("Start TorrentClient thread");
-        int portNumber = mt_ChangeHandler.GetOrAssignPort();
+        int portNumber = mt_PortProvider.GetOrAssignPort();
 
         mt_TorrentClient = new k_TorrentClient(new IPEndPoint(IPAddress.IPv6Any, portNumber), true, true, false);
 
@@ -147,7 +147,7 @@ namespace Dralevio.Longinus.Client.Torrent
 
     #region Event Handling
 
-    private void onPeerChange(int description, string prefix, e_BlackboardChangeType type, string key,
+    private void onPeerChange(int blackboardId, string prefix, e_BlackboardChangeType type, string key,
       r_Expirable? oldValue, r_Expirable? newValue)
     {
       mt_Logger.Trace("EVENT : onPeerChange received.");
@@ -220,7 +220,7 @@ namespace Dralevio.Longinus.Client.Torrent
       return new Uri($"ipv6://[{ipAddress}]:{port}");
     }
 
-    private void onTorrentChange(int description, string prefix, e_BlackboardChangeType type, string key,
+    private void onTorrentChange(int blackboardId, string prefix, e_BlackboardChangeType type, string key,
       r_Expirable? oldValue, r_Expirable? newValue)
     {
       mt_Logger.Debug("EVENT : onTorrentChange received.");
@@ -319,7 +319,7 @@ namespace Dralevio.Longinus.Client.Torrent
       {
         mt_BlackboardManager.RemoveChangeHandler(onTorrentChange);
         mt_BlackboardManager.RemoveChangeHandler(onPeerChange);
-        mt_ChangeHandler = null;
+        mt_PortProvider = null;
         mt_ClientStateBlackboard?.Dispose();
         mt_ClientStateBlackboard = null;
         mt_BlackboardManager = null;
@@ -338,9 +338,9 @@ namespace Dralevio.Longinus.Client.Torrent
 
     int ITorrentManager.NetworkPort => getTorrentManager().NetworkPort;
 
-    void ITorrentManager.Add(k_TorrentTask ak_Task, EventWaitHandle ak_OnCompleted)
+    void ITorrentManager.Add(k_TorrentTask ak_Task, EventWaitHandle ak_AbortEvent)
     {
-      getTorrentManager().Add(ak_Task, ak_OnCompleted);
+      getTorrentManager().Add(ak_Task, ak_AbortEvent);
     }
 
     void ITorrentManager.ChangeDownloadPath(string ak_TaskId, string ak_DownloadPath)
@@ -363,9 +363,9 @@ namespace Dralevio.Longinus.Client.Torrent
       return getTorrentManager().Remove(ak_TaskId);
     }
 
-    bool ITorrentManager.Start(string ak_TaskId, EventWaitHandle ak_OnStarted)
+    bool ITorrentManager.Start(string ak_TaskId, EventWaitHandle ak_AbortEvent)
     {
-      return getTorrentManager().Start(ak_TaskId, ak_OnStarted);
+      return getTorrentManager().Start(ak_TaskId, ak_AbortEvent);
     }
 
     bool ITorrentManager.Stop(string ak_TaskId)
