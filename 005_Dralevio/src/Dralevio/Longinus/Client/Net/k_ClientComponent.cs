@@ -65,10 +65,10 @@ namespace Dralevio.Longinus.Client.Net
 
 		/// /////////////////////////////////////////////////////////////
 
-		private void OnMasterPasswordChange( int logId,
-											 string path,
+		private void OnMasterPasswordChange( int blackboardId,
+											 string prefix,
 											 e_BlackboardChangeType change,
-											 string newPath,
+											 string key,
 											 r_Expirable? oldValue,
 											 r_Expirable? newValue )
 		{
@@ -82,10 +82,10 @@ namespace Dralevio.Longinus.Client.Net
 		}
 
 		/// ////////////////////////////////////////////////////////
-		private void OnValidateServerCertificateChange( int logId,
-														string path,
+		private void OnValidateServerCertificateChange( int blackboardId,
+														string prefix,
 														e_BlackboardChangeType change,
-														string newPath,
+														string key,
 														r_Expirable? oldValue,
 														r_Expirable? newValue )
 		{
@@ -110,22 +110,22 @@ namespace Dralevio.Longinus.Client.Net
 
 		/////////////////////////////////////////////////////////////
 
-		private void OnRegistrationChange( IClientRegistration registration, e_RegistrationChange value )
+		private void OnRegistrationChange( IClientRegistration registration, e_RegistrationChange change )
 		{
-			m_Logger.Info( "on registration change: {0}", value );
-			if ( value == e_RegistrationChange.RegisterCompleted ||
-				 value == e_RegistrationChange.UpdateCompleted ||
-				 value == e_RegistrationChange.MasterPasswordChanged )
+			m_Logger.Info( "on registration change: {0}", change );
+			if ( change == e_RegistrationChange.RegisterCompleted ||
+				 change == e_RegistrationChange.UpdateCompleted ||
+				 change == e_RegistrationChange.MasterPasswordChanged )
 			{
 				var serverInfo = m_ClientRegistration.GetRegistrationData();
-				if ( value == e_RegistrationChange.UpdateCompleted ||
-					 value == e_RegistrationChange.RegisterCompleted )
+				if ( change == e_RegistrationChange.UpdateCompleted ||
+					 change == e_RegistrationChange.RegisterCompleted )
 				{
 					m_Blackboard.CmpNSetValue( k_ClassPath<CtS.Communication.ValidateServerCertificate>.FN,
 											   serverInfo.ValidateServerCertificate );
 				}
 
-				if ( value == e_RegistrationChange.RegisterCompleted )
+				if ( change == e_RegistrationChange.RegisterCompleted )
 				{
 					var hostOrIp = serverInfo.WebServicesHostOrIpAddress ?? serverInfo.ServerHostOrIpAddress;
 					OnSetServerAddress( hostOrIp );
