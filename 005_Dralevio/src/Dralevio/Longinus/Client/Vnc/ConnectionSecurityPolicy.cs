@@ -26,8 +26,7 @@ namespace Dralevio.Longinus.Client.Vnc
 
     static ConnectionSecurityPolicy()
     {
-      var loggerFactory = LoggerFactory.Default;
-      mt_Logger = loggerFactory.Create("ConnectionSecurityPolicy");
+      mt_Logger = LoggerFactory.Default.Create("ConnectionSecurityPolicy");
     }
 
     public async Task<ISecurityContext> AuthenticateAsync(Socket socket, CancellationToken token)
@@ -38,13 +37,13 @@ namespace Dralevio.Longinus.Client.Vnc
       {
         ServicePointManager.ServerCertificateValidationCallback = AcceptAnyCertificate;
       }
-      using (var connectionCancellationToken = CancellationTokenSource.CreateLinkedTokenSource(token))
+      using (var connectionTimeout = CancellationTokenSource.CreateLinkedTokenSource(token))
       {
         // Try to connect for 5 seconds only
-        connectionCancellationToken.CancelAfter(5000);
+        connectionTimeout.CancelAfter(5000);
         try
         {
-          await webSocket.ConnectAsync(mt_RepeaterUri, connectionCancellationToken.Token);
+          await webSocket.ConnectAsync(mt_RepeaterUri, connectionTimeout.Token);
         }
         catch (OperationCanceledException)
         {
@@ -57,8 +56,7 @@ namespace Dralevio.Longinus.Client.Vnc
             );
         }
       }
-      var context = new WebSocketSecurityContext(loggerFactory, webSocket);
-      return context;
+      return new WebSocketSecurityContext(loggerFactory, webSocket);
     }
 
     internal static bool AcceptAnyCertificate(object sender, X509Certificate cert, X509Chain chain, SslPolicyErrors errors)

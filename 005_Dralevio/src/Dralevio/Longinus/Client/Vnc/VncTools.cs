@@ -54,32 +54,32 @@ namespace Dralevio.Longinus.Client.Vnc
       char[] lct_PasswordChars;
       int lci_SpecialChars;
 
-      byte[] lct_TempBytes;
-      lct_TempBytes = RandomNumberGenerator.GetBytes(ai_Length);
+      byte[] lct_RandomBytes;
+      lct_RandomBytes = RandomNumberGenerator.GetBytes(ai_Length);
 
       lci_SpecialChars = 0;
       lct_PasswordChars = new char[ai_Length];
       for (lci_Index = 0; lci_Index < ai_Length; lci_Index++)
       {
-        int lci_TempInt = lct_TempBytes[lci_Index] % 70;
-        if (lci_TempInt < 10)
-          lct_PasswordChars[lci_Index] = (char)('0' + lci_TempInt);
+        int lci_CharCode = lct_RandomBytes[lci_Index] % 70;
+        if (lci_CharCode < 10)
+          lct_PasswordChars[lci_Index] = (char)('0' + lci_CharCode);
         else
-          if (lci_TempInt < 36)
-          lct_PasswordChars[lci_Index] = (char)('A' + lci_TempInt - 10);
+          if (lci_CharCode < 36)
+          lct_PasswordChars[lci_Index] = (char)('A' + lci_CharCode - 10);
         else
-          if (lci_TempInt < 62)
-          lct_PasswordChars[lci_Index] = (char)('a' + lci_TempInt - 36);
+          if (lci_CharCode < 62)
+          lct_PasswordChars[lci_Index] = (char)('a' + lci_CharCode - 36);
         else
         {
-          lct_PasswordChars[lci_Index] = @"#%+@/=_-"[lci_TempInt - 62];
+          lct_PasswordChars[lci_Index] = @"#%+@/=_-"[lci_CharCode - 62];
           lci_SpecialChars += 1;
         }
       }
 
       if (lci_SpecialChars < ai_MinSpecialChars)
       {
-        for (int lci_InsertRetryCount = 0; lci_InsertRetryCount < ai_MinSpecialChars - lci_SpecialChars; lci_InsertRetryCount++)
+        for (int lci_InsertCount = 0; lci_InsertCount < ai_MinSpecialChars - lci_SpecialChars; lci_InsertCount++)
         {
           do
           {

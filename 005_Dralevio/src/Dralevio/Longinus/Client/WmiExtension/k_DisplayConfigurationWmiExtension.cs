@@ -44,33 +44,33 @@ namespace Dralevio.Longinus.Client.WmiExtension
 		protected override object GetValue(int instanceNr, string propName)
 		{
 			Requires.Range(instanceNr < this.monitors.Length, "instanceNr");
-			string text = propName.ToLower();
+			string lowerPropName = propName.ToLower();
 			{
-				if (text == "verticalresolution")
+				if (lowerPropName == "verticalresolution")
 				{
 					return this.monitors[instanceNr].VerticalResolution;
 				}
-				if (text == "horizontalresolution")
+				if (lowerPropName == "horizontalresolution")
 				{
 					return this.monitors[instanceNr].HorizontalResolution;
 				}
-				if (text == "res_y")
+				if (lowerPropName == "res_y")
 				{
 					return this.monitors[instanceNr].VerticalResolution;
 				}
-				if (text == "res_x")
+				if (lowerPropName == "res_x")
 				{
 					return this.monitors[instanceNr].HorizontalResolution;
 				}
-				if (text == "bitsperpixel")
+				if (lowerPropName == "bitsperpixel")
 				{
 					return this.monitors[instanceNr].BitsPerPixel;
 				}
-				if (text == "refreshrate")
+				if (lowerPropName == "refreshrate")
 				{
 					return this.monitors[instanceNr].RefreshRate;
 				}
-				if (text == "primary")
+				if (lowerPropName == "primary")
 				{
 					return this.monitors[instanceNr].Primary;
 				}
