@@ -21,7 +21,7 @@ namespace Dralevio.Longinus.Client.Jobs
         private IMaintenanceScreenJobController m_ScreenController;
         private IProcessHelper m_ProcessHelper;
         private IOsHelper m_OsHelper;
-        private ITerminalSessionHelper m_SkHelper;
+        private ITerminalSessionHelper m_TerminalSessionHelper;
         private IProxyClientJobCreator m_ProxyCreator;
         private IEventBroker m_Broker;
         private IAppTracker m_AppTracker;
@@ -49,7 +49,7 @@ namespace Dralevio.Longinus.Client.Jobs
             m_ScreenController = ak_SvLocator.FindThrow<IMaintenanceScreenJobController>();
             m_ProcessHelper = ak_SvLocator.FindThrow<IProcessHelper>();
             m_OsHelper = ak_SvLocator.FindThrow<IOsHelper>();
-            m_SkHelper = ak_SvLocator.FindThrow<ITerminalSessionHelper>();
+            m_TerminalSessionHelper = ak_SvLocator.FindThrow<ITerminalSessionHelper>();
             m_LogMgr = ak_SvLocator.FindThrow<ILogManager>();
             ak_SvLocator.FindThrow<IClient>();
             ak_SvLocator.FindThrow<ClientStorageBase<IClientCommand>>();
@@ -121,7 +121,7 @@ namespace Dralevio.Longinus.Client.Jobs
                 case FileActionClientJob.JobName:
                     return new FileActionClientJob(m_Environment);
                 case k_WindowsClientJob.JobName:
-                    return new k_WindowsClientJob(m_JobPool, m_OsHelper, m_SkHelper);
+                    return new k_WindowsClientJob(m_JobPool, m_OsHelper, m_TerminalSessionHelper);
                 case k_ScriptClientJob.JobName:
                     return new k_ScriptClientJob(m_JobPool);
                 case FileDownloadFromServerClientJob.JobName:
@@ -169,11 +169,11 @@ namespace Dralevio.Longinus.Client.Jobs
             return CreateVncRepeater(registrationData, blackboardManager);
         }
 
-        private static VncSession CreateVncRepeater(ServerInfo ai, IBlackboardManager blackboardManager)
+        private static VncSession CreateVncRepeater(ServerInfo serverInfo, IBlackboardManager blackboardManager)
         {
-            var host = ai.ServerHostOrIpAddress;
-            var webServicesPort = ai.WebServicesPort;
-            var validateServerCertificate = ai.ValidateServerCertificate;
+            var host = serverInfo.ServerHostOrIpAddress;
+            var webServicesPort = serverInfo.WebServicesPort;
+            var validateServerCertificate = serverInfo.ValidateServerCertificate;
             var found = blackboardManager.TryGetItem<int>(k_ClassPath<TcpListenerPort>.FN, out var port, out var creationDate);
             var nextPort = PortHelper.GetNextUnusedTcpPort(5600, 100);
             if (!found || nextPort != port || (DateTime.UtcNow - creationDate).TotalDays > 120)

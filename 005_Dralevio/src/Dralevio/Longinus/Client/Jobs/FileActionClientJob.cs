@@ -69,11 +69,11 @@ namespace Dralevio.Longinus.Client.Jobs
             State = e_JobExecutionState.Running;
             try
             {
-                var fileActionBase = MakeFileActionObject(_job, _argOverwrite, _argAllowReadonly, _argAllowCrossDrive, _argSourcePath, _argDestinationPath, _argNewname);
+                var fileAction = MakeFileActionObject(_job, _argOverwrite, _argAllowReadonly, _argAllowCrossDrive, _argSourcePath, _argDestinationPath, _argNewname);
                 _task = await Task.Factory.StartNew(async () =>
                 {
                     Logger.Info("FileActionClientJob execute: {0} {1} {2} ", _job, _argSourcePath, _argDestinationPath);
-                    await ExecuteFileActionAsync(fileActionBase);
+                    await ExecuteFileActionAsync(fileAction);
                 });
             }
             catch (FileNotFoundException x)
@@ -90,9 +90,9 @@ namespace Dralevio.Longinus.Client.Jobs
 
         private static FileActionBase MakeFileActionObject(FileActionJob job, bool overwrite, bool removeReadOnly, bool moveCrossDriveAllowed, string srcPath, string destPath, string newname)
         {
-            bool hasFileAttributes = string.IsNullOrEmpty(Path.GetFileName(srcPath)) || Directory.Exists(srcPath);
-            bool destIsParent = hasFileAttributes || string.IsNullOrEmpty(Path.GetFileName(destPath));
-            if (job == FileActionJob.Rename && hasFileAttributes && string.IsNullOrEmpty(newname))
+            bool srcIsDirectory = string.IsNullOrEmpty(Path.GetFileName(srcPath)) || Directory.Exists(srcPath);
+            bool destIsParent = srcIsDirectory || string.IsNullOrEmpty(Path.GetFileName(destPath));
+            if (job == FileActionJob.Rename && srcIsDirectory && string.IsNullOrEmpty(newname))
             {
                 newname = Path.GetFileName(destPath);
                 destPath = Path.GetDirectoryName(destPath);
@@ -102,7 +102,7 @@ namespace Dralevio.Longinus.Client.Jobs
             {
                 case FileActionJob.Rename:
                 case FileActionJob.Move:
-                    if (hasFileAttributes)
+                    if (srcIsDirectory)
                     {
                         return new MoveDirAction(overwrite, removeReadOnly, moveCrossDriveAllowed, srcPath, destPath, newname);
                     }
@@ -114,7 +114,7 @@ namespace Dralevio.Longinus.Client.Jobs
                     string destFileMove = BuildDestFilePath(srcPath, destPath, destIsParent);
                     return new MoveFileAction(overwrite, removeReadOnly, moveCrossDriveAllowed, srcPath, destFileMove);
                 case FileActionJob.Copy:
-                    if (hasFileAttributes)
+                    if (srcIsDirectory)
                     {
                         return new CopyDirAction(overwrite, removeReadOnly, srcPath, destPath, newname);
                     }
@@ -127,7 +127,7 @@ namespace Dralevio.Longinus.Client.Jobs
                     return new CopyFileAction(overwrite, removeReadOnly, srcPath, destFileCopy);
                 case FileActionJob.Delete:
                     IEnumerable<string> directoryContents;
-                    if (!hasFileAttributes && IsGlobbingExpression(srcPath, out directoryContents))
+                    if (!srcIsDirectory && IsGlobbingExpression(srcPath, out directoryContents))
                     {
                         return new FileDeletionJob(removeReadOnly, directoryContents);
                     }
@@ -154,11 +154,11 @@ namespace Dralevio.Longinus.Client.Jobs
             return destFilePath;
         }
 
-        private async Task ExecuteFileActionAsync(FileActionBase job)
+        private async Task ExecuteFileActionAsync(FileActionBase action)
         {
             try
             {
-                await job.ExecuteAsync(_cts.Token);
+                await action.ExecuteAsync(_cts.Token);
                 State = e_JobExecutionState.Finished;
                 Logger.Info("FileActionClientJob finished successfully");
             }
@@ -179,7 +179,7 @@ namespace Dralevio.Longinus.Client.Jobs
             }
             catch (Exception x)
             {
-                Logger.Info(x, "FileActionClientJob {0} failed for {1} {2}: {3}", job, _argSourcePath, _argDestinationPath, x.Message);
+                Logger.Info(x, "FileActionClientJob {0} failed for {1} {2}: {3}", action, _argSourcePath, _argDestinationPath, x.Message);
                 Result = e_JobResult.GeneralError;
                 ErrorMessage = "I/O-Error: " + x.Message;
                 ErrorCode = GetErrorCode(x);
@@ -354,12 +354,12 @@ namespace Dralevio.Longinus.Client.Jobs
                 throw new DirectoryNotFoundException("Directory was not found in " + sourceParentDir);
             }
             bool searchRecursive = !string.IsNullOrEmpty(Path.GetDirectoryName(searchRest));
-            int sourcePathLenght = sourceParentDir.Length;
+            int sourceParentDirLength = sourceParentDir.Length;
             var options = new GlobOptions();
             options.Evaluation.CaseInsensitive = true;
             Glob glob = Glob.Parse(searchRest, options);
             Tuple<string, string> absolutePaths(string f) => new Tuple<string, string>(Path.Combine(sourceParentDir, f),Path.Combine(destDir, f));
-            string relativePath(string f) => RemoveBasePath(f, sourcePathLenght);
+            string relativePath(string f) => RemoveBasePath(f, sourceParentDirLength);
             filePaths = Directory.EnumerateFiles(sourceParentDir, "*.*", searchRecursive ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly)
                 .Select(relativePath)
                 .Where(glob.IsMatch)

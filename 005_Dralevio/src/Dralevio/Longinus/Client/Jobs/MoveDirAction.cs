@@ -53,20 +53,20 @@ namespace Dralevio.Longinus.Client.Jobs
             {
                 Directory.CreateDirectory(_destParentDirPath);
             }
-            string srcDir = Path.Combine(_destParentDirPath, _newDirNameInDestPath);
+            string destDir = Path.Combine(_destParentDirPath, _newDirNameInDestPath);
             if (_moveCrossDriveAllowed && !FileHelper.BelongToSameDrive(_srcPath, _destParentDirPath))
             {
-                return FileHelper.CopyDirectoryAsync(new DirectoryInfo(_srcPath), new DirectoryInfo(srcDir),_overwriteAllowed, _removeReadonly, cancellationToken)
+                return FileHelper.CopyDirectoryAsync(new DirectoryInfo(_srcPath), new DirectoryInfo(destDir),_overwriteAllowed, _removeReadonly, cancellationToken)
                     .ContinueWith(_ => _.IsCompleted && !_.IsFaulted && !_.IsCanceled ? FileHelper.RemoveDirectoryAsync(_srcPath, _overwriteAllowed, _removeReadonly, cancellationToken) : _) // remove original directory on success
                     .Unwrap();
             }
             if (!_overwriteAllowed)
             {
-                Directory.Move(_srcPath, srcDir);
+                Directory.Move(_srcPath, destDir);
             }
             else
             {
-                return FileHelper.MoveDirectoryAsync(new DirectoryInfo(_srcPath), new DirectoryInfo(srcDir), _overwriteAllowed, _removeReadonly, cancellationToken);
+                return FileHelper.MoveDirectoryAsync(new DirectoryInfo(_srcPath), new DirectoryInfo(destDir), _overwriteAllowed, _removeReadonly, cancellationToken);
             }
             return Task.CompletedTask;
         }
