@@ -12,7 +12,7 @@ namespace Dralevio.Longinus.Client.Jobs
 	public class k_UrlDownloadClientJob : k_ClientJobBase, IDisposable
 	{
 		public const string JobName = k_JobNames.UrlDownload;
-		private IEnvironmentDescription ak_EnvironmentDescription;
+		private IEnvironmentDescription m_EnvironmentDescription;
 
 		private string UrlBase;
 
@@ -35,7 +35,7 @@ namespace Dralevio.Longinus.Client.Jobs
 				throw new ArgumentNullException("ak_EnvironmentDescription");
 			}
 
-			this.ak_EnvironmentDescription = ak_EnvironmentDescription;
+			m_EnvironmentDescription = ak_EnvironmentDescription;
 			StopDownload = new ManualResetEvent(false);
 		}
 
@@ -71,19 +71,18 @@ namespace Dralevio.Longinus.Client.Jobs
 
 		private void I_Download()
 		{
-			var array = new byte[4096];
+			var buffer = new byte[4096];
 			try
 			{
-				string[] fileList = FileList;
-				foreach (var text in fileList)
+				foreach (var file in FileList)
 				{
 					if (StopDownload.WaitOne(0))
 					{
 						break;
 					}
 
-					var text2 = text.Replace(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar).TrimStart(Path.AltDirectorySeparatorChar);
-					var response = WebRequest.Create(UrlBase + text2).GetResponse();
+					var relativeUrl = file.Replace(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar).TrimStart(Path.AltDirectorySeparatorChar);
+					var response = WebRequest.Create(UrlBase + relativeUrl).GetResponse();
 					try
 					{
 						var responseStream = response.GetResponseStream();
@@ -94,34 +93,34 @@ namespace Dralevio.Longinus.Client.Jobs
 								break;
 							}
 
-							var text3 = null as string;
+							var fileName = null as string;
 							for (var i = 0; i < response.Headers.Count; i++)
 							{
 								if (string.Equals(response.Headers.GetKey(i), "Content-Disposition", StringComparison.OrdinalIgnoreCase))
 								{
-									text3 = new System.Net.Mime.ContentDisposition(response.Headers[i]).FileName;
+									fileName = new System.Net.Mime.ContentDisposition(response.Headers[i]).FileName;
 									break;
 								}
 							}
 
-							if (text3 == null)
+							if (fileName == null)
 							{
-								text3 = response.ResponseUri.LocalPath;
+								fileName = response.ResponseUri.LocalPath;
 							}
 
-							var text4 = Path.Combine(Destination, Path.GetFileName(text3));
+							var destFilePath = Path.Combine(Destination, Path.GetFileName(fileName));
 							if (OverwriteExisting)
 							{
-								s_I_DeleteFile(text4, true);
+								s_I_DeleteFile(destFilePath, true);
 							}
 
-							var fileStream = new FileStream(text4, FileMode.CreateNew);
+							var fileStream = new FileStream(destFilePath, FileMode.CreateNew);
 							try
 							{
-								int num;
-								while (!StopDownload.WaitOne(0) && (num = responseStream.Read(array, 0, array.Length)) > 0)
+								int bytesRead;
+								while (!StopDownload.WaitOne(0) && (bytesRead = responseStream.Read(buffer, 0, buffer.Length)) > 0)
 								{
-									fileStream.Write(array, 0, num);
+									fileStream.Write(buffer, 0, bytesRead);
 								}
 							}
 							finally
@@ -168,9 +167,9 @@ namespace Dralevio.Longinus.Client.Jobs
 				if (ClearDestination)
 				{
 					var directories = directoryInfo.GetDirectories();
-					foreach (var directoryInfo2 in directories)
+					foreach (var subDirectory in directories)
 					{
-						directoryInfo2.Delete(true);
+						subDirectory.Delete(true);
 					}
 
 					var files = directoryInfo.GetFiles();
@@ -243,7 +242,7 @@ namespace Dralevio.Longinus.Client.Jobs
 				throw new k_ClientJobException(this, "Destination folder is not specified", e_JobResult.TemporaryError);
 			}
 
-			_Destination = ak_EnvironmentDescription.ExpandPath(_Destination);
+			_Destination = m_EnvironmentDescription.ExpandPath(_Destination);
 			if (global::PathHelper.IsRelativePath(_Destination))
 			{
 				throw new k_ClientJobException(this, "Destination folder can't be protected", e_JobResult.PermanentAccessDeniedError);
@@ -254,23 +253,23 @@ namespace Dralevio.Longinus.Client.Jobs
 				throw new k_ClientJobException(this, "Destination folder can't be a root folder", e_JobResult.TemporaryError);
 			}
 
-			if (!Arguments.TryGetValue(k_JobMethodArgumentNames.FileList, out var value) || string.IsNullOrEmpty(value))
+			if (!Arguments.TryGetValue(k_JobMethodArgumentNames.FileList, out var fileList) || string.IsNullOrEmpty(fileList))
 			{
 				_FileList = new string[] { string.Empty };
 			}
 			else
 			{
-				_FileList = value.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
+				_FileList = fileList.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
 			}
 
-			if (Arguments.TryGetValue(k_JobMethodArgumentNames.ClearDestination, out var value2))
+			if (Arguments.TryGetValue(k_JobMethodArgumentNames.ClearDestination, out var flagValue))
 			{
-				_ClearDestination = (value2.ToLower() == "true");
+				_ClearDestination = (flagValue.ToLower() == "true");
 			}
 
-			if (Arguments.TryGetValue(k_JobMethodArgumentNames.OverwriteExisting, out value2))
+			if (Arguments.TryGetValue(k_JobMethodArgumentNames.OverwriteExisting, out flagValue))
 			{
-				_OverwriteExisting = (value2.ToLower() == "true");
+				_OverwriteExisting = (flagValue.ToLower() == "true");
 			}
 		}
 
