@@ -102,14 +102,14 @@ namespace Dralevio.Longinus.Client.Jobs
                     else
                     {
 
-                        string s;
-                        if (Arguments.TryGetValue("PluginName", out s))
+                        string pluginName;
+                        if (Arguments.TryGetValue("PluginName", out pluginName))
                         {
-                            m_Logger.Trace("Retrieving wmi info from plugin: {PluginName}", s);
-                            var p = GetPlugin(s);
-                            p.Query = queryStr;
-                            wmiData = ConvertToWmiData(s, p);
-                            (p as IDisposable)?.Dispose();
+                            m_Logger.Trace("Retrieving wmi info from plugin: {PluginName}", pluginName);
+                            var plugin = GetPlugin(pluginName);
+                            plugin.Query = queryStr;
+                            wmiData = ConvertToWmiData(pluginName, plugin);
+                            (plugin as IDisposable)?.Dispose();
                         }
                         else
                         {
@@ -122,22 +122,22 @@ namespace Dralevio.Longinus.Client.Jobs
                     s_CachedData.Set(queryStr, wmiData);
                 }
 
-                Dictionary<string, IEnumerable<WmiInstanceData>> cachegHelper = null;
+                Dictionary<string, IEnumerable<WmiInstanceData>> sentDataCache = null;
                 if (Arguments.ContainsKey("UpdatedOnly"))
                 {
                     object contextVal;
                     if (Connection.Context.TryGetContext(this.GetType(), out contextVal))
                     {
-                        cachegHelper = (Dictionary<string, IEnumerable<WmiInstanceData>>) contextVal;
+                        sentDataCache = (Dictionary<string, IEnumerable<WmiInstanceData>>) contextVal;
                     }
                     else
                     {
-                        cachegHelper = new Dictionary<string, IEnumerable<WmiInstanceData>>();
-                        Connection.Context.TryAddContext(this.GetType(), cachegHelper);
+                        sentDataCache = new Dictionary<string, IEnumerable<WmiInstanceData>>();
+                        Connection.Context.TryAddContext(this.GetType(), sentDataCache);
                     }
 
-                    if (cachegHelper != null &&
-                        /*IsNewData*/!AddToCache(queryStr, wmiData, cachegHelper))
+                    if (sentDataCache != null &&
+                        /*IsNewData*/!AddToCache(queryStr, wmiData, sentDataCache))
                     {
                         wmiData = null; 
                     }
@@ -154,9 +154,9 @@ namespace Dralevio.Longinus.Client.Jobs
                 }
                 catch
                 {
-                    if (cachegHelper != null && wmiData != null)
+                    if (sentDataCache != null && wmiData != null)
                     {
-                        cachegHelper.Remove(queryStr);
+                        sentDataCache.Remove(queryStr);
                     }
                     throw;
                 }
@@ -192,7 +192,7 @@ namespace Dralevio.Longinus.Client.Jobs
             for (int i = 0; i < plugin.InstanceCount; i++)
             {
                 IEnumerable<KeyValuePair<string, object>> props = plugin.GetProperties(i);
-                WmiInstanceData obj = new WmiInstanceData()
+                WmiInstanceData instanceData = new WmiInstanceData()
                 {
                     Name = className,
                 };
@@ -205,30 +205,30 @@ namespace Dralevio.Longinus.Client.Jobs
                     if (prop.Value == null || !prop.Value.GetType().IsArray)
                     {
                         propObj.Type = (int)Dralevio.Longinus.Client.Net.k_ClientJobBase.GetCimType(prop.Value);
-                        var str = string.Empty;
+                        var valueString = string.Empty;
                         if (prop.Value != null)
                         {
                             if (prop.Value is DateTime)
                             {
                                 var dt = (DateTime) prop.Value;
                                 dt = dt.ToUniversalTime();
-                                str = dt.ToString( k_WmiDateFormat );
+                                valueString = dt.ToString( k_WmiDateFormat );
                             }
                             else
                             {
                                 var formattable = prop.Value as IFormattable;
                                 if (formattable != null)
                                 {
-                                    str = formattable.ToString(null,
+                                    valueString = formattable.ToString(null,
                                         System.Globalization.CultureInfo.InvariantCulture);
                                 }
                                 else
                                 {
-                                    str = prop.Value.ToString();
+                                    valueString = prop.Value.ToString();
                                 }
                             }
                         }
-                        propObj.Value.Add(str);
+                        propObj.Value.Add(valueString);
                     }
                     else
                     {
@@ -240,9 +240,9 @@ namespace Dralevio.Longinus.Client.Jobs
                         }
                     }
 
-                    obj.Properties.Add(propObj);
+                    instanceData.Properties.Add(propObj);
                 }
-                wmiData.Add(obj);
+                wmiData.Add(instanceData);
             }
             return wmiData;
         }
