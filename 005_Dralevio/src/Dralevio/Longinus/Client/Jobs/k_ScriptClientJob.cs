@@ -62,7 +62,7 @@ namespace Dralevio.Longinus.Client.Jobs
 				_Thread.Start();
 				_Thread.Join(10000);
 			}
-			else if (!Arguments.TryGetValue(k_ArgumentNames.JobId, out var value))
+			else if (!Arguments.TryGetValue(k_ArgumentNames.JobId, out var jobId))
 			{
 				try
 				{
@@ -99,7 +99,7 @@ namespace Dralevio.Longinus.Client.Jobs
 			}
 			else
 			{
-				k_Response response = _JobPool.GetResponse(value);
+				k_Response response = _JobPool.GetResponse(jobId);
 				if (response != null)
 				{
 					if (response.Error != null)
@@ -109,7 +109,7 @@ namespace Dralevio.Longinus.Client.Jobs
 						Result = e_JobResult.PermanentError;
 					}
 
-					_JobPool.RemoveJob(value);
+					_JobPool.RemoveJob(jobId);
 					State = e_JobExecutionState.Completed;
 				}
 			}
@@ -203,21 +203,21 @@ namespace Dralevio.Longinus.Client.Jobs
 					"ps",
 					Language.Powershell
 				}
-			}.TryGetValue(stringLanguage, out var value))
+			}.TryGetValue(stringLanguage, out var parsedLanguage))
 			{
 				throw new k_ClientJobException(this, "Invalid script language " + stringLanguage, e_JobResult.TemporaryError);
 			}
 
-			language = value;
+			language = parsedLanguage;
 			if (!Arguments.TryGetValue(k_JobMethodArgumentNames.Script, out scriptCode) || string.IsNullOrEmpty(scriptCode))
 			{
 				throw new k_ClientJobException(this, "Script is missing", e_JobResult.TemporaryError);
 			}
 
-			var argumentByName = GetArgumentByName(k_JobMethodArgumentNames.TimeoutSeconds);
-			if (!int.TryParse(argumentByName, out timeout))
+			var timeoutString = GetArgumentByName(k_JobMethodArgumentNames.TimeoutSeconds);
+			if (!int.TryParse(timeoutString, out timeout))
 			{
-				throw new k_ClientJobException(this, "Invalid timeout " + argumentByName + "; integer required.", e_JobResult.TemporaryError);
+				throw new k_ClientJobException(this, "Invalid timeout " + timeoutString + "; integer required.", e_JobResult.TemporaryError);
 			}
 
 			return true;
