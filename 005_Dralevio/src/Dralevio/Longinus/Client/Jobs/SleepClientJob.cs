@@ -9,7 +9,7 @@ namespace Dralevio.Longinus.Client.Jobs;
 using Dralevio.Longinus.Common;
 using Dralevio.Longinus.Client.Net;
 
-public class SleepClientJob() : k_ClientJobBase("SleepClientJob")
+public class SleepClientJob() : k_ClientJobBase(JobName)
 {
     public const string JobName = "SleepClientJob";
     #region Fields

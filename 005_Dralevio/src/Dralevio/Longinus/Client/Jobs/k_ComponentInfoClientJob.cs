@@ -18,7 +18,7 @@ public class k_ComponentInfoClientJob : k_ClientJobBase
 
     #region Constructors
 
-    public k_ComponentInfoClientJob(IEnvironmentDescription ak_EnvironmentDescription) : base("ComponentInfoJob")
+    public k_ComponentInfoClientJob(IEnvironmentDescription ak_EnvironmentDescription) : base(JobName)
     {
         if (ak_EnvironmentDescription == null)
         {

@@ -53,7 +53,7 @@ public class k_DirectoryInfoClientJob : k_ClientJobBase
     /// <c>ak_EnvironmentDescription</c> is <see langword="null"/>.
     /// </exception>
     [SuppressMessage("Globalization", "CA1303:Do not pass literals as localized parameters", Justification = "<Pending>")]
-    public k_DirectoryInfoClientJob(IEnvironmentDescription ak_EnvironmentDescription) : base("DirectoryInfoJob")
+    public k_DirectoryInfoClientJob(IEnvironmentDescription ak_EnvironmentDescription) : base(JobName)
     {
         Requires.NotNull(ak_EnvironmentDescription, nameof(ak_EnvironmentDescription));
         m_EnvironmentDescription = ak_EnvironmentDescription;

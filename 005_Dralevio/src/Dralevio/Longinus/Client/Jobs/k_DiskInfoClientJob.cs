@@ -12,7 +12,7 @@ public class k_DiskInfoClientJob : k_ClientJobBase
     public const string JobName = "DiskInfoJob";
     #region Constructors
 
-    public k_DiskInfoClientJob() : base("DiskInfoJob")
+    public k_DiskInfoClientJob() : base(JobName)
     {
     }
 
