@@ -13,9 +13,9 @@ namespace Dralevio.Longinus.Client.Jobs
 
         private readonly IMaintenanceScreenJobController _maintenanceScreenJobController;
 
-        public MaintenanceScreenClientJob(IMaintenanceScreenJobController manager) : base(ClientJobName.MaintenanceScreen)
+        public MaintenanceScreenClientJob(IMaintenanceScreenJobController controller) : base(ClientJobName.MaintenanceScreen)
         {
-            _maintenanceScreenJobController = manager;
+            _maintenanceScreenJobController = controller;
         }
 
         #region Protected Methods
