@@ -332,9 +332,9 @@ namespace Dralevio.Longinus.Client.StatisticsSystem
             {
                 List<IStreamData> result = new List<IStreamData>();
 
-                foreach ( var streamDefinitions in definitions.Values )
+                foreach ( var streamDefinition in definitions.Values )
                 {
-                    var streamData = LoadData( streamDefinitions );
+                    var streamData = LoadData( streamDefinition );
                     if ( streamData != null && streamData.GetData<Object>().Length > 0 )
                     {
                         result.Add( streamData );
@@ -439,7 +439,7 @@ namespace Dralevio.Longinus.Client.StatisticsSystem
             if ( args.Active )
             {
                 string statisticsDbFullName
-                    = serviceLocator.FindThrow<IProductEnvironmentDescription>().ExpandPath(args.StatisticsDbFullName) as string;
+                    = serviceLocator.FindThrow<IProductEnvironmentDescription>().ExpandPath(args.StatisticsDbFullName);
                 statisticsManager = new k_StatisticsManager( serviceLocator.FindThrow<IDbFactoryCreator>(), statisticsDbFullName );
             }
             else

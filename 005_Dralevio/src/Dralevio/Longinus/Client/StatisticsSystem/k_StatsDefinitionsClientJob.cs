@@ -33,14 +33,14 @@ namespace Dralevio.Longinus.Client.StatisticsSystem
 			public k_StreamArgument[] mk_Streams;
 		}
 
-		private IStatisticsManager bmf;
+		private IStatisticsManager m_StatisticsManager;
 
 		public k_StatsDefinitionsClientJob(IStatisticsManager statisticsManager)
 			: base(c_CmdIdStatsDefinition)
 		{
 			Requires.NotNull(statisticsManager, "statisticsManager");
 
-			bmf = statisticsManager;
+			m_StatisticsManager = statisticsManager;
 		}
 
 		protected override Task<bool> RunMethod(ISuspendNextJob suspender)
@@ -56,7 +56,7 @@ namespace Dralevio.Longinus.Client.StatisticsSystem
 
 			var kStreamsArgument = (k_StreamsArgument)xmlSerializer.Deserialize(new StringReader(argValue));
 			kStreamsArgument.mk_Streams ??= new k_StreamArgument[0]; // no stream elements: none is kept
-			var streamDefinitions = bmf.GetDefinitions();
+			var streamDefinitions = m_StatisticsManager.GetDefinitions();
 
 			// The passed xml defines how the stream definitions should look like.
 			// Any existing definition that is not listed within is removed.
@@ -64,7 +64,7 @@ namespace Dralevio.Longinus.Client.StatisticsSystem
 			{
 				if (!kStreamsArgument.mk_Streams.Any(x => x.ms_Name == item.Name))
 				{
-					bmf.RemoveDefiniton(item.Name);
+					m_StatisticsManager.RemoveDefiniton(item.Name);
 				}
 			}
 
@@ -86,11 +86,11 @@ namespace Dralevio.Longinus.Client.StatisticsSystem
 
 				if (existingDefinition == null)
 				{
-					bmf.AddDefinition(new k_StreamDefinition(item.ms_Name, valueType));
+					m_StatisticsManager.AddDefinition(new k_StreamDefinition(item.ms_Name, valueType));
 				}
 				else if (existingDefinition.ValueType != valueType)
 				{
-					bmf.UpdateDefinition(new k_StreamDefinition(item.ms_Name, valueType));
+					m_StatisticsManager.UpdateDefinition(new k_StreamDefinition(item.ms_Name, valueType));
 				}
 			}
 
