@@ -36,7 +36,7 @@ namespace Dralevio.Longinus.Client.SessionInformation
 			m_StatisticsManager = statistics;
 			mv_EventStore = eventStore;
 			mv_MessageLog = messageLog;
-			((IMessageLog) mv_MessageLog).MessageWritten += OnMessageWritten;
+			mv_MessageLog.MessageWritten += OnMessageWritten;
 		}
 
 		public void SendSessionInformation(String sourceName, e_SystemActivityEvent evnt)
@@ -153,7 +153,7 @@ namespace Dralevio.Longinus.Client.SessionInformation
 			};
 			try
 			{
-				((IMessageLog) mv_MessageLog).Write((short) lv_LogmessageType, logLevel, Facility, lc_Msg, parameters);
+				mv_MessageLog.Write((short) lv_LogmessageType, logLevel, Facility, lc_Msg, parameters);
 			}
 			catch (Exception exc)
 			{
@@ -202,7 +202,7 @@ namespace Dralevio.Longinus.Client.SessionInformation
 			};
 			try
 			{
-				((IMessageLog) mv_MessageLog).Notification((short)e_LogMessageType.LogStateChange, "SessionInformationManager", String.Format(lc_Msg, as_FullUserName), parameters);
+				mv_MessageLog.Notification((short)e_LogMessageType.LogStateChange, "SessionInformationManager", String.Format(lc_Msg, as_FullUserName), parameters);
 			}
 			catch (Exception exc)
 			{
@@ -286,7 +286,7 @@ namespace Dralevio.Longinus.Client.SessionInformation
 
 				case e_SystemActivityEvent.AppUsed:
 					lc_Msg = "SessionManagment: Application {0} is used.";
-					lv_MessageType = e_LogMessageType.TissueUsageEnded; ;
+					lv_MessageType = e_LogMessageType.TissueUsageEnded;
 					lv_Level = e_LogLevel.Information;
 					break;
 				default:
@@ -309,7 +309,7 @@ namespace Dralevio.Longinus.Client.SessionInformation
 					}
 					else
 					{
-						((IMessageLog) mv_MessageLog).Write((short)lv_MessageType, lv_Level, Facility, string.Format(lc_Msg, as_AppName, delayInSeconds), parameters);
+						mv_MessageLog.Write((short)lv_MessageType, lv_Level, Facility, string.Format(lc_Msg, as_AppName, delayInSeconds), parameters);
 					}
 				}
 				catch (Exception exc)
@@ -352,7 +352,7 @@ namespace Dralevio.Longinus.Client.SessionInformation
 
 		public void Dispose()
 		{
-			((IMessageLog) mv_MessageLog).MessageWritten -= OnMessageWritten;
+			mv_MessageLog.MessageWritten -= OnMessageWritten;
 			GC.SuppressFinalize(this);
 		}
 
