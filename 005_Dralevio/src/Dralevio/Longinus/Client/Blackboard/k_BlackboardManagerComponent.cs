@@ -190,24 +190,24 @@ namespace Dralevio.Longinus.Client.Blackboard
       if (ae_Change != e_RegistrationChange.RegistrationRemoved)
         return;
 
-      int lnDeleted;
+      int lnDeletedCtS;
       using (IBlackboard toCtS = mo_BlackboardManager.Get (k_ClassPath<CtS>.FP))
-        lnDeleted = toCtS.RemoveAll ("deleteme");
+        lnDeletedCtS = toCtS.RemoveAll ("deleteme");
 
-      int lnDeleted2;
-      int lnDeleted3;
+      int lnDeletedLocal;
+      int lnDeletedStC;
       using (IBlackboard toLocal = mo_BlackboardManager.Get (k_ClassPath<Local>.FP))
-        lnDeleted2 = toLocal.RemoveAll ("deleteme");
+        lnDeletedLocal = toLocal.RemoveAll ("deleteme");
 
       using (IBlackboard toStC = mo_BlackboardManager.Get (k_ClassPath<StC>.FP))
       {
         // check if reconnect didnt complete
-        lnDeleted3 = toStC.RemoveAll ("deleteme");
+        lnDeletedStC = toStC.RemoveAll ("deleteme");
         // force reapplying of data that has been recieved from the server
         toStC.RemoveAppliedVersion();
       }
 
-      mk_Logger.Debug ("Registration removed - deleteme items: CtS: {0} StC: {1}, Local: {2}", lnDeleted, lnDeleted3, lnDeleted2);
+      mk_Logger.Debug ("Registration removed - deleteme items: CtS: {0} StC: {1}, Local: {2}", lnDeletedCtS, lnDeletedStC, lnDeletedLocal);
     }
   }
 }

@@ -48,7 +48,7 @@ namespace Dralevio.Longinus.Client.Blackboard
       int   lnDispatchTypeInfo;
 
       if (!Arguments.TryGetValue("type", out lnDispatchTypeInfo))
-        lnDispatchTypeInfo = 8; // assume string
+        lnDispatchTypeInfo = (int) CimType.String; // assume string
 
       try
       {
