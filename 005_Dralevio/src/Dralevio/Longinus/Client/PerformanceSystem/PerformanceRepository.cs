@@ -353,8 +353,7 @@ WHERE iidx IN ({string.Join(", ", ai_CounterIdx)})";
                 {
                     if (k_LonginusCounter.CounterDefinition.Matches(ak_Counter))
                     {
-                        ICounterData ak_Samples = ToCounterData(k_LonginusCounter);
-                        ak_CounterSamples.Add(ak_Samples);
+                        ak_CounterSamples.Add(ToCounterData(k_LonginusCounter));
                     }
                 }
             }
@@ -689,7 +688,7 @@ VALUES (?, ?, ?)");
         private ICounterData ToCounterData(k_CounterBase k_CounterBase)
         {
             FailIfDisposed();
-            List<ICounterSample> c_Long_CounterDataSamples = new List<ICounterSample>();
+            List<ICounterSample> c_Samples = new List<ICounterSample>();
             using (DbCommand cmd_TimeCounterRows = CreateDbCommand("SELECT itimestamp, valu FROM perfdata_t " +
                 "WHERE iidx = ? ORDER BY itimestamp"))
             {
@@ -702,13 +701,13 @@ VALUES (?, ?, ?)");
                     while (reader.Read())
                     {
                         DateTime time = new DateTime(reader.GetInt64(ordTickstamp), DateTimeKind.Utc);
-                        float counterSample = reader.GetFloat(ordValue);
-                        k_CounterSample sample = new k_CounterSample(time, counterSample);
-                        c_Long_CounterDataSamples.Add(sample);
+                        float value = reader.GetFloat(ordValue);
+                        k_CounterSample sample = new k_CounterSample(time, value);
+                        c_Samples.Add(sample);
                     }
                 }
             }
-            return new k_CounterData(k_CounterBase.CounterDefinition, c_Long_CounterDataSamples.ToArray());
+            return new k_CounterData(k_CounterBase.CounterDefinition, c_Samples.ToArray());
         }
 
         /// <summary>
@@ -723,14 +722,14 @@ VALUES (?, ?, ?)");
             {
                 throw new ArgumentException("Invalid counter definition.");
             }
-            using DbCommand cmd_TimeCounter = CreateDbCommand(null);
+            using DbCommand cmd_SelectIdx = CreateDbCommand(null);
             StringBuilder builder = new StringBuilder("SELECT iidx FROM principle_t");
-            AddParametersToCommand(counterDefinition, builder, cmd_TimeCounter);
-            cmd_TimeCounter.CommandText = builder.ToString();
+            AddParametersToCommand(counterDefinition, builder, cmd_SelectIdx);
+            cmd_SelectIdx.CommandText = builder.ToString();
             bool result;
             lock (m_k_Counters)
             {
-                using (DbDataReader reader = cmd_TimeCounter.ExecuteReader(CommandBehavior.SingleRow))
+                using (DbDataReader reader = cmd_SelectIdx.ExecuteReader(CommandBehavior.SingleRow))
                 {
                     if (!reader.HasRows)
                     {

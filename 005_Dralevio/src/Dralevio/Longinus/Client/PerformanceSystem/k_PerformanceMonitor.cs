@@ -35,12 +35,11 @@ namespace Dralevio.Longinus.Client.PerformanceSystem
 			m_SampleAdded?.Invoke(counterDefinition, counterSample);
 		}
 
-		private void OnCounterRemoved(k_CounterBase counterDefinition)
+		private void OnCounterRemoved(k_CounterBase counter)
 		{
-			var lr_Counter = counterDefinition;
 			lock (m_Counters)
 			{
-				var lc_Counter = m_Counters.FirstOrDefault(lr_Item => lr_Item.Counter.Idx == lr_Counter.Idx);
+				var lc_Counter = m_Counters.FirstOrDefault(lr_Item => lr_Item.Counter.Idx == counter.Idx);
 				if (lc_Counter != null)
 				{
 					mr_Scheduler.RemoveEvent(lc_Counter.ScheduledEvent);
@@ -99,8 +98,7 @@ namespace Dralevio.Longinus.Client.PerformanceSystem
 
 					try
 					{
-						var lv_Now = DateTime.UtcNow;
-						mr_Repository.AddSample(lv_Counter, lv_Now, lv_Value);
+						mr_Repository.AddSample(lv_Counter, DateTime.UtcNow, lv_Value);
 					}
 					catch (Exception exc)
 					{

@@ -17,8 +17,7 @@ namespace Dralevio.Longinus.Client.PerformanceSystem
 
 		static k_PerformanceMonitorComponent()
 		{
-			LoggerFactory lr_LoggerFactory = LoggerFactory.Default;
-			mr_Log = lr_LoggerFactory.Create("k_PerformanceMonitorComponent");
+			mr_Log = LoggerFactory.Default.Create("k_PerformanceMonitorComponent");
 		}
 
 		k_Arguments mr_Args;
