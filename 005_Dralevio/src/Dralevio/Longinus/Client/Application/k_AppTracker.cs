@@ -181,8 +181,8 @@ namespace Dralevio.Longinus.Client.Application
 
         bool TryGetRunningStateTimestamp (out DateTime output)
         {
-            DateTime value;
-            if (a_BlackboardManager.TryGetItem (k_ClassPath<RunningTimeStamp>.FN, out output, out value)) {
+            DateTime updatedUtc;
+            if (a_BlackboardManager.TryGetItem (k_ClassPath<RunningTimeStamp>.FN, out output, out updatedUtc)) {
                 return true;
             }
             return false;
@@ -506,33 +506,33 @@ namespace Dralevio.Longinus.Client.Application
 		#endregion
 		#region Configured features
 		
-		bool LoadConfiguredFeaturesOfApplication (k_ApplicationConfiguration as_)
+		bool LoadConfiguredFeaturesOfApplication (k_ApplicationConfiguration ak_AppConfig)
 		{
-		    if (!a_BlackboardManager.TryGetValue (CtS.SiteRemote.Config.Files.GetFeaturesKey(as_.UniqueName), out ClientProductFeatures featuresCached)) {
+		    if (!a_BlackboardManager.TryGetValue (CtS.SiteRemote.Config.Files.GetFeaturesKey(ak_AppConfig.UniqueName), out ClientProductFeatures featuresCached)) {
                 return false;
 			}
 			
-			as_.ConfiguredFeatures = featuresCached;
+			ak_AppConfig.ConfiguredFeatures = featuresCached;
 			return true;
 		}
 
-		bool StoreConfiguredFeaturesOfApplication (k_ApplicationConfiguration as_)
+		bool StoreConfiguredFeaturesOfApplication (k_ApplicationConfiguration ak_AppConfig)
 		{
-			if (!a_BlackboardManager.CmpNSetValue(CtS.SiteRemote.Config.Files.GetFeaturesKey(as_.UniqueName), as_.ConfiguredFeatures)) {
+			if (!a_BlackboardManager.CmpNSetValue(CtS.SiteRemote.Config.Files.GetFeaturesKey(ak_AppConfig.UniqueName), ak_AppConfig.ConfiguredFeatures)) {
 				return false;
 			}
 
-            var eventArgs = new EventArgs<string, ClientProductFeatures>(as_.UniqueName, as_.ConfiguredFeatures);
+            var eventArgs = new EventArgs<string, ClientProductFeatures>(ak_AppConfig.UniqueName, ak_AppConfig.ConfiguredFeatures);
             Task.Run (() =>
                        a_ApplicationConfiguredFeaturesChanged?.Invoke(this, eventArgs)
             );
 			return true;
 		}
 
-		bool ClearConfiguredFeaturesOfApplication(k_ApplicationConfiguration as_)
+		bool ClearConfiguredFeaturesOfApplication(k_ApplicationConfiguration ak_AppConfig)
 		{
-		    var messageToEvent = new EventArgs<string, ClientProductFeatures>(as_.UniqueName, ClientProductFeatures.None);
-            if (!a_BlackboardManager.RemoveItem(CtS.SiteRemote.Config.Files.GetFeaturesKey(as_.UniqueName))) {
+		    var messageToEvent = new EventArgs<string, ClientProductFeatures>(ak_AppConfig.UniqueName, ClientProductFeatures.None);
+            if (!a_BlackboardManager.RemoveItem(CtS.SiteRemote.Config.Files.GetFeaturesKey(ak_AppConfig.UniqueName))) {
 				return false;
 			}
             Task.Run (() =>
@@ -543,22 +543,22 @@ namespace Dralevio.Longinus.Client.Application
 		#endregion
 		#region Watchdog
 		
-		void CreateWatchdogRuleForApplication (k_ApplicationConfiguration as_)
+		void CreateWatchdogRuleForApplication (k_ApplicationConfiguration ak_AppConfig)
 		{
-            Requires.NotNull (as_, nameof(as_));
+            Requires.NotNull (ak_AppConfig, nameof(ak_AppConfig));
 
-            if (string.IsNullOrEmpty (as_.Executable)) {
+            if (string.IsNullOrEmpty (ak_AppConfig.Executable)) {
                 return;
             }
 
-            a_Log.Info ("New watchdog rule: app=\"{0}\", startIt={1}, exectutable=\"{2}\"", as_.UniqueName, as_.Start, as_.Executable);
+            a_Log.Info ("New watchdog rule: app=\"{0}\", startIt={1}, exectutable=\"{2}\"", ak_AppConfig.UniqueName, ak_AppConfig.Start, ak_AppConfig.Executable);
                 
             var rule = new k_Rule ();
-            rule.Name = rule.ApplicationName = as_.UniqueName;
-            rule.SendSessionCommands = as_.SendSessionCommands;
+            rule.Name = rule.ApplicationName = ak_AppConfig.UniqueName;
+            rule.SendSessionCommands = ak_AppConfig.SendSessionCommands;
             rule.Interval = c_StartDelay;
 
-            var findAction = FindProcessAction.CreateForProcessExecutable (a_ProcessHelper, as_.Executable);
+            var findAction = FindProcessAction.CreateForProcessExecutable (a_ProcessHelper, ak_AppConfig.Executable);
             rule.AddPreparationAction (findAction);
 
             var aliveTestAction = new k_ProcessRunningTest ();
@@ -569,28 +569,28 @@ namespace Dralevio.Longinus.Client.Application
             respondingTestAction.Initialize (null);
             rule.AddTestAction (respondingTestAction);
 
-            if (as_.Start) {
+            if (ak_AppConfig.Start) {
                 // after timeout, try closing program so that new one could be instantly created later
                 var closeProgramAction = new k_CloseProgramAction ();
                 closeProgramAction.Initialize (null);
                 rule.AddFailureAction (closeProgramAction);
 
-                if (as_.MinFailuresInTime > 0) {
+                if (ak_AppConfig.MinFailuresInTime > 0) {
                     // reset from the console session if too frequently restarted
                     var resetAction = new k_ResetAction (a_OsHelper);
                     resetAction.OnReset += OnWatchdogRuleReset;
-                    resetAction.Initialize (null, as_.MinFailuresInTime, TimeSpan.FromSeconds (as_.RestartCheckTimeInS));
+                    resetAction.Initialize (null, ak_AppConfig.MinFailuresInTime, TimeSpan.FromSeconds (ak_AppConfig.RestartCheckTimeInS));
                     rule.AddFailureAction (new k_ConsoleSessionIsActiveAction (a_TerminalSessionHelper) & resetAction);
                 }
 
                 // then just create new process instance (a good choice for client console apps)
                 var wrapperAction = new TopMostProgramStarter (a_ProcessHelper);
-                wrapperAction.Initialize (null, as_.Executable, Path.GetDirectoryName (as_.Executable), as_.Arguments ?? string.Empty,
-                                          c_CloseBridgeWait, true, as_.StartMaximized, as_.StartTopMost, false);
+                wrapperAction.Initialize (null, ak_AppConfig.Executable, Path.GetDirectoryName (ak_AppConfig.Executable), ak_AppConfig.Arguments ?? string.Empty,
+                                          c_CloseBridgeWait, true, ak_AppConfig.StartMaximized, ak_AppConfig.StartTopMost, false);
                 rule.AddFailureAction (new k_ConsoleSessionIsActiveAction (a_TerminalSessionHelper) & wrapperAction);
             }
 
-            a_State.Add (as_.UniqueName, rule);
+            a_State.Add (ak_AppConfig.UniqueName, rule);
 
             a_Watchdog.AddRule (rule);
 		    if (rule.SendSessionCommands && rule.State != e_RuleState.None) {
@@ -615,18 +615,18 @@ namespace Dralevio.Longinus.Client.Application
             }
         }
 
-        void RemoveWatchdogRuleOfApplication (k_ApplicationConfiguration as_)
+        void RemoveWatchdogRuleOfApplication (k_ApplicationConfiguration ak_AppConfig)
         {
-            if (string.IsNullOrEmpty (as_.Executable)) {
+            if (string.IsNullOrEmpty (ak_AppConfig.Executable)) {
                 return;
             }
 
             IRule rule;
-            if (!a_State.TryGetValue (as_.UniqueName, out rule)) {
+            if (!a_State.TryGetValue (ak_AppConfig.UniqueName, out rule)) {
                 return;
             }
 
-            if (a_State.Remove (as_.UniqueName)) {
+            if (a_State.Remove (ak_AppConfig.UniqueName)) {
                 a_Watchdog.RemoveRule (rule, true);                
             }
         }
@@ -684,8 +684,8 @@ namespace Dralevio.Longinus.Client.Application
 
         void OnSessionLoggedIn(object sender, EventArgs eventArgs)
         {
-            var eventArgs1 = (EventArgs<e_SystemActivityEvent>) eventArgs;
-            if (eventArgs1.Value != e_SystemActivityEvent.SessionLoggedIn && eventArgs1.Value != e_SystemActivityEvent.SessionLoggedOut) {
+            var activityEventArgs = (EventArgs<e_SystemActivityEvent>) eventArgs;
+            if (activityEventArgs.Value != e_SystemActivityEvent.SessionLoggedIn && activityEventArgs.Value != e_SystemActivityEvent.SessionLoggedOut) {
                 return;
             }
             if (a_Watchdog == null) {
@@ -695,7 +695,7 @@ namespace Dralevio.Longinus.Client.Application
             foreach (var cfg in
                 a_Watchdog.Rules.Where (cfg => cfg.SendSessionCommands || a_Monitored.Any (r => r.UniqueName == cfg.ApplicationName))
                     .Where (cfg => cfg.State == e_RuleState.Stable)) {
-                var sysEvent = eventArgs1.Value == e_SystemActivityEvent.SessionLoggedIn
+                var sysEvent = activityEventArgs.Value == e_SystemActivityEvent.SessionLoggedIn
                                    ? e_SystemActivityEvent.ApplicationLaunched
                                    : e_SystemActivityEvent.ApplicationTerminated;
                 a_Log.Info ("Sending app event (session) " + sysEvent + " for '" + cfg.ApplicationName + "'");
@@ -719,8 +719,7 @@ namespace Dralevio.Longinus.Client.Application
 		
 		bool TryFindConfiguration(string appName, out k_ApplicationConfiguration cfg)
 		{
-			Predicate<k_ApplicationConfiguration> predicate = c_ => string.Equals(c_.UniqueName, appName, StringComparison.OrdinalIgnoreCase);
-			cfg = a_Monitored.Find(predicate);
+			cfg = a_Monitored.Find(c_ => string.Equals(c_.UniqueName, appName, StringComparison.OrdinalIgnoreCase));
 			return cfg != null;
 		}
 		#endregion

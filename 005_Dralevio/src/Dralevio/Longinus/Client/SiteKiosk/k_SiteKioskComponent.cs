@@ -290,11 +290,11 @@ namespace Dralevio.Longinus.Client.SiteKiosk
 
             try
             {
-                string changedXmlText = e.Value3;
+                string changedConfigText = e.Value3;
 
-                if ( changedXmlText != null )
+                if ( changedConfigText != null )
                 {
-                    var clientProductFeatures =  ConfigParser.ReadConfiguredFeatures( changedXmlText );
+                    var clientProductFeatures =  ConfigParser.ReadConfiguredFeatures( changedConfigText );
                     appTracker.NotifyConfiguredFeaturesChanged( nameof(SystemJobs.EnforceSiteKioskSettings), clientProductFeatures );
                 }
                 else
