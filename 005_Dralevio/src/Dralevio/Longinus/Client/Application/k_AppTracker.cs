@@ -38,7 +38,7 @@ namespace Dralevio.Longinus.Client.Application
         readonly ITerminalSessionHelper a_TerminalSessionHelper;
 
         static readonly TimeSpan c_StartDelay = TimeSpan.FromSeconds (3);
-        static readonly TimeSpan c_CloseBridgeWait = TimeSpan.FromSeconds (15);
+        static readonly TimeSpan c_StartupTime = TimeSpan.FromSeconds (15);
 
         ICallbackSchedulerEvent a_RunningStateNoticeScheduledEvent;
         bool a_Disposed;
@@ -415,9 +415,9 @@ namespace Dralevio.Longinus.Client.Application
                 throw new ArgumentException (nameof (as_FilePath), nameof (as_FilePath));
             }
 
-            var surrogatePropertyWeNeed = e_FilePropertyMask.FullPath | e_FilePropertyMask.GenericHashSha256 | e_FilePropertyMask.DateCreated | e_FilePropertyMask.DateLastModified;
+            var neededProperties = e_FilePropertyMask.FullPath | e_FilePropertyMask.GenericHashSha256 | e_FilePropertyMask.DateCreated | e_FilePropertyMask.DateLastModified;
             var fileSystem = new k_LocalFileSystem (new k_LocalFilePropertyProvider (new FileOpener ()));
-            var itemInfo = fileSystem.Get (as_FilePath, new r_FileProperties (surrogatePropertyWeNeed));
+            var itemInfo = fileSystem.Get (as_FilePath, new r_FileProperties (neededProperties));
 
             // update state and fire event
             if (as_FileContent == null) {
@@ -586,7 +586,7 @@ namespace Dralevio.Longinus.Client.Application
                 // then just create new process instance (a good choice for client console apps)
                 var wrapperAction = new TopMostProgramStarter (a_ProcessHelper);
                 wrapperAction.Initialize (null, ak_AppConfig.Executable, Path.GetDirectoryName (ak_AppConfig.Executable), ak_AppConfig.Arguments ?? string.Empty,
-                                          c_CloseBridgeWait, true, ak_AppConfig.StartMaximized, ak_AppConfig.StartTopMost, false);
+                                          c_StartupTime, true, ak_AppConfig.StartMaximized, ak_AppConfig.StartTopMost, false);
                 rule.AddFailureAction (new k_ConsoleSessionIsActiveAction (a_TerminalSessionHelper) & wrapperAction);
             }
 
