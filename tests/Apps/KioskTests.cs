@@ -58,6 +58,23 @@ namespace Tests.Apps
 			}
 		}
 
+		/// <summary>Features cached on the blackboard before the start give way to those of kiosk.json.</summary>
+		[Fact]
+		public void CachedFeaturesGiveWayToThoseOfTheKiosksConfiguration()
+		{
+			string s_Key = CtS.SiteRemote.Config.Files.GetFeaturesKey("EnforceSiteKioskSettings");
+			using (var k_Client = new AppsClient(null, l =>
+			{
+				InstallKiosk(l);
+				l.FindThrow<IBlackboardManager>().SetValue(s_Key, ClientProductFeatures.DesktopCleanupPrimaryUser);
+			}))
+			{
+				var e_Features = ClientProductFeatures.None;
+				WaitFor(() => k_Client.Find<IBlackboardManager>().TryGetValue(s_Key, out e_Features) && e_Features.HasFlag(ClientProductFeatures.AllowScreenshots), "the features of kiosk.json", 10);
+				Assert.False(e_Features.HasFlag(ClientProductFeatures.DesktopCleanupPrimaryUser));
+			}
+		}
+
 		/// <summary>Both wait for their first round: two minutes. A second kiosk, which only logs its location, sends none.</summary>
 		[Fact]
 		public void TheKiosksLocationIsSentAndAMissingHeartbeatInItsLogIsAnError()

@@ -66,6 +66,8 @@ namespace Dralevio.Longinus.Client.SiteKiosk
             logManager = svLocator.FindThrow<ILogManager>();
             localSettings = svLocator.FindThrow<ILocalSettings>();
 
+            appTracker.ApplicationConfigurationChanged += AppTracker_ApplicationConfigurationChanged;
+
             if ( !Initialize(
                     svLocator.FindThrow<ISessionInformation>(),
                     svLocator.FindThrow<IMessageLogWithTime>() ) )
@@ -86,7 +88,6 @@ namespace Dralevio.Longinus.Client.SiteKiosk
                 log.Warn("Registration as job creator not possible. Proxy client job creator was not found");
             }
 
-            appTracker.ApplicationConfigurationChanged += AppTracker_ApplicationConfigurationChanged;
             jobPool.RegisterResponseHandler(nameof(SystemJobs.EnforceSiteKioskSettings), OnEnforceSiteKioskSettings );
         }
 
